@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+
+namespace GUI
+{
+    enum MD5InitializerConstant : uint
+    {
+        A = 0x67452301,
+        B = 0xefcdab89,
+        C = 0x98badcfe,
+        D = 0x10325476
+    }
+
+}

@@ -1,0 +1,8 @@
+namespace GUI.OptionWindow
+{
+    public interface OptionScreenTab
+    {
+        void SaveChanges();
+        bool SaveNeeded();
+    }
+}
