@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using Configuration;
 
-internal static class Helper
+internal static class BandwidthLimiter
 {
     #region Speed Limits
-    internal static void RegisterDownloadSize(long rLen)
+    internal static void AddReadBytes(long rLen)
     {
         if (ConfigurationManager.Instance.SpeedLimit == Configuration.SpeedLimit.Disabled)
         {
@@ -19,7 +19,7 @@ internal static class Helper
         }
     }
 
-    internal static bool IsSpeedLimitReached()
+    internal static bool IsLimitReached()
     {
         long finalSpeed = 0;
         if (ConfigurationManager.Instance.SpeedLimit == Configuration.SpeedLimit.Disabled)

@@ -3,6 +3,7 @@ namespace Parser.Tasks
     public enum TaskStatus
     {
         Parsing,
+        InProcess = Parsing,
         Downloading,
         Converting,
         Complete,

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System;
-using Parser.Tasks.DownloadEngine.Slicer;
 using Parser.Tasks.Config;
 using Parser.Parsers;
 using System.Xml;

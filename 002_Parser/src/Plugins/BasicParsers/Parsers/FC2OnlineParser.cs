@@ -1,3 +1,4 @@
+using AuthenticationManager;
 using Configuration;
 using Parser.Parsers.Base;
 using System.Collections.Generic;

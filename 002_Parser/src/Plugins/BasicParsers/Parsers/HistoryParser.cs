@@ -1,3 +1,4 @@
+using AuthenticationManager;
 using Configuration;
 using Core;
 using Parser.Parsers.Base;

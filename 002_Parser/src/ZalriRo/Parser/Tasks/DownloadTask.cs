@@ -494,7 +494,7 @@ namespace Parser.Tasks
             }
 
 
-            return Configuration.FileUtils.GetAvailableFileName(m_Config.Dir + @"\" + downloadedFile, extension);
+            return Configuration.FileUtils.GetAvailableFileName(Path.Combine(m_Config.Dir, downloadedFile), extension);
         }
 
         private void InitDownloader()

@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+
+namespace AuthenticationManager
+{
+    /// <summary>
+    /// The user names and passwords stored for each site, kept in an XML file in the application data folder
+    /// </summary>
+    public class CredentialManager
+    {
+        #region Singleton
+        private static CredentialManager _instance;
+        private static object syncRoot = new object();
+
+        private CredentialManager()
+        {
+            m_FilePath = Configuration.FileUtils.GetDataFilePath("Credentials.xml");
+            if (File.Exists(m_FilePath))
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.Load(m_FilePath);
+                foreach (XmlElement e in doc.DocumentElement.ChildNodes)
+                    m_Credentials[e.GetAttribute("Source")] = new KeyValuePair<string, string>(e.GetAttribute("User"), e.GetAttribute("Password"));
+            }
+        }
+
+        public static CredentialManager Instance
+        {
+            get
+            {
+                lock (syncRoot)
+                {
+                    if (_instance == null)
+                        _instance = new CredentialManager();
+                    return _instance;
+                }
+            }
+        }
+        #endregion
+
+        private string m_FilePath;
+        private Dictionary<string, KeyValuePair<string, string>> m_Credentials = new Dictionary<string, KeyValuePair<string, string>>();
+
+        /// <summary>
+        /// Gets the user name (key) and password (value) stored for a site; both empty when none is stored
+        /// </summary>
+        public KeyValuePair<string, string> GetCredentioal(string source)
+        {
+            lock (m_Credentials)
+            {
+                KeyValuePair<string, string> cred;
+                if (source != null && m_Credentials.TryGetValue(source, out cred))
+                    return cred;
+                return new KeyValuePair<string, string>("", "");
+            }
+        }
+
+        /// <summary>
+        /// Stores the user name and password of a site
+        /// </summary>
+        public void AddCredentioal(string userName, string password, string source)
+        {
+            lock (m_Credentials)
+            {
+                m_Credentials[source] = new KeyValuePair<string, string>(userName, password);
+                Save();
+            }
+        }
+
+        private void Save()
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("Credentials");
+            doc.AppendChild(root);
+            foreach (KeyValuePair<string, KeyValuePair<string, string>> pair in m_Credentials)
+            {
+                XmlElement e = doc.CreateElement("Credential");
+                e.SetAttribute("Source", pair.Key);
+                e.SetAttribute("User", pair.Value.Key);
+                e.SetAttribute("Password", pair.Value.Value);
+                root.AppendChild(e);
+            }
+            doc.Save(m_FilePath);
+        }
+    }
+}

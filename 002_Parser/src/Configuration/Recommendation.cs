@@ -1,0 +1,9 @@
+namespace Configuration
+{
+    /// <summary>
+    /// A video recommended to the user
+    /// </summary>
+    public class Recommendation
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Configuration
+{
+    public class Utils
+    {
+        public static string MakeValidFileName(string name)
+        {
+            return Parser.Utils.MakeValidFileName(name);
+        }
+    }
+}

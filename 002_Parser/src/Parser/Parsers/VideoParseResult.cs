@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Xml;
+using AuthenticationManager;
+using Configuration;
+using Parser.Parsers.Base;
+
+namespace Parser.Parsers
+{
+    /// <summary>
+    /// A video found on a page, with a link for each of its formats
+    /// </summary>
+    public class VideoParseResult : ParseResult
+    {
+        List<VideoLink> videoLinks;
+        int length;
+        string artist;
+        string relatedPlaylist;
+
+        /// <summary>
+        /// Gets the links of the video, one for each format
+        /// </summary>
+        public List<VideoLink> VideoLinks { get { return videoLinks; } }
+
+        /// <summary>
+        /// Gets the length in seconds
+        /// </summary>
+        public int Length { get { return length; } }
+
+        public string Artist { get { return artist; } }
+
+        public bool IsVevo { get; set; }
+
+        /// <summary>
+        /// Gets or sets the address of the playlist the video was opened from
+        /// </summary>
+        public string RelatedPlaylist { get { return relatedPlaylist; } set { relatedPlaylist = value; } }
+
+        public VideoParseResult(List<Recommendation> recommendations, List<VideoLink> videoLinks, List<PlaylistVideo> relatedVideos, string source, string title, int length,
+            string image, string artist, AuthenticationNeededReason result, string url, string relatedPlaylist, string description)
+            : base(source, title, image, result, url)
+        {
+            this.videoLinks = videoLinks;
+            this.length = length;
+            this.artist = artist;
+            this.relatedPlaylist = relatedPlaylist;
+        }
+
+        public VideoParseResult(XmlElement e)
+            : base(e)
+        {
+            length = Utils.ParseInt(Read(e, "Length"));
+            artist = Read(e, "Artist");
+            relatedPlaylist = Read(e, "RelatedPlaylist");
+            IsVevo = Read(e, "IsVevo") == bool.TrueString;
+        }
+
+        public override XmlElement GetData(XmlDocument doc)
+        {
+            XmlElement e = base.GetData(doc);
+            Write(e, "Length", length.ToString());
+            Write(e, "Artist", artist);
+            Write(e, "RelatedPlaylist", relatedPlaylist);
+            Write(e, "IsVevo", IsVevo.ToString());
+            return e;
+        }
+
+        /// <summary>
+        /// The name of the song: the title without the artist before it
+        /// </summary>
+        public string GetSongName()
+        {
+            string title = Title ?? "";
+            int dash = title.IndexOf(" - ");
+            if (dash > 0)
+                return title.Substring(dash + 3).Trim();
+            return title;
+        }
+    }
+}
