@@ -9,7 +9,9 @@ using Newtonsoft.Json;
 using Parser.Parsers;
 using Parser.Parsers.Base;
 
-internal class Soundcloud : ParserBase
+namespace Parser.Parsers;
+
+public class Soundcloud : ParserBase
 {
 	public Soundcloud(AuthenticatorBase authenticator) : base(authenticator) { }
 

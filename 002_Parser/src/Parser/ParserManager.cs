@@ -4,6 +4,7 @@ using Parser.Parsers.Base;
 using Parser.Parsers.YouTubeParser;
 using Parser.Parsers;
 using Parser.Parsers.YouTubeSearch;
+using Parser.Parsers.PornHub;
 using AuthenticationManager;
 using System.Linq;
 
@@ -42,7 +43,7 @@ namespace Parser
             instagramParser = new InstagramParser(instagramAuthenticator);
             instagramAudioParser = new InstagramAudioParser(instagramAuthenticator);
             
-            new XVideoParser(null);
+            XVideoParser xVideoParser = new XVideoParser(null);
             FC2Parser fc2Parser = new FC2Parser(new CookieAdder());
             ZapkolikParser zapkolikParser = new ZapkolikParser(null);
             SoundCloudParser soundCloudParser = new SoundCloudParser(null);
@@ -114,9 +115,14 @@ namespace Parser
             parsers.Add(new InstagramPhotoBulk(null));
             parsers.Add(new EmbeddedParser(null));
             parsers.Add(new VevoParser(youTubeParser, null));
+            parsers.Add(xVideoParser);
+            parsers.Add(new XHmasterParser(null));
+            parsers.Add(new PornHubParser(null));
+            parsers.Add(new YouPornParser(null));
 
             if (!ParserBase.Online)
             {
+                parsers.Add(new Soundcloud(null));
                 parsers.Add(new SoundCloudSetParser(null, soundCloudParser));
                 parsers.Add(soundCloudParser);
                 parsers.Add(new MixcloudParser(null));
