@@ -52,9 +52,8 @@ namespace Parser.Tests
         [Fact]
         public void HistoryBackupIsRestoredAsAPlaylist()
         {
-            // the parser takes the folder as the part before the last backslash, as on Windows; under Mono the name holds it
             string dir = Media.NewFolder();
-            string file = dir + @"\history.backup";
+            string file = Path.Combine(dir, "history.backup");
             using (Package package = Package.Open(file, FileMode.Create))
             {
                 PackagePart part = package.CreatePart(new Uri("/History.xml", UriKind.Relative), "text/xml");

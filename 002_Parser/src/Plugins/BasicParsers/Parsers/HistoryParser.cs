@@ -55,7 +55,7 @@ namespace Parser.Parsers
                 }
 
                 string name = document.DocumentElement.SelectSingleNode("Name").InnerText;
-                return new PlaylistParserResult(videos, name, GetSource(), "", AuthenticationNeededReason.None, parseConfig.Url.Substring(0, parseConfig.Url.LastIndexOf('\\')), false, "", false);
+                return new PlaylistParserResult(videos, name, GetSource(), "", AuthenticationNeededReason.None, Path.GetDirectoryName(parseConfig.Url), false, "", false);
             }
             catch
             {
