@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using Parser.Parsers;
 using Parser.Parsers.Base;
 using Xunit;
@@ -33,7 +31,7 @@ namespace Parser.Tests
                 .ParseUrl(new ParseConfig("https://soundcloud.com/dj-anna/sets/summer", null));
 
             Assert.Equal("Summer", result.Title);
-            AssertEntries(result.Videos, "Night Drive|https://soundcloud.com/dj-anna/night-drive|3:05", "Sunrise|https://soundcloud.com/dj-anna/sunrise|1:02");
+            Assert.Equal(new[] { "Night Drive|https://soundcloud.com/dj-anna/night-drive|3:05", "Sunrise|https://soundcloud.com/dj-anna/sunrise|1:02" }, Parsed.Entries(result));
         }
 
         [Fact]
@@ -43,7 +41,7 @@ namespace Parser.Tests
                 .ParseUrl(new ParseConfig("https://soundcloud.com/dj-anna/likes", null));
 
             Assert.Equal("DJ Anna", result.Title);
-            AssertEntries(result.Videos, "Rain|https://soundcloud.com/bob/rain|1:30", "Snow|https://soundcloud.com/eve/snow|1:01");
+            Assert.Equal(new[] { "Rain|https://soundcloud.com/bob/rain|1:30", "Snow|https://soundcloud.com/eve/snow|1:01" }, Parsed.Entries(result));
         }
 
         [Fact]
@@ -52,15 +50,7 @@ namespace Parser.Tests
             PlaylistParserResult result = (PlaylistParserResult)new SoundCloudGroupParser(null).ParseUrl(new ParseConfig("https://soundcloud.com/groups/deep-house", null));
 
             Assert.Equal("Deep House & Friends", result.Title);
-            AssertEntries(result.Videos, "Rain|https://soundcloud.com/bob/rain|1:30", "Snow & Ice|https://soundcloud.com/eve/snow|1:01");
-        }
-
-        /// <summary>
-        /// Each entry as title|url|time
-        /// </summary>
-        internal static void AssertEntries(List<PlaylistVideo> videos, params string[] expected)
-        {
-            Assert.Equal(expected, videos.Select(video => video.Title + "|" + video.VideoUrl + "|" + video.Time));
+            Assert.Equal(new[] { "Rain|https://soundcloud.com/bob/rain|1:30", "Snow & Ice|https://soundcloud.com/eve/snow|1:01" }, Parsed.Entries(result));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using AuthenticationManager;
@@ -72,7 +73,7 @@ namespace Parser.Parsers
             if (data["error"] != null)
             {
                 // the note says why: private, password, region, or a client the API no longer accepts
-                return new VideoParseResult(null, null, null, GetSource(), (string)data["error"]["note"], 0, "", "", AuthenticationNeededReason.Forbidden, url, "", "");
+                return new VideoParseResult(null, null, null, GetSource(), "", 0, "", "", AuthenticationNeededReason.Forbidden, url, "", "");
             }
             List<VideoLink> links = new List<VideoLink>();
             foreach (JToken stream in data["stream"])
@@ -87,6 +88,13 @@ namespace Parser.Parsers
             JToken video = data["video"];
             return new VideoParseResult(null, links, null, GetSource(), (string)video["title"], (int)(double)video["seconds"], (string)video["logo"],
                                         (string)data["uploader"]?["username"] ?? "", AuthenticationNeededReason.None, url, "", "");
+        }
+
+        protected override void AddSourceSpecificHeaders(HttpWebRequest req)
+        {
+            base.AddSourceSpecificHeaders(req);
+            req.UserAgent = AuthenticatorBase.GetDefaultUserAgent();
+            req.Referer = "https://v.youku.com/";
         }
 
         public override string GetSource()

@@ -1,0 +1,1 @@
+window.goldlog=(window.goldlog||{});goldlog.Etag="cnaTEST";goldlog.stag=1;
