@@ -12,10 +12,12 @@ using Parser.Parsers;
 using Parser.Parsers.Base;
 using Parser.Parsers.YouTubeParser;
 
-internal class YouTube : ParserBase
+namespace Parser.Parsers;
+
+public class YoutubePlaylistParser : ParserBase
 {
-    private YouTubeParser youtubeParser;
-    public YouTube(AuthenticatorBase authenticator, YouTubeParser youtubeParser) : base(authenticator) 
+    private YouTubeParser.YouTubeParser youtubeParser;
+    public YoutubePlaylistParser(AuthenticatorBase authenticator, YouTubeParser.YouTubeParser youtubeParser) : base(authenticator) 
     {
         this.youtubeParser = youtubeParser;
     }
@@ -60,7 +62,7 @@ internal class YouTube : ParserBase
 
         if (req.CookieContainer == null)
         {
-            req.Headers.Add("Cookie", "PREF=hl=en;" + YouTubeParser.extraCookies);
+            req.Headers.Add("Cookie", "PREF=hl=en;" + YouTubeParser.YouTubeParser.extraCookies);
         }
 
         req.KeepAlive = true;
@@ -168,7 +170,7 @@ internal class YouTube : ParserBase
             artist = FindStringBetween(parseConfig.PageContent, "\"author\":\"", '"');
         }
 
-        if (playlist.Count == 0 && YouTubeParser.ShouldRetryFetchingForBetterCookies(parseConfig, m_Authenticator))
+        if (playlist.Count == 0 && YouTubeParser.YouTubeParser.ShouldRetryFetchingForBetterCookies(parseConfig, m_Authenticator))
         {
             ParseConfig newConfig = parseConfig.Clone();
             newConfig.Depth--;

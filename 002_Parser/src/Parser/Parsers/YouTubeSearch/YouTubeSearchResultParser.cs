@@ -1,13 +1,109 @@
 using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
+using System.Net;
 using System.Web;
+using AuthenticationManager;
 using Newtonsoft.Json;
 using Parser.Parsers.Base;
 using Newtonsoft.Json.Linq;
 
 namespace Parser.Parsers.YouTubeSearch
 {
+    /// <summary>
+    /// Searches YouTube by video name: the results page of a text (or a youtube.com/results url) as a playlist
+    /// </summary>
+    public class YouTubeSearchResultParser : ParserBase
+    {
+        private YouTubeParser.YouTubeParser youtubeParser;
+
+        public YouTubeSearchResultParser(AuthenticatorBase authenticator, YouTubeParser.YouTubeParser youtubeParser, YoutubePlaylistParser youtubePlaylistParser) : base(authenticator)
+        {
+            this.youtubeParser = youtubeParser;
+        }
+
+        /// <summary>
+        /// The results page of a text; a results page url stays one. The "http://" that ParserManager.FixUrl puts before a text is taken off.
+        /// </summary>
+        internal static string GetSearchUrl(string text)
+        {
+            if (text.ToLower().Contains("youtube.com/results?"))
+            {
+                return text.Replace("http://", "https://");
+            }
+            if (text.StartsWith("http://"))
+            {
+                text = text.Substring("http://".Length);
+            }
+            return "https://www.youtube.com/results?search_query=" + Uri.EscapeDataString(text.Trim());
+        }
+
+        #region ParserBase
+
+        public override bool IsUrlSupported(string Url)
+        {
+            return base.IsUrlSupported(Url) && Url.ToLower().Contains("youtube.com/results?");
+        }
+
+        public override bool IsPlaylist(string Url)
+        {
+            return true;
+        }
+
+        public override ParserId GetParserId()
+        {
+            return ParserId.YouTubeBySearch;
+        }
+
+        public override string GetSource()
+        {
+            return "YouTube";
+        }
+
+        public override bool IsTitleSupported(string title)
+        {
+            return false;
+        }
+
+        public override string FixTitle(string title)
+        {
+            return title;
+        }
+
+        public override ParseResult EmptyParseResult()
+        {
+            return new PlaylistParserResult(null, "", GetSource(), "", AuthenticationNeededReason.NotNeeded, "", false, "", false);
+        }
+
+        protected override void AddSourceSpecificHeaders(HttpWebRequest req)
+        {
+            base.AddSourceSpecificHeaders(req);
+            YouTubeParser.YouTubeParser.AddYouTubeHeaders(req);
+        }
+
+        public override ParseResult ParseUrl(ParseConfig parseConfig)
+        {
+            if (youtubeParser.Captcha)
+            {
+                return new PlaylistParserResult(null, "", GetSource(), "", AuthenticationNeededReason.Captcha, parseConfig.Url, false, "", false);
+            }
+            parseConfig.Url = GetSearchUrl(parseConfig.Url);
+            return base.ParseUrl(parseConfig);
+        }
+
+        /// <summary>
+        /// The results, titled with the text searched; the limited version may choose from them too (the search box counts its searches)
+        /// </summary>
+        protected override ParseResult ParserContent(ParseConfig parseConfig)
+        {
+            List<PlaylistVideo> videos = YouTubeSearchResultsReader.ParseResults(parseConfig.PageContent);
+            string text = HttpUtility.UrlDecode(FindStringBetween(parseConfig.Url, "search_query=", "&") ?? "");
+            return new PlaylistParserResult(videos, text, GetSource(), videos.Count > 0 ? videos[0].Image : "", AuthenticationNeededReason.NotNeeded, parseConfig.Url, false, "", false);
+        }
+
+        #endregion
+    }
+
     internal static class YouTubeSearchResultsReader
     {
         internal static List<PlaylistVideo> ParseResults(string result)

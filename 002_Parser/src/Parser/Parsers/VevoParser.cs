@@ -1,0 +1,70 @@
+using System.Net;
+using AuthenticationManager;
+using Parser.Parsers.Base;
+
+namespace Parser.Parsers
+{
+    /// <summary>
+    /// Parses a Vevo video page (vevo.com/watch/artist/title/ISRC): its video is a YouTube video, parsed by the YouTubeParser
+    /// </summary>
+    public class VevoParser : ParserBase
+    {
+        private YouTubeParser.YouTubeParser youtubeParser;
+
+        public VevoParser(YouTubeParser.YouTubeParser youtubeParser, AuthenticatorBase authenticator) : base(authenticator)
+        {
+            this.youtubeParser = youtubeParser;
+        }
+
+        public override bool IsUrlSupported(string Url)
+        {
+            return base.IsUrlSupported(Url) && Url.ToLower().Contains("vevo.com/watch/");
+        }
+
+        public override ParserId GetParserId()
+        {
+            return ParserId.Vevo;
+        }
+
+        public override string GetSource()
+        {
+            return "Vevo";
+        }
+
+        public override bool IsTitleSupported(string title)
+        {
+            return false;
+        }
+
+        public override string FixTitle(string title)
+        {
+            return title;
+        }
+
+        public override ParseResult EmptyParseResult()
+        {
+            return new VideoParseResult(null, null, null, GetSource(), "", 0, "", "", AuthenticationNeededReason.None, "", "", "");
+        }
+
+        protected override void AddSourceSpecificHeaders(HttpWebRequest req)
+        {
+            base.AddSourceSpecificHeaders(req);
+            req.UserAgent = AuthenticatorBase.GetDefaultUserAgent();
+        }
+
+        protected override ParseResult ParserContent(ParseConfig parseConfig)
+        {
+            string id = YouTubeParser.YouTubeParser.FindVideoId(parseConfig.PageContent);
+            if (id == null)
+            {
+                return EmptyParseResult();
+            }
+            ParseResult result = youtubeParser.ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=" + id, parseConfig.Config, parseConfig.Depth + 1));
+            if (result is VideoParseResult)
+            {
+                ((VideoParseResult)result).IsVevo = true;
+            }
+            return result;
+        }
+    }
+}
