@@ -18,7 +18,7 @@ namespace Parser.Tests
             Assert.Equal(2, ((VideoParseResult)parser.ParseUrl(new ParseConfig("file:" + file, null))).Length);
 
             string dir = Media.NewFolder();
-            Task task = TaskFactory.CreateTask(parser, new AudioTaskConfig(dir, "mp3", Configuration.AudioQuality.Standard), "file:" + file, new TasksManager(), null);
+            Task task = TaskFactory.CreateTask(parser, new AudioTaskConfig(dir, "mp3", Configuration.AudioQuality.Standard), null, "file:" + file, new TasksManager(null), null);
             Assert.Equal(Path.Combine(dir, "Song.mp3"), Media.Run(task).FileName);
         }
     }

@@ -25,7 +25,7 @@ namespace Parser.Tests
 
             byte[] media = Media.Bytes(30000);
             SiteServer.Add("www.pets-news.com", "/media/cat.mp4", media);
-            Task task = TaskFactory.CreateTask(new EmbeddedParser(null), new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), result.Videos[0].VideoUrl, new TasksManager(), null);
+            Task task = TaskFactory.CreateTask(new EmbeddedParser(null), new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), null, result.Videos[0].VideoUrl, new TasksManager(null), null);
             Assert.Equal(media, File.ReadAllBytes(Media.Run(task).FileName));
         }
     }

@@ -47,7 +47,7 @@ namespace Parser.Tests
             ManualResetEvent ended = new ManualResetEvent(false);
             task.Complete += (s, e) => { done = e; ended.Set(); };
             task.Error += (s, e) => { error = e; ended.Set(); };
-            (tasksManager ?? new TasksManager()).AddTaskToQueue(task);
+            (tasksManager ?? new TasksManager(null)).AddTaskToQueue(task);
             Assert.True(ended.WaitOne(60000), "the task did not end");
             Assert.True(error == null, "the task failed: " + error?.Error);
             return done;

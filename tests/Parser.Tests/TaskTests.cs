@@ -27,8 +27,8 @@ namespace Parser.Tests
             string page = "/video" + mediaPath.GetHashCode() + "/clip";
             SiteServer.Add("www.xvideos.com", page, Encoding.UTF8.GetBytes(
                 "<title>Clip - XVIDEOS.COM</title>flv_url=http%3A%2F%2Fcdn.xvideos.com" + Uri.EscapeDataString(mediaPath) + "&amp;"));
-            return TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p720),
-                "https://www.xvideos.com" + page, tasksManager ?? new TasksManager(), null);
+            return TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p720), null,
+                "https://www.xvideos.com" + page, tasksManager ?? new TasksManager(null), null);
         }
 
         private static TaskErrors RunToError(Task task)
@@ -37,7 +37,7 @@ namespace Parser.Tests
             ManualResetEvent ended = new ManualResetEvent(false);
             task.Error += (s, e) => { error = e; ended.Set(); };
             task.Complete += (s, e) => ended.Set();
-            new TasksManager().AddTaskToQueue(task);
+            new TasksManager(null).AddTaskToQueue(task);
             Assert.True(ended.WaitOne(30000), "the task did not end");
             Assert.NotNull(error);
             return error.Error;
@@ -50,7 +50,7 @@ namespace Parser.Tests
             SiteServer.Add("cdn.xvideos.com", "/cat.flv", media);
             string dir = Media.NewFolder();
 
-            Task task = TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p720), Page, new TasksManager(), null);
+            Task task = TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p720), null, Page, new TasksManager(null), null);
             CompleteEventArgs done = Media.Run(task);
 
             Assert.Equal(Path.Combine(dir, "Funny cat.flv"), done.FileName);
@@ -78,7 +78,7 @@ namespace Parser.Tests
         {
             byte[] media = Media.Bytes(300000);
             SiteServer.Add("cdn.xvideos.com", "/slow.flv", media, 60);
-            TasksManager tasksManager = new TasksManager();
+            TasksManager tasksManager = new TasksManager(null);
             Task task = CreateTask("/slow.flv", Media.NewFolder(), tasksManager);
             ManualResetEvent started = new ManualResetEvent(false);
             ManualResetEvent paused = new ManualResetEvent(false);
@@ -105,7 +105,7 @@ namespace Parser.Tests
         {
             SiteServer.Add("cdn.xvideos.com", "/deleted.flv", Media.Bytes(300000), 60);
             string dir = Media.NewFolder();
-            TasksManager tasksManager = new TasksManager();
+            TasksManager tasksManager = new TasksManager(null);
             Task task = CreateTask("/deleted.flv", dir, tasksManager);
             ManualResetEvent started = new ManualResetEvent(false);
             ManualResetEvent deleted = new ManualResetEvent(false);

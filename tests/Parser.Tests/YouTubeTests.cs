@@ -38,7 +38,7 @@ namespace Parser.Tests
 
             byte[] media = Media.Bytes(30000);
             SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=22", media);
-            Task task = TaskFactory.CreateTask(youtube, new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), "https://www.youtube.com/watch?v=aaaaaaaaaaa", new TasksManager(), null);
+            Task task = TaskFactory.CreateTask(youtube, new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), null, "https://www.youtube.com/watch?v=aaaaaaaaaaa", new TasksManager(null), null);
             Assert.Equal(media, File.ReadAllBytes(Media.Run(task).FileName));
         }
 

@@ -20,16 +20,20 @@ namespace Parser.Tasks
                     return new AudioTask(e, parser, tasksManager);
                 case "VideoTask":
                     return new VideoTask(e, parser, tasksManager);
+                case "PlaylistTask":
+                    return new PlaylistTask(e, parser, tasksManager.ParserManager, tasksManager);
                 default:
                     return null;
             }
         }
 
         /// <summary>
-        /// An AudioTask for an audio configuration, else a VideoTask
+        /// A PlaylistTask for a playlist url, an AudioTask for an audio configuration, else a VideoTask
         /// </summary>
-        public static Task CreateTask(ParserBase parser, TaskConfig config, string url, TasksManager tasksManager, string referrer)
+        public static Task CreateTask(ParserBase parser, TaskConfig config, ParserManager parserManager, string url, TasksManager tasksManager, string referrer)
         {
+            if (parser.IsPlaylist(url))
+                return new PlaylistTask(parser, config, url, parserManager, tasksManager);
             if (config is AudioTaskConfig)
                 return new AudioTask(parser, config, url, tasksManager, referrer);
             return new VideoTask(parser, config, url, tasksManager, referrer);

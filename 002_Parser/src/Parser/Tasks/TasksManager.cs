@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
 using Configuration;
@@ -22,13 +23,20 @@ namespace Parser.Tasks
         private int m_SuspendCount = 0;
         private DateTime m_LastSave = DateTime.MinValue;
         private string m_FilePath;
+        private ParserManager m_ParserManager;
 
         #endregion
 
-        public TasksManager()
+        public TasksManager(ParserManager parserManager)
         {
+            m_ParserManager = parserManager;
             m_FilePath = Configuration.FileUtils.GetDataFilePath("Tasks.xml");
         }
+
+        /// <summary>
+        /// Gets the parser manager that saved tasks find their parsers with
+        /// </summary>
+        internal ParserManager ParserManager { get { return m_ParserManager; } }
 
         #region Queue
 
@@ -170,14 +178,34 @@ namespace Parser.Tasks
                 XmlDocument doc = new XmlDocument();
                 XmlElement root = doc.CreateElement("Tasks");
                 doc.AppendChild(root);
+                List<Task> inner = m_Tasks.OfType<PlaylistTask>().SelectMany(p => p.InnerTasks).Cast<Task>().ToList();
                 foreach (Task task in m_Tasks)
                 {
-                    if (task.TaskStatus == TaskStatus.Complete || task.TaskStatus == TaskStatus.Failed || task.TaskStatus == TaskStatus.Deleted)
+                    if (inner.Contains(task) || task.TaskStatus == TaskStatus.Complete || task.TaskStatus == TaskStatus.Failed || task.TaskStatus == TaskStatus.Deleted)
                         continue;
                     root.AppendChild(task.GetData(doc));
                 }
                 doc.Save(m_FilePath);
             }
+        }
+
+        /// <summary>
+        /// Creates again the tasks that were saved unfinished; they start when they are added to the queue
+        /// </summary>
+        public List<Task> LoadTasks()
+        {
+            List<Task> tasks = new List<Task>();
+            if (!File.Exists(m_FilePath))
+                return tasks;
+            XmlDocument doc = new XmlDocument();
+            doc.Load(m_FilePath);
+            foreach (XmlElement e in doc.DocumentElement.ChildNodes)
+            {
+                Task task = TaskFactory.CreateTask(e, m_ParserManager.GetParserForUrl(GetUrl(e)), this);
+                if (task != null)
+                    tasks.Add(task);
+            }
+            return tasks;
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace Parser.Parsers
 
         protected override ParseResult ParserContent(ParseConfig parseConfig)
         {
-            if (FacebookParser.MustLogin(parseConfig.PageContent))
+            if (FacebookParser.IsVideoNotAvailablePage(parseConfig.PageContent))
             {
                 return new PlaylistParserResult(null, "", GetSource(), "", AuthenticationNeededReason.NotAuthenticatedOnSource, parseConfig.Url, true, "", false);
             }
