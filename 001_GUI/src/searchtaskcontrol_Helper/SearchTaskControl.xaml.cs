@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Configuration;
 using System.Windows.Input;
-using Parser.HTML;
 using System.Windows.Media.Imaging;
 using GUI.Messages;
 

@@ -13,9 +13,9 @@ namespace AuthenticationManager
         private static CredentialManager _instance;
         private static object syncRoot = new object();
 
-        private CredentialManager()
+        internal CredentialManager(string filePath)
         {
-            m_FilePath = Configuration.FileUtils.GetDataFilePath("Credentials.xml");
+            m_FilePath = filePath;
             if (File.Exists(m_FilePath))
             {
                 XmlDocument doc = new XmlDocument();
@@ -32,7 +32,7 @@ namespace AuthenticationManager
                 lock (syncRoot)
                 {
                     if (_instance == null)
-                        _instance = new CredentialManager();
+                        _instance = new CredentialManager(Configuration.FileUtils.GetDataFilePath("Credentials.xml"));
                     return _instance;
                 }
             }
@@ -65,6 +65,18 @@ namespace AuthenticationManager
             {
                 m_Credentials[source] = new KeyValuePair<string, string>(userName, password);
                 Save();
+            }
+        }
+
+        /// <summary>
+        /// Forgets the user name and password of a site
+        /// </summary>
+        public void RemoveCredential(string source)
+        {
+            lock (m_Credentials)
+            {
+                if (m_Credentials.Remove(source))
+                    Save();
             }
         }
 

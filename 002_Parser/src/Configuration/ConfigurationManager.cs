@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 namespace Configuration
@@ -14,9 +15,9 @@ namespace Configuration
         private static ConfigurationManager _instance;
         private static object syncRoot = new object();
 
-        private ConfigurationManager()
+        internal ConfigurationManager(string filePath)
         {
-            m_FilePath = FileUtils.GetDataFilePath("Settings.xml");
+            m_FilePath = filePath;
             Load();
         }
 
@@ -27,7 +28,7 @@ namespace Configuration
                 lock (syncRoot)
                 {
                     if (_instance == null)
-                        _instance = new ConfigurationManager();
+                        _instance = new ConfigurationManager(FileUtils.GetDataFilePath("Settings.xml"));
                     return _instance;
                 }
             }
@@ -69,6 +70,281 @@ namespace Configuration
         {
             get { return GetInt("ConvertQueueSize", 1); }
             set { SetValue("ConvertQueueSize", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets the folder the downloads are saved in
+        /// </summary>
+        public string ChoosenFolder
+        {
+            get { return GetValue("ChoosenFolder") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"); }
+            set { SetValue("ChoosenFolder", value); }
+        }
+
+        public AudioFormat ChoosenAudioFormat
+        {
+            get { return GetEnum("ChoosenAudioFormat", AudioFormat._mp3); }
+            set { SetValue("ChoosenAudioFormat", value.ToString()); }
+        }
+
+        public VideoFormat ChoosenVideoFormat
+        {
+            get { return GetEnum("ChoosenVideoFormat", VideoFormat._mp4); }
+            set { SetValue("ChoosenVideoFormat", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets the chosen audio format as the user reads it, e.g. MP3
+        /// </summary>
+        public string ChosendAudioFormatStr
+        {
+            get { return ChoosenAudioFormat.ToString().Substring(1).ToUpper(); }
+        }
+
+        public Quality ChoosenQuality
+        {
+            get { return GetEnum("ChoosenQuality", Quality.Normal); }
+            set { SetValue("ChoosenQuality", value.ToString()); }
+        }
+
+        public AudioQuality ChoosenAudioQuality
+        {
+            get { return GetEnum("ChoosenAudioQuality", AudioQuality.Standard); }
+            set { SetValue("ChoosenAudioQuality", value.ToString()); }
+        }
+
+        public VideoQuality ChoosenVideoQuality
+        {
+            get { return GetEnum("ChoosenVideoQuality", VideoQuality.p720); }
+            set { SetValue("ChoosenVideoQuality", value.ToString()); }
+        }
+
+        public AudioQuality CustomAudioQuality
+        {
+            get { return GetEnum("CustomAudioQuality", AudioQuality.High); }
+            set { SetValue("CustomAudioQuality", value.ToString()); }
+        }
+
+        public VideoQuality CustomVideoQuality
+        {
+            get { return GetEnum("CustomVideoQuality", VideoQuality.p1080); }
+            set { SetValue("CustomVideoQuality", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the videos of a playlist get their number before the name
+        /// </summary>
+        public bool AddNumbering
+        {
+            get { return GetBool("AddNumbering", false); }
+            set { SetValue("AddNumbering", value.ToString()); }
+        }
+
+        public LiveVideoMode LiveVideoMode
+        {
+            get { return GetEnum("LiveVideoMode", LiveVideoMode.Video); }
+            set { SetValue("LiveVideoMode", value.ToString()); }
+        }
+
+        public bool NeverConvertVideo
+        {
+            get { return GetBool("NeverConvertVideo", false); }
+            set { SetValue("NeverConvertVideo", value.ToString()); }
+        }
+
+        public bool RemoveCompleted
+        {
+            get { return GetBool("RemoveCompleted", false); }
+            set { SetValue("RemoveCompleted", value.ToString()); }
+        }
+
+        public bool DownloadStartedBalloon
+        {
+            get { return GetBool("DownloadStartedBalloon", true); }
+            set { SetValue("DownloadStartedBalloon", value.ToString()); }
+        }
+
+        public bool DownloadFinishedBalloon
+        {
+            get { return GetBool("DownloadFinishedBalloon", true); }
+            set { SetValue("DownloadFinishedBalloon", value.ToString()); }
+        }
+
+        public bool MinimizeToTray
+        {
+            get { return GetBool("MinimizeToTray", false); }
+            set { SetValue("MinimizeToTray", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the download-by-name box is shown
+        /// </summary>
+        public bool SearchShown
+        {
+            get { return GetBool("SearchShown", false); }
+            set { SetValue("SearchShown", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets what happens when the user copies a supported link
+        /// </summary>
+        public AutoDetectMode ClipboardAutoDetect
+        {
+            get { return GetEnum("ClipboardAutoDetect", AutoDetectMode.AddToCommentCollectionAndDownload); }
+            set { SetValue("ClipboardAutoDetect", value.ToString()); }
+        }
+
+        public bool BrowsingAutoDetectIE
+        {
+            get { return GetBool("BrowsingAutoDetectIE", false); }
+            set { SetValue("BrowsingAutoDetectIE", value.ToString()); }
+        }
+
+        public bool BrowsingAutoDetectFirefox
+        {
+            get { return GetBool("BrowsingAutoDetectFirefox", false); }
+            set { SetValue("BrowsingAutoDetectFirefox", value.ToString()); }
+        }
+
+        public bool BrowsingAutoDetectChrome
+        {
+            get { return GetBool("BrowsingAutoDetectChrome", false); }
+            set { SetValue("BrowsingAutoDetectChrome", value.ToString()); }
+        }
+
+        public bool BrowsingAutoDetectEdge
+        {
+            get { return GetBool("BrowsingAutoDetectEdge", false); }
+            set { SetValue("BrowsingAutoDetectEdge", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the proxy of ProxyIP and ProxyPort is used
+        /// </summary>
+        public bool UseProxy
+        {
+            get { return GetBool("UseProxy", false); }
+            set { SetValue("UseProxy", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets whether, with no proxy of its own, the program uses the system's proxy
+        /// </summary>
+        public bool UseDefaultProxy
+        {
+            get { return GetBool("UseDefaultProxy", true); }
+            set { SetValue("UseDefaultProxy", value.ToString()); }
+        }
+
+        public string ProxyIP
+        {
+            get { return GetValue("ProxyIP") ?? ""; }
+            set { SetValue("ProxyIP", value); }
+        }
+
+        public int ProxyPort
+        {
+            get { return GetInt("ProxyPort", 8080); }
+            set { SetValue("ProxyPort", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets or sets the language of the texts, read once at start
+        /// </summary>
+        public string Language
+        {
+            get { return GetValue("Language") ?? "English"; }
+            set { SetValue("Language", value); }
+        }
+
+        /// <summary>
+        /// Gets or sets the address of the activation server, ending with a slash
+        /// </summary>
+        public string ActivationServer
+        {
+            get { return GetValue("ActivationServer") ?? "http://logic.service-host.example/"; }
+            set { SetValue("ActivationServer", value); }
+        }
+
+        /// <summary>
+        /// Gets or sets how many downloads by name were made (GlobalConfiguration.TotalDownloadsByName)
+        /// </summary>
+        internal int DownloadsByName
+        {
+            get { return GetInt("DownloadsByName", 0); }
+            set { SetValue("DownloadsByName", value.ToString()); }
+        }
+
+        /// <summary>
+        /// Gets the id of this machine, made once and kept in the settings
+        /// </summary>
+        public string MachineId
+        {
+            get
+            {
+                lock (m_Values)
+                {
+                    if (GetValue("MachineId") == null)
+                    {
+                        SetValue("MachineId", Guid.NewGuid().ToString("N"));
+                        Save();
+                    }
+                    return GetValue("MachineId");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the id this user is known by at the program's site
+        /// </summary>
+        public string Core
+        {
+            get { return MachineId; }
+        }
+
+        /// <summary>
+        /// Gets the version of the program
+        /// </summary>
+        public string Version
+        {
+            get { return typeof(ConfigurationManager).Assembly.GetName().Version.ToString(); }
+        }
+
+        #endregion
+
+        #region Lists
+
+        /// <summary>
+        /// The audio formats, as file extensions
+        /// </summary>
+        public List<string> AllAudioFormats()
+        {
+            return Enum.GetNames(typeof(AudioFormat)).Select(n => n.Substring(1)).ToList();
+        }
+
+        /// <summary>
+        /// The video formats, as file extensions
+        /// </summary>
+        public List<string> AllVideoFormats()
+        {
+            return Enum.GetNames(typeof(VideoFormat)).Select(n => n.Substring(1)).ToList();
+        }
+
+        /// <summary>
+        /// The audio qualities in the order of AudioQuality: the index of each is its (int) value
+        /// </summary>
+        public List<string> AllAudioQualities()
+        {
+            return Enum.GetValues(typeof(AudioQuality)).Cast<AudioQuality>()
+                .Select(q => ((Parser.VideoQuality.AudioBitrate)q).ToString().Substring(1) + " kbps").ToList();
+        }
+
+        /// <summary>
+        /// The video qualities in the order of VideoQuality: the index of each is its (int) value
+        /// </summary>
+        public List<string> AllVideoQualities()
+        {
+            return Enum.GetValues(typeof(VideoQuality)).Cast<VideoQuality>().Select(q => q.ToString().Substring(1) + "p").ToList();
         }
 
         #endregion

@@ -6,10 +6,15 @@ namespace Configuration
     public enum SpeedLimit
     {
         Disabled,
+        Normal = Disabled,
         Fastest,
+        Demo = Fastest,
         Fast,
         Medium,
+        Average = Medium,
         Slow,
-        Slowest
+        Low = Slow,
+        Slowest,
+        Free = Slowest
     }
 }

@@ -146,17 +146,17 @@ namespace GUI.Messages
 			}
 			else if (this._result == "incorrect")
 			{
-				messageBox.IncorrectCodeMessage();
+				messageBox.SetRegisterdFailedInvalidLicense();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "inuse")
 			{
-				messageBox.ActivationCodeinuseMessage();
+				messageBox.SetRegisterdFailedInUse();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "expired")
 			{
-				messageBox.ActivationCodeExpiredMessage();
+				messageBox.SetRegisterdFailedExceeded();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "error")

@@ -70,7 +70,7 @@ namespace GUI.Messages
 		#region Send Backup
 		private void SendBackup_Click(object sender, RoutedEventArgs e)
 		{
-			Messages.EnterEmailWindow backupWindow = new EnterEmailWindow(this.historyList1.HistoryItems);
+			EnterEmailWindow backupWindow = new EnterEmailWindow(this.historyList1.HistoryItems);
 			backupWindow.ShowDialog();
 		}
 		#endregion
@@ -99,7 +99,7 @@ namespace GUI.Messages
 		private void Delete_Click(object sender, RoutedEventArgs e)
 		{
 			NiceMessageBox m = new NiceMessageBox();
-			m.DeleteBackupsMessage(this.historyList1.Selected);
+			m.SetForHistoryDelete(this.historyList1.Selected);
 			m.ShowDialog();
 			if (m.ExitButton == NiceMessageBox.ExitButtonTypes.Yes)
 				this.historyList1.DeleteSelected();

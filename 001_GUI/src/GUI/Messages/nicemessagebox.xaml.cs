@@ -162,7 +162,7 @@ namespace GUI.Messages
             noButton.Visibility = Visibility.Hidden;
         }
 
-        internal void SetCutError()
+        internal void CutFailed()
         {
             this.Header.Content = (string)this.FindResource("YouTube_by_Click_Cut_Error_Header");
             this.Body.Text = (string)this.FindResource("YouTube_by_Click_Cut_Error_Body");
@@ -216,7 +216,7 @@ namespace GUI.Messages
         internal void SetForOutFile(string info)
         {
             this.Header.Content = (string)this.FindResource("Cant_access_to_folder");
-            this.Body.Text = String.Format((string)this.FindResource("YouTube_by_click_doesnt_have_write_permissions_to").Replace("YouTube By Click",MainWindow.EncodingName), info);
+            this.Body.Text = String.Format(((string)this.FindResource("YouTube_by_click_doesnt_have_write_permissions_to")).Replace("YouTube By Click",MainWindow.EncodingName), info);
             this.TitleBar.SetTitle((string)this.FindResource("Permission_error"));
             this.leftButtonText.Content = (string)this.FindResource("Close");
             this.leftButtonText.ToolTip = (string)this.FindResource("Close");

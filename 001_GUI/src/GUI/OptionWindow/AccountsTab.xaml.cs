@@ -14,7 +14,7 @@ namespace GUI.OptionWindow
 			InitializeComponent();
 		}
 
-        internal void SetMashers(AuthenticationManager.AuthenticatorBase m0, AuthenticationManager.AuthenticatorBase m1, 
+        internal void SetAuthenticators(AuthenticationManager.AuthenticatorBase m0, AuthenticationManager.AuthenticatorBase m1, 
             AuthenticationManager.AuthenticatorBase m2, AuthenticationManager.AuthenticatorBase m3, 
             AuthenticationManager.AuthenticatorBase m4, AuthenticationManager.AuthenticatorBase m5)
         {

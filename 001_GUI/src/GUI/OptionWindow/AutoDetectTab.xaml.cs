@@ -1,4 +1,3 @@
-using GUI.Controls;
 using System.Windows;
 using System.Windows.Controls;
 

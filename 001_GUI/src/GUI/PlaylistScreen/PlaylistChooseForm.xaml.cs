@@ -314,7 +314,7 @@ namespace GUI
 			if (SelectedItemsCount() <= 0)
 			{
 				var nice_message = new Messages.NiceMessageBox();
-				nice_message.PleaseSelectSomething();
+				nice_message.SetNoItemSelected();
 				nice_message.Show();
 				return;
 			}
@@ -513,7 +513,7 @@ namespace GUI
 				else
 				{
 					Messages.NiceMessageBox nmBox = new Messages.NiceMessageBox();
-					nmBox.CantAccessToFolder(fd.SelectedPath);
+					nmBox.SetForOutFile(fd.SelectedPath);
 					nmBox.Show();
 				}
 			}
@@ -561,7 +561,7 @@ namespace GUI
                     if (skipCounter > 0)
                     {
                         Messages.NiceMessageBox nmBox = new Messages.NiceMessageBox();
-                        nmBox.WillMissingFile(skipCounter);
+                        nmBox.SetAlreadyDownloadedInPlaylist(skipCounter);
                         nmBox.ShowDialog();
                         if (nmBox.ExitButton == Messages.NiceMessageBox.ExitButtonTypes.Yes)
                         {

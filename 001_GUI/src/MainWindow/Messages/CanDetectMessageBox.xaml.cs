@@ -1,12 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using GUI.Translations;
 using Configuration;
 using Parser;
 using AutoDetect;
-using GUI.Windows;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Shell.PropertySystem;
 
 namespace GUI.Messages
 {

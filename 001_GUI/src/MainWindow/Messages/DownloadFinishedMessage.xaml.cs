@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Configuration;
-using GUI.Translations;
 
 namespace GUI.Messages
 {

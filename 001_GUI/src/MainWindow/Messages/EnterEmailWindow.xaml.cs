@@ -10,8 +10,6 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Windows.Media;
-using GUI.Started;
-using GUI.Translations;
 
 
 

@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 
 using Parser;
 using Parser.Tasks;
-using Parser.Handlers;
 
 
 namespace GUI

@@ -188,6 +188,11 @@ namespace GUI
             }
         }
 
+        private void OnAuthenticationNeeded(object sender, AuthenticationNeededEventArgs e)
+        {
+            TaskAuthenticationUtils.SafeViewAuthenticationNeeded(this, this._task, this._tasksManager, e, () => _progressChanged(this, new EventArgs()));
+        }
+
         private void OnTaskError(object sender, TaskErrorEventArgs e)
         {
             if (!this.Dispatcher.CheckAccess())

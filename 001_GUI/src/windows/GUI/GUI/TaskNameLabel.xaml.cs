@@ -45,7 +45,7 @@ namespace GUI
             Container_SizeChanged();
         }
 
-        internal void SetContainer(UserControl Container)
+        internal void SetTaskControl(UserControl Container)
         {
             Container.SizeChanged+=new SizeChangedEventHandler(Container_SizeChanged);
         }

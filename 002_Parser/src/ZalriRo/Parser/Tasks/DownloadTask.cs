@@ -600,6 +600,7 @@ namespace Parser.Tasks
 
                     m_resultFilePath = m_Files[0].DownloadFilePath;
                     m_TaskStatus = TaskStatus.Complete;
+                    History.History.Instance.AddToHistory(this);
 
                     OnComplete(new CompleteEventArgs(m_Files[0].DownloadFilePath,1,1));
                 }

@@ -747,7 +747,7 @@ namespace GUI.Messages
 			}
 
 			NiceMessageBox succes = new NiceMessageBox();
-			succes.CutSucces();
+			succes.SetCutSuccess();
 			succes.Closed += new EventHandler(succes_Closed);
 			succes.ShowDialog();
 		}

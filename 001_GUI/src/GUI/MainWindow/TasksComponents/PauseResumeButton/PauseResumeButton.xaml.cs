@@ -241,7 +241,7 @@ namespace GUI
             ConfigurationManager.Instance.ClipboardAutoDetect = autoDetectMode;
         }
 
-        internal void InitObject(Task task, TasksManager manager)
+        internal void SetTask(Task task, TasksManager manager)
         {
             this._task = task;
             this._manager = manager;

@@ -99,18 +99,18 @@ namespace GUI
 
             if (error == TaskErrors.PrivateVideo)
             {
-                tb.SetPrivateMessage();
+                tb.SetForPrivateRequest();
                 link = "https://www.tellenor.com/How-to-download-youtube-facebook-private-videos.php?Software=true#LoggedandPrivate";
             }
             else if (error == TaskErrors.LoginNotCalled)
             {
-                tb.SetNotLogged(task.GetSource());
+                tb.SetLoginFailed(task.GetSource());
                 link = "https://www.tellenor.com/How-to-download-youtube-facebook-private-videos.php?Software=true";
             }
             else if (error == TaskErrors.BadDest)
             {
                 link = "https://www.tellenor.com/where-downloads-saved.php?Software=true";
-                tb.SetPriviliageFolder(task.Config.Dir);
+                tb.SetForPlaylistPath(task.Config.Dir);
             }
 
             tb.ShowDialog();

@@ -117,7 +117,7 @@ namespace GUI.OptionWindow
 
             ConfigurationManager.Instance.Save();
 
-            ProxyUtils.Init();
+            ProxyUtils.Set();
         }
         #endregion
 

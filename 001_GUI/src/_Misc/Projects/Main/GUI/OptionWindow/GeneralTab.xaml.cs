@@ -154,7 +154,7 @@ namespace GUI.OptionWindow
             convertqueueTextBox.Text = Utils.RemoveAllButNumbers(convertqueueTextBox.Text);
         }
 
-        internal void Init(TasksManager tm)
+        internal void SetTasksManager(TasksManager tm)
         {
             this.tm = tm;
         }

@@ -1,0 +1,6 @@
+namespace GUI
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
