@@ -1,6 +1,21 @@
+using System.Windows;
+
 namespace GUI
 {
-    public partial class App : System.Windows.Application
+    /// <summary>
+    /// The program: sets up the proxy, the language and the main window
+    /// </summary>
+    public partial class App : Application
     {
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            ProxyUtils.Set();
+            LanguageManager.Instance.SetLanguage(Resources);
+            Configuration.GlobalConfiguration.Instance.LoadConfigAsync();
+
+            GUI.MainWindow window = new GUI.MainWindow();
+            MainWindow = window;
+            window.Show();
+        }
     }
 }

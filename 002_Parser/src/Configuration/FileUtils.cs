@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Configuration
 {
-    public class FileUtils
+    internal class FileUtils
     {
         /// <summary>
         /// Retrieves a file name to use, which doesn't exists on the disk

@@ -1,6 +1,6 @@
 namespace Configuration
 {
-    public class Utils
+    internal class Utils
     {
         public static string MakeValidFileName(string name)
         {

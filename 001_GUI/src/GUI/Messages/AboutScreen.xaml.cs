@@ -19,8 +19,8 @@ namespace GUI.Messages
 
 			LanguageManager.Instance.SetLanguage(this.Resources);
 
-			this.upToDateBlock.Text = this.FindResource("There_is_a_new_version_of_YouTube_by_Click_available").ToString().Replace("By Click Downloader", MainWindow.Name);
-			this.upToDateLabel.Content = this.FindResource("YouTube_by_Click_is_up_to_date").ToString().Replace("By Click Downloader", MainWindow.Name);
+			this.upToDateBlock.Text = this.FindResource("There_is_a_new_version_of_YouTube_by_Click_available").ToString().Replace("By Click Downloader", MainWindow.ApplicationName);
+			this.upToDateLabel.Content = this.FindResource("YouTube_by_Click_is_up_to_date").ToString().Replace("By Click Downloader", MainWindow.ApplicationName);
 
 			this._title.SetTitle(this.FindResource("About_us").ToString());
 
