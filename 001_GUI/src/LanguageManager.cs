@@ -11,6 +11,11 @@ namespace GUI
     {
         private static readonly LanguageManager instance = new LanguageManager();
 
+        /// <summary>
+        /// The texts, loaded once: a new language applies after a restart
+        /// </summary>
+        private ResourceDictionary m_Texts;
+
         public static LanguageManager Instance
         {
             get { return instance; }
@@ -21,7 +26,9 @@ namespace GUI
         /// </summary>
         public void SetLanguage(ResourceDictionary resources)
         {
-            resources.MergedDictionaries.Add(Load(Configuration.ConfigurationManager.Instance.Language) ?? Load("English"));
+            if (m_Texts == null)
+                m_Texts = Load(Configuration.ConfigurationManager.Instance.Language) ?? Load("English");
+            resources.MergedDictionaries.Add(m_Texts);
         }
 
         private static ResourceDictionary Load(string language)

@@ -163,6 +163,12 @@ namespace GUI
         /// </summary>
         private void TaskControl_ProgressChanged(object sender, EventArgs e)
         {
+            int active = ActiveTasks();
+            Title = active > 0 ? ApplicationName + " (" + active + ")" : ApplicationName;
+        }
+
+        private int ActiveTasks()
+        {
             int active = 0;
             foreach (object child in TasksPanel.Children)
             {
@@ -170,7 +176,7 @@ namespace GUI
                 if (control != null && control.Task != null && control.Task.IsActive())
                     active++;
             }
-            Title = active > 0 ? ApplicationName + " (" + active + ")" : ApplicationName;
+            return active;
         }
 
         /// <summary>
@@ -268,6 +274,17 @@ namespace GUI
 
         private void Window_Closing(object sender, CancelEventArgs e)
         {
+            if (ActiveTasks() > 0)
+            {
+                NiceMessageBox question = new NiceMessageBox();
+                question.SetDownloadInProgress();
+                question.ShowDialog();
+                if (question.ExitButton != NiceMessageBox.ExitButtonTypes.Yes)
+                {
+                    e.Cancel = true;
+                    return;
+                }
+            }
             m_TasksManager.SaveAllTasks(true);
         }
 

@@ -117,7 +117,7 @@ namespace GUI.Messages
 
 		private void DoTheRegister()
 		{
-			this.registerUrl("http://logic.service-host.example/Activate.php", false);
+			this.registerUrl(ConfigurationManager.Instance.ActivationServer + "Activate.php", false);
 
 			if (this._result == "error")
 				this.registerUrl("http://logic.product-site.example/Activate.php", false);
