@@ -117,7 +117,7 @@ namespace GUI.Messages
 
 		private void DoTheRegister()
 		{
-			this.registerUrl("http://logic.service-host.example/Activate.php", false);
+			this.registerUrl(ConfigurationManager.Instance.ActivationServer + "Activate.php", false);
 
 			if (this._result == "error")
 				this.registerUrl("http://logic.product-site.example/Activate.php", false);
@@ -146,17 +146,17 @@ namespace GUI.Messages
 			}
 			else if (this._result == "incorrect")
 			{
-				messageBox.IncorrectCodeMessage();
+				messageBox.SetRegisterdFailedInvalidLicense();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "inuse")
 			{
-				messageBox.ActivationCodeinuseMessage();
+				messageBox.SetRegisterdFailedInUse();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "expired")
 			{
-				messageBox.ActivationCodeExpiredMessage();
+				messageBox.SetRegisterdFailedExceeded();
 				messageBox.ShowDialog();
 			}
 			else if (this._result == "error")
