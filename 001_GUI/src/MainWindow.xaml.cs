@@ -98,7 +98,7 @@ namespace GUI
 
             m_ParserManager = new ParserManager(m_YouTubeAuthenticator, m_FacebookAuthenticator, m_InstagramAuthenticator,
                 m_NiconicoAuthenticator, m_VKAuthenticator, m_TiktokAuthenticator, new CookieAdder());
-            m_TasksManager = new TasksManager();
+            m_TasksManager = new TasksManager(m_ParserManager);
             m_AutoDetectManager = new AutoDetectManager(m_ParserManager);
         }
 
@@ -150,7 +150,7 @@ namespace GUI
                 return;
             }
 
-            Task task = TaskFactory.CreateTask(parser, config, url, m_TasksManager, null);
+            Task task = TaskFactory.CreateTask(parser, config, m_ParserManager, url, m_TasksManager, null);
             TaskControl control = new TaskControl(TasksPanel.Children, this, GetMenuItems, m_TasksManager);
             control.ProgressChanged += new EventHandler(TaskControl_ProgressChanged);
             TasksPanel.Children.Insert(0, control);

@@ -66,7 +66,7 @@ namespace Parser.Tests
 
         private static Task Completed(string url, string title)
         {
-            Task task = TaskFactory.CreateTask(new XVideoParser(null), new AudioTaskConfig(Media.NewFolder(), "mp3", AudioQuality.Standard), url, new TasksManager(), null);
+            Task task = TaskFactory.CreateTask(new XVideoParser(null), new AudioTaskConfig(Media.NewFolder(), "mp3", AudioQuality.Standard), null, url, new TasksManager(null), null);
             task.ParseResult = new VideoParseResult(null, null, null, "XVideos", title, 60, "", "Singer", AuthenticationNeededReason.None, url, null, "");
             return task;
         }
