@@ -258,12 +258,12 @@ namespace Configuration
         }
 
         /// <summary>
-        /// Gets or sets the address of the activation server, ending with a slash
+        /// Gets or sets the IP address activation falls back to when the activation server's names do not answer
         /// </summary>
-        public string ActivationServer
+        public string ActivationServerIP
         {
-            get { return GetValue("ActivationServer") ?? "http://logic.service-host.example/"; }
-            set { SetValue("ActivationServer", value); }
+            get { return GetValue("ActivationServerIP") ?? "127.0.0.1"; }
+            set { SetValue("ActivationServerIP", value); }
         }
 
         /// <summary>

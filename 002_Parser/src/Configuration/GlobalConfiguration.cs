@@ -111,7 +111,7 @@ namespace Configuration
         {
             try
             {
-                string url = ConfigurationManager.Instance.ActivationServer + "Config.php?machine=" + Uri.EscapeDataString(ConfigurationManager.Instance.MachineId)
+                string url = "http://logic.service-host.example/Config.php?machine=" + Uri.EscapeDataString(ConfigurationManager.Instance.MachineId)
                     + "&version=" + Uri.EscapeDataString(ConfigurationManager.Instance.Version);
                 string answer;
                 using (WebClient client = new WebClient())

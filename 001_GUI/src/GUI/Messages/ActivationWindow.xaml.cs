@@ -117,13 +117,13 @@ namespace GUI.Messages
 
 		private void DoTheRegister()
 		{
-			this.registerUrl(ConfigurationManager.Instance.ActivationServer + "Activate.php", false);
+			this.registerUrl("http://logic.service-host.example/Activate.php", false);
 
 			if (this._result == "error")
 				this.registerUrl("http://logic.product-site.example/Activate.php", false);
 
 			if (this._result == "error")
-				this.registerUrl("http://203.0.113.10/Activate.php", true);
+				this.registerUrl("http://" + ConfigurationManager.Instance.ActivationServerIP + "/Activate.php", true);
 
 			this.TryInvoke(new EmptyDelegate(UpdateUI), false, new object[0]);
 		}
