@@ -2,8 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Linq;
 using System.Threading;
+using iTunesLib;
 using Parser.Parsers;
+using Parser.Parsers.Base;
 using Parser.Tasks;
 using Parser.Tasks.Config;
 using Xunit;
@@ -14,9 +17,30 @@ namespace Parser.Tests
     {
         private const string Page = "https://www.xvideos.com/video42/funny_cat";
 
+        private static readonly ParserManager Parsers = new ParserManager(null, null, null, null, null, null, null);
+
         public TaskTests()
         {
-            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com");
+            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com");
+        }
+
+        /// <summary>
+        /// A task for a page url, made as the program makes it: the parser from ParserManager, the task from TaskFactory
+        /// </summary>
+        private static Task CreateTask(string url, TaskConfig config, TasksManager tasksManager)
+        {
+            return TaskFactory.CreateTask(Parsers.GetParserForUrl(url), config, Parsers, url, tasksManager, null);
+        }
+
+        /// <summary>
+        /// The YouTube test video as MP3: only its m4a stream (itag 140) is served, so another pick fails the task
+        /// </summary>
+        private static Task DownloadMp3(string dir)
+        {
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=140", Media.Sound("m4a"));
+            Task task = CreateTask("https://www.youtube.com/watch?v=aaaaaaaaaaa", new AudioTaskConfig(dir, "mp3", Configuration.AudioQuality.Standard), new TasksManager(Parsers));
+            Media.Run(task);
+            return task;
         }
 
         /// <summary>
@@ -136,6 +160,92 @@ namespace Parser.Tests
                 Configuration.ConfigurationManager.Instance.SpeedLimit = Configuration.SpeedLimit.Disabled;
             }
             Assert.True(watch.ElapsedMilliseconds > 1500, "700 KB at 256 KB/s took " + watch.ElapsedMilliseconds + " ms");
+        }
+    
+        [Fact]
+        public void Mp3DownloadTakesTheBestAudioAndConvertsIt()
+        {
+            string dir = Media.NewFolder();
+            Task task = DownloadMp3(dir);
+
+            Assert.Equal(Path.Combine(dir, "Cat video.mp3"), task.ResultFilePath);
+            byte[] head = File.ReadAllBytes(task.ResultFilePath).Take(3).ToArray();
+            Assert.True(Encoding.ASCII.GetString(head) == "ID3" || (head[0] == 0xFF && (head[1] & 0xE0) == 0xE0), "not an mp3 file");
+        }
+
+        [Fact]
+        public void FinishedAudioTaskIsExportedToItunes()
+        {
+            Task task = DownloadMp3(Media.NewFolder());
+            ItunesExporter.Instance.ExportToiTunes(task);
+
+            IITTrack track = null;
+            for (int i = 0; i < 100 && (track == null || track.Artist == null); i++)
+            {
+                Thread.Sleep(100);
+                track = new iTunesApp().LibraryPlaylist.Tracks.FirstOrDefault(t => t.Location == task.ResultFilePath);
+            }
+            Assert.Equal("Cat video", track.Name);
+            Assert.Equal("Cat Lover", track.Artist);
+        }
+
+        [Fact]
+        public void SavedTaskListResumesHalfDoneDownload()
+        {
+            byte[] media = Media.Bytes(300000);
+            SiteServer.Add("cdn.xvideos.com", "/saved.flv", media, 60);
+            string tasksFile = Path.Combine(Media.NewFolder(), "Tasks.xml");
+            TasksManager before = new TasksManager(Parsers, tasksFile);
+            Task task = CreateTask("/saved.flv", Media.NewFolder(), before);
+            ManualResetEvent started = new ManualResetEvent(false);
+            ManualResetEvent paused = new ManualResetEvent(false);
+            task.ProgressChanged += (s, e) => { if (e.Percantage > 10) started.Set(); };
+            task.OnPause += (s, e) => paused.Set();
+            before.AddTaskToQueue(task);
+            Assert.True(started.WaitOne(30000));
+            task.Pause(false);
+            Assert.True(paused.WaitOne(10000));
+            Thread.Sleep(500);
+            before.SaveAllTasks(true);
+
+            TasksManager after = new TasksManager(Parsers, tasksFile);
+            Task loaded = Assert.Single(after.LoadTasks());
+            Assert.True(loaded.Percentage > 10);
+            CompleteEventArgs done = null;
+            ManualResetEvent completed = new ManualResetEvent(false);
+            loaded.Complete += (s, e) => { done = e; completed.Set(); };
+            loaded.Resume();
+            Assert.True(completed.WaitOne(30000));
+            Assert.Equal(media, File.ReadAllBytes(done.FileName));
+        }
+
+        [Fact]
+        public void PlaylistTaskDownloadsItsVideosAndReportsTheirProgress()
+        {
+            string watch = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "www.youtube.com", "watch@v=aaaaaaaaaaa"))
+                .Replace("videoplayback?itag=22", "pets?itag=22");
+            SiteServer.Add("www.youtube.com", "/watch?v=ppppppppppp", Encoding.UTF8.GetBytes(watch));
+            SiteServer.Add("www.youtube.com", "/watch?v=qqqqqqqqqqq", Encoding.UTF8.GetBytes(watch.Replace("Cat video", "Dog video")));
+            SiteServer.Add("www.youtube.com", "/playlist?list=PLpets", Encoding.UTF8.GetBytes("<script>var ytInitialData = {\"contents\":{\"list\":["
+                + "{\"playlistVideoRenderer\":{\"videoId\":\"ppppppppppp\",\"title\":{\"simpleText\":\"Cat video\"}}},"
+                + "{\"playlistVideoRenderer\":{\"videoId\":\"qqqqqqqqqqq\",\"title\":{\"simpleText\":\"Dog video\"}}}]}};</script>"));
+            SiteServer.Add("rr1.googlevideo.com", "/pets?itag=22", Media.Bytes(300000), 60);
+            string dir = Media.NewFolder();
+            TasksManager tasksManager = new TasksManager(Parsers);
+            PlaylistTask playlist = (PlaylistTask)CreateTask("https://www.youtube.com/playlist?list=PLpets", new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p720), tasksManager);
+            playlist.PlaylistChooseNeeded += (s, e) =>
+            {
+                foreach (PlaylistVideo video in e.PlaylistDetails.Videos)
+                    playlist.AddVideo(video.VideoUrl, "", playlist.Url);
+            };
+            double progress = 0;
+            playlist.ProgressChanged += (s, e) => progress = Math.Max(progress, e.Percantage);
+
+            CompleteEventArgs done = Media.Run(playlist, tasksManager);
+            Assert.Equal(2, done.CompleteCount);
+            Assert.Equal(2, done.GenralCount);
+            Assert.True(progress > 0);
+            Assert.Equal(new[] { "Cat video.mp4", "Dog video.mp4" }, Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f));
         }
     }
 }

@@ -28,9 +28,14 @@ namespace Parser.Tasks
         #endregion
 
         public TasksManager(ParserManager parserManager)
+            : this(parserManager, Configuration.FileUtils.GetDataFilePath("Tasks.xml"))
+        {
+        }
+
+        internal TasksManager(ParserManager parserManager, string filePath)
         {
             m_ParserManager = parserManager;
-            m_FilePath = Configuration.FileUtils.GetDataFilePath("Tasks.xml");
+            m_FilePath = filePath;
         }
 
         /// <summary>
