@@ -1,3 +1,5 @@
+using System.Text;
+using System.Linq;
 using Parser.Parsers;
 using Parser.Parsers.Base;
 using Xunit;
@@ -9,6 +11,19 @@ namespace Parser.Tests
         public SoundCloudParserTests()
         {
             SiteServer.Route("soundcloud.com", "a-v2.sndcdn.com", "api-v2.soundcloud.com", "cf-hls-media.sndcdn.com");
+        }
+
+        [Fact]
+        public void SearchPageListsTheFoundTracks()
+        {
+            SiteServer.Add("soundcloud.com", "/search?q=purr", Encoding.UTF8.GetBytes(
+                "<ul><li><h2><a href=\"/catband/purr\">Purr &amp; Meow</a></h2></li><li><h2><a href=\"/kitty/purr-2\">Purr 2</a></h2></li></ul>"));
+
+            PlaylistParserResult result = (PlaylistParserResult)new Soundcloud(null).ParseUrl(new ParseConfig("https://soundcloud.com/anything?q=purr", null));
+
+            Assert.Equal("purr", result.Title);
+            Assert.Equal(new[] { "Purr & Meow|https://soundcloud.com/catband/purr", "Purr 2|https://soundcloud.com/kitty/purr-2" },
+                result.Videos.Select(v => v.Title + "|" + v.VideoUrl));
         }
 
         [Fact]

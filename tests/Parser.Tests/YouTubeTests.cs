@@ -124,5 +124,19 @@ namespace Parser.Tests
             Assert.Equal(2, fetched);
             Assert.Contains("SOCS=CAI", YouTubeParser.extraCookies);
         }
+
+        [Fact]
+        public void WatchPageOfAPlaylistGivesThePlaylistWithTheWatchedVideoFirst()
+        {
+            SiteServer.Add("www.youtube.com", "/watch?v=bbbbbbbbbbb&list=PLmix", Encoding.UTF8.GetBytes("<script>var ytInitialData = {\"contents\":{\"twoColumnWatchNextResults\":{\"playlist\":{\"playlist\":{"
+                + "\"title\":\"Mix\",\"contents\":["
+                + "{\"playlistPanelVideoRenderer\":{\"videoId\":\"aaaaaaaaaaa\",\"title\":{\"simpleText\":\"Cat video\"}}},"
+                + "{\"playlistPanelVideoRenderer\":{\"videoId\":\"bbbbbbbbbbb\",\"title\":{\"simpleText\":\"Dog video\"}}}]}}}}};</script>"));
+
+            ParseResult result = new YoutubePlaylistParser(null, youtube).ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=bbbbbbbbbbb&list=PLmix", null));
+
+            Assert.Equal("Mix", result.Title);
+            Assert.Equal(new[] { "https://www.youtube.com/watch?v=bbbbbbbbbbb", "https://www.youtube.com/watch?v=aaaaaaaaaaa" }, Urls(result));
+        }
     }
 }
