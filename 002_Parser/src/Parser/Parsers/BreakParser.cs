@@ -18,7 +18,15 @@ namespace Parser.Parsers
 
         public override bool IsUrlSupported(string Url)
         {
-            return base.IsUrlSupported(Url) && Url.ToLower().Contains("break.com/video/");
+            return base.IsUrlSupported(Url) && Url.ToLower().Contains(GetPagePath());
+        }
+
+        /// <summary>
+        /// The part of the site's video page urls
+        /// </summary>
+        protected virtual string GetPagePath()
+        {
+            return "break.com/video/";
         }
 
         public override ParserId GetParserId()

@@ -1,24 +1,20 @@
-using System.Net;
 using AuthenticationManager;
 using Parser.Parsers.Base;
 
 namespace Parser.Parsers
 {
     /// <summary>
-    /// Parses a Vevo video page (vevo.com/watch/artist/title/ISRC): its video is a YouTube video, parsed by the YouTubeParser
+    /// Parses a Vevo video page (vevo.com/watch/artist/title/ISRC): like a Break page, its video is a YouTube video; the result is marked as Vevo's
     /// </summary>
-    public class VevoParser : ParserBase
+    public class VevoParser : BreakParser
     {
-        private YouTubeParser.YouTubeParser youtubeParser;
-
-        public VevoParser(YouTubeParser.YouTubeParser youtubeParser, AuthenticatorBase authenticator) : base(authenticator)
+        public VevoParser(YouTubeParser.YouTubeParser youtubeParser, AuthenticatorBase authenticator) : base(youtubeParser, authenticator)
         {
-            this.youtubeParser = youtubeParser;
         }
 
-        public override bool IsUrlSupported(string Url)
+        protected override string GetPagePath()
         {
-            return base.IsUrlSupported(Url) && Url.ToLower().Contains("vevo.com/watch/");
+            return "vevo.com/watch/";
         }
 
         public override ParserId GetParserId()
@@ -31,35 +27,9 @@ namespace Parser.Parsers
             return "Vevo";
         }
 
-        public override bool IsTitleSupported(string title)
-        {
-            return false;
-        }
-
-        public override string FixTitle(string title)
-        {
-            return title;
-        }
-
-        public override ParseResult EmptyParseResult()
-        {
-            return new VideoParseResult(null, null, null, GetSource(), "", 0, "", "", AuthenticationNeededReason.None, "", "", "");
-        }
-
-        protected override void AddSourceSpecificHeaders(HttpWebRequest req)
-        {
-            base.AddSourceSpecificHeaders(req);
-            req.UserAgent = AuthenticatorBase.GetDefaultUserAgent();
-        }
-
         protected override ParseResult ParserContent(ParseConfig parseConfig)
         {
-            string id = YouTubeParser.YouTubeParser.FindVideoId(parseConfig.PageContent);
-            if (id == null)
-            {
-                return EmptyParseResult();
-            }
-            ParseResult result = youtubeParser.ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=" + id, parseConfig.Config, parseConfig.Depth + 1));
+            ParseResult result = base.ParserContent(parseConfig);
             if (result is VideoParseResult)
             {
                 ((VideoParseResult)result).IsVevo = true;
