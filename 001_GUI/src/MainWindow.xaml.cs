@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -85,6 +86,8 @@ namespace GUI
         private ParserManager m_ParserManager;
         private TasksManager m_TasksManager;
         private AutoDetectManager m_AutoDetectManager;
+        private SearchTaskControl m_SearchTaskControl;
+        private System.Windows.Forms.NotifyIcon m_TrayIcon;
 
         #endregion
 
@@ -100,27 +103,42 @@ namespace GUI
                 m_NiconicoAuthenticator, m_VKAuthenticator, m_TiktokAuthenticator, new CookieAdder());
             m_TasksManager = new TasksManager(m_ParserManager);
             m_AutoDetectManager = new AutoDetectManager(m_ParserManager);
+
+            m_TrayIcon = new System.Windows.Forms.NotifyIcon();
+            m_TrayIcon.Icon = System.Drawing.Icon.ExtractAssociatedIcon(Assembly.GetEntryAssembly().Location);
+            m_TrayIcon.Text = ApplicationName;
+            m_TrayIcon.Click += new EventHandler(TrayIcon_Click);
+
+            titleBar.ShowPremiumButton(GlobalConfiguration.Instance.Limited ? Visibility.Visible : Visibility.Collapsed);
+            InitDropDowns();
+            if (ConfigurationManager.Instance.SearchShown)
+                ShowSearch();
+            RestoreTasks();
         }
 
         #region Downloads
 
         public void DownloadAudio(string url)
         {
-            AddTask(url, AudioConfig());
+            url = ParserManager.FixUrl(url.Trim());
+            StartTask(m_ParserManager.GetParserForUrl(url), url, AudioConfig());
         }
 
         public void DownloadVideo(string url)
         {
-            AddTask(url, VideoConfig());
+            url = ParserManager.FixUrl(url.Trim());
+            StartTask(m_ParserManager.GetParserForUrl(url), url, VideoConfig());
         }
 
         /// <summary>
-        /// Downloads a playlist with the settings of a task (e.g. the playlist a video belongs to)
+        /// Downloads a playlist with the settings of a task (e.g. the playlist a video belongs to);
+        /// words that are no address (e.g. "More of" an artist) are searched on YouTube
         /// </summary>
         public void DownloadPlaylist(Core.Mechanism mechanism, string url, TaskConfig config)
         {
             Core.CoreManager.Instance.AddAction("DownloadPlaylist " + mechanism);
-            AddTask(url, config.Clone());
+            url = ParserManager.FixUrl(url.Trim());
+            StartTask(m_ParserManager.GetParserForUrl(url, m_ParserManager.GetYouTubeSearchResultParser(), true), url, config.Clone());
         }
 
         /// <summary>
@@ -138,10 +156,11 @@ namespace GUI
             return new VideoTaskConfig(cm.ChoosenFolder, cm.ChoosenVideoFormat.ToString().Substring(1), cm.ChoosenVideoQuality);
         }
 
-        private void AddTask(string url, TaskConfig config)
+        /// <summary>
+        /// Creates the task of a url with its parser, shows its row and starts it; a url no parser takes is told to the user
+        /// </summary>
+        private void StartTask(ParserBase parser, string url, TaskConfig config)
         {
-            url = ParserManager.FixUrl(url.Trim());
-            ParserBase parser = m_ParserManager.GetParserForUrl(url);
             if (parser == null)
             {
                 CanDetectMessageBox message = new CanDetectMessageBox();
@@ -151,11 +170,68 @@ namespace GUI
             }
 
             Task task = TaskFactory.CreateTask(parser, config, m_ParserManager, url, m_TasksManager, null);
+            ShowTask(task);
+            m_TasksManager.AddTaskToQueue(task);
+            if (ConfigurationManager.Instance.DownloadStartedBalloon)
+                new DownloadingMessage(this).Show();
+        }
+
+        private void ShowTask(Task task)
+        {
             TaskControl control = new TaskControl(TasksPanel.Children, this, GetMenuItems, m_TasksManager);
             control.ProgressChanged += new EventHandler(TaskControl_ProgressChanged);
             TasksPanel.Children.Insert(0, control);
             control.SetTask(task);
-            m_TasksManager.AddTaskToQueue(task);
+            task.Complete += new CompleteEventHandler(Task_Complete);
+        }
+
+        /// <summary>
+        /// Tells, once for each task, that its download finished, if the options say so
+        /// </summary>
+        private void Task_Complete(object sender, CompleteEventArgs e)
+        {
+            Task task = (Task)sender;
+            task.Complete -= new CompleteEventHandler(Task_Complete);
+            if (!ConfigurationManager.Instance.DownloadFinishedBalloon)
+                return;
+            string title = task.ParseResult != null ? task.ParseResult.Title : "";
+            Dispatcher.BeginInvoke(new Action(() => new DownloadFinishedMessage(this, title, task.ResultFilePath, task.Config.Dir).Show()));
+        }
+
+        /// <summary>
+        /// Offers to resume the downloads that were saved unfinished
+        /// </summary>
+        private void RestoreTasks()
+        {
+            List<Task> tasks;
+            try
+            {
+                tasks = m_TasksManager.LoadTasks();
+            }
+            catch (Exception e)
+            {
+                // a damaged list is not offered; the next save writes it anew
+                Core.CoreManager.Instance.AddError("LoadTasks " + e.Message, 212);
+                return;
+            }
+            if (tasks.Count == 0)
+                return;
+
+            RestoreTaskControl restore = new RestoreTaskControl(TasksPanel.Children, m_TasksManager);
+            restore.OnRestore += (s, e) => ResumeTasks(tasks);
+            TasksPanel.Children.Add(restore);
+        }
+
+        private void ResumeTasks(List<Task> tasks)
+        {
+            foreach (Task task in tasks)
+            {
+                ShowTask(task);
+                if (task.IsPaused)
+                    task.Resume();
+                else
+                    m_TasksManager.AddTaskToQueue(task);
+            }
         }
 
         /// <summary>
@@ -180,25 +256,68 @@ namespace GUI
         }
 
         /// <summary>
-        /// The menu items every task row shows below its own
+        /// The program's menu: the title bar shows it, and every task row below its own items
         /// </summary>
         private List<object> GetMenuItems(bool includeSeperator)
         {
             List<object> items = new List<object>();
             if (includeSeperator)
                 items.Add(new Separator());
-            MenuItem options = CreateMenuItem(FindResource("Options").ToString());
-            options.Click += (s, e) => OpenOptions(false);
-            items.Add(options);
+            items.Add(MenuItemFor("Options", (s, e) => OpenOptions(false)));
+            items.Add(MenuItemFor("SelectSpeed", (s, e) => OpenSelectSpeed()));
+            items.Add(MenuItemFor("My_History", (s, e) => OpenHistory()));
+            if (GlobalConfiguration.Instance.Limited)
+                items.Add(MenuItemFor("Activate", (s, e) => OpenActivation()));
+            items.Add(MenuItemFor("About_us", (s, e) => new AboutScreen { Owner = this }.ShowDialog()));
             return items;
         }
 
+        private MenuItem MenuItemFor(string textKey, RoutedEventHandler click)
+        {
+            MenuItem item = CreateMenuItem(FindResource(textKey).ToString());
+            item.Click += click;
+            return item;
+        }
+
+        /// <summary>
+        /// The subtitle goes beside the downloaded file, with its name; before the download ends, into the task's folder with its title
+        /// </summary>
         public void OpenSearchForSubtitle(Task task)
         {
             string fileName = string.IsNullOrEmpty(task.ResultFilePath)
-                ? System.IO.Path.Combine(task.Config.Dir, Utils.MakeValidFileName(task.ParseResult != null ? task.ParseResult.Title : "subtitle"))
-                : System.IO.Path.ChangeExtension(task.ResultFilePath, null);
+                ? System.IO.Path.Combine(task.Config.Dir, Utils.MakeValidFileName(task.ParseResult != null ? task.ParseResult.Title : "subtitle") + ".srt")
+                : task.ResultFilePath;
             new SubtitleDownloader(task.Url, "", fileName).Show();
+        }
+
+        #endregion
+
+        #region Search
+
+        private void ShowSearch()
+        {
+            m_SearchTaskControl = new SearchTaskControl(SearchPanel.Children);
+            m_SearchTaskControl.OnSearch += new SearchEventHandler(SearchTaskControl_OnSearch);
+            m_SearchTaskControl.OnDelete += new EventHandler(SearchTaskControl_OnDelete);
+            SearchPanel.Children.Add(m_SearchTaskControl);
+        }
+
+        /// <summary>
+        /// Lists the YouTube results of the words, to choose what to download. Both choices of the box list them:
+        /// the parser that takes the first result at once (DownloadByNameParser) is internal to the library.
+        /// </summary>
+        private void SearchTaskControl_OnSearch(object sender, SearchEventArgs e)
+        {
+            StartTask(m_ParserManager.GetYouTubeSearchResultParser(), e.Query, AudioConfig());
+        }
+
+        /// <summary>
+        /// The box took itself away and cleared SearchShown
+        /// </summary>
+        private void SearchTaskControl_OnDelete(object sender, EventArgs e)
+        {
+            m_SearchTaskControl = null;
+            ConfigurationManager.Instance.Save();
         }
 
         #endregion
@@ -242,28 +361,112 @@ namespace GUI
 
         private void DownloadAudioButton_Click(object sender, RoutedEventArgs e)
         {
-            string url = AskUrl();
-            if (url != "")
-                DownloadAudio(url);
+            DownloadTypedUrl(AudioConfig());
         }
 
         private void DownloadVideoButton_Click(object sender, RoutedEventArgs e)
         {
-            string url = AskUrl();
-            if (url != "")
-                DownloadVideo(url);
+            DownloadTypedUrl(VideoConfig());
         }
 
-        private string AskUrl()
+        /// <summary>
+        /// Downloads the url the user types; a video that is part of a playlist asks whether to download the video or the playlist
+        /// </summary>
+        private void DownloadTypedUrl(TaskConfig config)
         {
             EnterUrlWindow window = new EnterUrlWindow { Owner = this };
             window.ShowDialog();
-            return window.Url.Trim();
+            if (window.Url.Trim() == "")
+                return;
+
+            string url = ParserManager.FixUrl(window.Url.Trim());
+            ParserBase parser = m_ParserManager.GetParserForUrl(url);
+            ParserBase playlist = m_ParserManager.GetParserForUrl(url, true);
+            if (parser != null && !parser.IsPlaylist(url) && playlist != null && !(playlist is Parser.Parsers.DefaultParser))
+            {
+                NiceMessageBox question = new NiceMessageBox();
+                question.SetPartOfPlaylist();
+                question.ShowDialog();
+                if (question.ExitButton == NiceMessageBox.ExitButtonTypes.X)
+                    return;
+                if (question.ExitButton == NiceMessageBox.ExitButtonTypes.No)
+                    parser = playlist;
+            }
+            StartTask(parser, url, config);
         }
 
-        private void OptionsButton_Click(object sender, RoutedEventArgs e)
+        private void SearchButton_Click(object sender, RoutedEventArgs e)
         {
-            OpenOptions(false);
+            if (m_SearchTaskControl != null)
+                return;
+            ConfigurationManager.Instance.SearchShown = true;
+            ConfigurationManager.Instance.Save();
+            ShowSearch();
+        }
+
+        private void InitDropDowns()
+        {
+            ConfigurationManager cm = ConfigurationManager.Instance;
+            audioFormatDropDown.InitValus(cm.AllAudioFormats(), (int)cm.ChoosenAudioFormat);
+            audioQualityDropDown.InitValus(cm.AllAudioQualities(), (int)cm.ChoosenAudioQuality);
+            videoFormatDropDown.InitValus(cm.AllVideoFormats(), (int)cm.ChoosenVideoFormat);
+            videoQualityDropDown.InitValus(cm.AllVideoQualities(), (int)cm.ChoosenVideoQuality);
+        }
+
+        /// <summary>
+        /// The formats and qualities chosen in the toolbar are those of the next downloads
+        /// </summary>
+        private void DropDown_SelectedChanged(object sender, EventArgs e)
+        {
+            ConfigurationManager cm = ConfigurationManager.Instance;
+            cm.ChoosenAudioFormat = (AudioFormat)audioFormatDropDown.ChoosenItem;
+            cm.ChoosenAudioQuality = (AudioQuality)audioQualityDropDown.ChoosenItem;
+            cm.ChoosenVideoFormat = (VideoFormat)videoFormatDropDown.ChoosenItem;
+            cm.ChoosenVideoQuality = (VideoQuality)videoQualityDropDown.ChoosenItem;
+            cm.Save();
+        }
+
+        private void TitleBar_ContextMenuClick(object sender, EventArgs e)
+        {
+            ContextMenu menu = new ContextMenu();
+            foreach (object item in GetMenuItems(false))
+                menu.Items.Add(item);
+            menu.PlacementTarget = (UIElement)sender;
+            menu.IsOpen = true;
+        }
+
+        private void TitleBar_ExitClick(object sender, EventArgs e)
+        {
+            Close();
+        }
+
+        private void OpenSelectSpeed()
+        {
+            new SelectSpeedScreen { Owner = this }.ShowDialog();
+            ConfigurationManager.Instance.Save();
+        }
+
+        private void OpenHistory()
+        {
+            BackupWindow history = new BackupWindow { Owner = this };
+            history.RestoreClick += new RoutedEventHandler(BackupWindow_RestoreClick);
+            history.ShowDialog();
+        }
+
+        /// <summary>
+        /// Opens a backup of the history (the file "Send Backup" made) as a playlist, to choose what to download again
+        /// </summary>
+        private void BackupWindow_RestoreClick(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            if (dialog.ShowDialog() == true)
+                StartTask(new Parser.Parsers.HistoryParser(), dialog.FileName, AudioConfig());
+        }
+
+        private void OpenActivation()
+        {
+            new ActivationWindow { Owner = this }.ShowDialog();
+            titleBar.ShowPremiumButton(GlobalConfiguration.Instance.Limited ? Visibility.Visible : Visibility.Collapsed);
         }
 
         private void OpenOptions(bool autoDetectMode)
@@ -285,7 +488,46 @@ namespace GUI
                     return;
                 }
             }
+
+            // the running downloads stop here (no waiting one starts in their place) and are saved as paused;
+            // the next start offers to resume them
+            m_TasksManager.SuspendQueue();
+            foreach (object child in TasksPanel.Children)
+            {
+                TaskControl control = child as TaskControl;
+                if (control != null && control.Task != null && control.Task.IsActive())
+                    control.Task.Pause(true);
+            }
             m_TasksManager.SaveAllTasks(true);
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            m_TrayIcon.Dispose();
+        }
+
+        /// <summary>
+        /// Minimized, the window goes to the tray if the options say so
+        /// </summary>
+        private void Window_StateChanged(object sender, EventArgs e)
+        {
+            if (WindowState == WindowState.Minimized && ConfigurationManager.Instance.MinimizeToTray)
+            {
+                Hide();
+                m_TrayIcon.Visible = true;
+            }
+            else if (m_TrayIcon.Visible)
+            {
+                m_TrayIcon.Visible = false;
+                Show();
+            }
+        }
+
+        private void TrayIcon_Click(object sender, EventArgs e)
+        {
+            Show();
+            WindowState = WindowState.Normal;
+            Activate();
         }
 
         #endregion

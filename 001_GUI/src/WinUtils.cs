@@ -1,5 +1,6 @@
+using System;
 using System.IO;
-using System.IO.Compression;
+using System.IO.Packaging;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
@@ -22,13 +23,18 @@ namespace GUI
         }
 
         /// <summary>
-        /// Puts one file into a new zip file
+        /// Puts one file into a new zip file, as the part of a package: the form in which Restore (HistoryParser) reads a backup
         /// </summary>
         public static void CompressFile(string sourcePath, string zipPath)
         {
-            File.Delete(zipPath);
-            using (ZipArchive zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
-                zip.CreateEntryFromFile(sourcePath, Path.GetFileName(sourcePath));
+            using (Package zip = Package.Open(zipPath, FileMode.Create))
+            {
+                Uri partUri = PackUriHelper.CreatePartUri(new Uri(Path.GetFileName(sourcePath), UriKind.Relative));
+                PackagePart part = zip.CreatePart(partUri, "application/octet-stream", CompressionOption.Normal);
+                using (FileStream source = File.OpenRead(sourcePath))
+                using (Stream target = part.GetStream())
+                    source.CopyTo(target);
+            }
         }
 
         /// <summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Automation;
 using System.Windows.Threading;
 using Configuration;
 using Core;
@@ -14,14 +16,22 @@ namespace AutoDetect
 {
     /// <summary>
     /// Watches the clipboard for copied links that a parser supports, and offers or starts their download
-    /// as ConfigurationManager.ClipboardAutoDetect says; keeps the switches of the browsers to watch
+    /// as ConfigurationManager.ClipboardAutoDetect says; watches the chosen browsers for a supported page and offers its download
     /// </summary>
     public class AutoDetectManager
     {
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll")]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
+
         private ParserManager m_ParserManager;
         private DispatcherTimer m_Timer;
         private string m_LastText;
+        private string m_LastTitle;
         private bool m_Asking;
+        private BrowsingAskUser m_BrowsingAskUser;
 
         public AutoDetectManager(ParserManager parserManager)
         {
@@ -48,6 +58,15 @@ namespace AutoDetect
         {
             if (m_Asking)
                 return;
+            WatchClipboard();
+            if (!m_Asking && m_BrowsingAskUser == null)
+                WatchBrowser();
+        }
+
+        #region Clipboard
+
+        private void WatchClipboard()
+        {
             string text = ReadClipboard();
             if (text == null || text == m_LastText)
                 return;
@@ -87,12 +106,7 @@ namespace AutoDetect
                 ConfigurationManager.Instance.Save();
             }
 
-            if (ask.Download == ChooseFormat.Music)
-                main.DownloadAudio(url);
-            else if (ask.Download == ChooseFormat.Video)
-                main.DownloadVideo(url);
-            else if (ask.Download == ChooseFormat.PlayList)
-                main.DownloadPlaylist(Mechanism.clipboard, url, main.AudioConfig());
+            Download(main, ask.Download, url);
         }
 
         /// <summary>
@@ -114,6 +128,108 @@ namespace AutoDetect
                 // another program holds the clipboard; the next tick reads it
                 return null;
             }
+        }
+
+        #endregion
+
+        #region Browsing
+
+        /// <summary>
+        /// When the front window of a chosen browser gets a new title that a parser of its address knows, offers the download
+        /// </summary>
+        private void WatchBrowser()
+        {
+            string title;
+            string url;
+            try
+            {
+                IntPtr window = GetForegroundWindow();
+                uint processId;
+                GetWindowThreadProcessId(window, out processId);
+                if (!IsBrowserWatched(Process.GetProcessById((int)processId).ProcessName))
+                    return;
+
+                AutomationElement browser = AutomationElement.FromHandle(window);
+                title = browser.Current.Name;
+                if (title == m_LastTitle)
+                    return;
+                m_LastTitle = title;
+
+                // the address bar is the first edit box of the browser's window
+                AutomationElement addressBar = browser.FindFirst(TreeScope.Descendants,
+                    new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Edit));
+                if (addressBar == null)
+                    return;
+                url = ((ValuePattern)addressBar.GetCurrentPattern(ValuePattern.Pattern)).Current.Value;
+            }
+            catch (Exception)
+            {
+                // the window closed or does not tell its address; the next title is tried
+                return;
+            }
+            if (string.IsNullOrEmpty(url))
+                return;
+
+            url = ParserManager.FixUrl(url);
+            ParserBase single = ForTitle(m_ParserManager.GetParserForUrl(url, false), title);
+            ParserBase playlist = ForTitle(m_ParserManager.GetParserForUrl(url, true), title);
+            if (single == null && playlist == null)
+                return;
+
+            m_BrowsingAskUser = new BrowsingAskUser((single ?? playlist).FixTitle(title), single, playlist, url);
+            m_BrowsingAskUser.Closed += new EventHandler(BrowsingAskUser_Closed);
+            m_BrowsingAskUser.Show();
+        }
+
+        private void BrowsingAskUser_Closed(object sender, EventArgs e)
+        {
+            BrowsingAskUser ask = m_BrowsingAskUser;
+            m_BrowsingAskUser = null;
+            if (ask.NeverShowAgain)
+                SetBrowsingAutoDetectEnabled(false, false, false, false);
+            Download((MainWindow)MainWindow.win, ask.Download, ask.Url);
+        }
+
+        private static bool IsBrowserWatched(string processName)
+        {
+            ConfigurationManager cm = ConfigurationManager.Instance;
+            switch (processName.ToLower())
+            {
+                case "iexplore":
+                    return cm.BrowsingAutoDetectIE;
+                case "firefox":
+                    return cm.BrowsingAutoDetectFirefox;
+                case "chrome":
+                    return cm.BrowsingAutoDetectChrome;
+                case "msedge":
+                case "microsoftedge":
+                    return cm.BrowsingAutoDetectEdge;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// The parser, if the page title is one of its video pages
+        /// </summary>
+        private static ParserBase ForTitle(ParserBase parser, string title)
+        {
+            return parser != null && parser.IsTitleSupported(title) ? parser : null;
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Starts the download the user chose in a prompt
+        /// </summary>
+        private static void Download(MainWindow main, ChooseFormat choice, string url)
+        {
+            if (choice == ChooseFormat.Music)
+                main.DownloadAudio(url);
+            else if (choice == ChooseFormat.Video)
+                main.DownloadVideo(url);
+            else if (choice == ChooseFormat.PlayList)
+                main.DownloadPlaylist(Mechanism.clipboard, url, main.AudioConfig());
         }
     }
 }

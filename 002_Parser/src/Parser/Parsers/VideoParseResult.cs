@@ -31,7 +31,7 @@ namespace Parser.Parsers
         public bool IsVevo { get; set; }
 
         /// <summary>
-        /// Gets or sets the address of the playlist the video was opened from
+        /// Gets or sets the address of the playlist the video was opened from (or of its channel); null when there is none
         /// </summary>
         public string RelatedPlaylist { get { return relatedPlaylist; } set { relatedPlaylist = value; } }
 
@@ -42,7 +42,7 @@ namespace Parser.Parsers
             this.videoLinks = videoLinks;
             this.length = length;
             this.artist = artist;
-            this.relatedPlaylist = relatedPlaylist;
+            this.relatedPlaylist = string.IsNullOrEmpty(relatedPlaylist) ? null : relatedPlaylist;
         }
 
         public VideoParseResult(XmlElement e)
@@ -50,7 +50,8 @@ namespace Parser.Parsers
         {
             length = Utils.ParseInt(Read(e, "Length"));
             artist = Read(e, "Artist");
-            relatedPlaylist = Read(e, "RelatedPlaylist");
+            string related = Read(e, "RelatedPlaylist");
+            relatedPlaylist = string.IsNullOrEmpty(related) ? null : related;
             IsVevo = Read(e, "IsVevo") == bool.TrueString;
         }
 
