@@ -303,12 +303,12 @@ namespace GUI
         }
 
         /// <summary>
-        /// Lists the YouTube results of the words, to choose what to download. Both choices of the box list them:
-        /// the parser that takes the first result at once (DownloadByNameParser) is internal to the library.
+        /// Downloads the first YouTube result of the words, or lists the results to choose from
         /// </summary>
         private void SearchTaskControl_OnSearch(object sender, SearchEventArgs e)
         {
-            StartTask(m_ParserManager.GetYouTubeSearchResultParser(), e.Query, AudioConfig());
+            ParserBase parser = e.ShowResults ? (ParserBase)m_ParserManager.GetYouTubeSearchResultParser() : m_ParserManager.GetYoutubeSearchParser();
+            StartTask(parser, e.Query, AudioConfig());
         }
 
         /// <summary>

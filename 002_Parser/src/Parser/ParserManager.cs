@@ -257,7 +257,7 @@ namespace Parser
             return converter;
         }
 
-        internal DownloadByNameParser GetYoutubeSearchParser()
+        public DownloadByNameParser GetYoutubeSearchParser()
         {
             return youTubeSearchParser;
         }
