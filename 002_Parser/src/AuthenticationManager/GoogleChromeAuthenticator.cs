@@ -3,17 +3,11 @@ namespace AuthenticationManager
     /// <summary>
     /// Logs in to the Google account that YouTube uses
     /// </summary>
-    public class GoogleChromeAuthenticator : AuthenticatorBase
+    public class GoogleChromeAuthenticator : FormAuthenticator
     {
-        protected override string GetLoginUrl()
+        public GoogleChromeAuthenticator()
+            : base("https://accounts.google.com/ServiceLogin?service=youtube", "Email", "Passwd", "SID")
         {
-            return "https://accounts.google.com/ServiceLogin?service=youtube";
         }
-
-        protected override string UserField { get { return "Email"; } }
-
-        protected override string PasswordField { get { return "Passwd"; } }
-
-        protected override string SessionCookie { get { return "SID"; } }
     }
 }

@@ -3,17 +3,11 @@ namespace AuthenticationManager
     /// <summary>
     /// Logs in to Vimeo, for private videos
     /// </summary>
-    public class VimeoAuthenticator : AuthenticatorBase
+    public class VimeoAuthenticator : FormAuthenticator
     {
-        protected override string GetLoginUrl()
+        public VimeoAuthenticator()
+            : base("https://vimeo.com/log_in", "email", "password", "vimeo")
         {
-            return "https://vimeo.com/log_in";
         }
-
-        protected override string UserField { get { return "email"; } }
-
-        protected override string PasswordField { get { return "password"; } }
-
-        protected override string SessionCookie { get { return "vimeo"; } }
     }
 }
