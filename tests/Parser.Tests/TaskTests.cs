@@ -21,7 +21,7 @@ namespace Parser.Tests
 
         public TaskTests()
         {
-            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com");
+            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com", "vimeo.com");
         }
 
         /// <summary>
@@ -85,6 +85,23 @@ namespace Parser.Tests
         public void LinkThatAnswers404EndsInError()
         {
             Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.flv", Media.NewFolder())));
+        }
+
+        [Fact]
+        public void PrivateVideoAsksForALoginInsteadOfFailing()
+        {
+            Task task = CreateTask("https://vimeo.com/654321987", new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), new TasksManager(Parsers));
+            AuthenticationNeededEventArgs asked = null;
+            TaskErrorEventArgs error = null;
+            ManualResetEvent ended = new ManualResetEvent(false);
+            task.AuthenticationNeeded += (s, e) => { asked = e; ended.Set(); };
+            task.Error += (s, e) => { error = e; ended.Set(); };
+            new TasksManager(Parsers).AddTaskToQueue(task);
+
+            Assert.True(ended.WaitOne(30000));
+            Assert.Null(error);
+            Assert.Equal("Vimeo", asked.Source);
+            Assert.IsType<AuthenticationManager.VimeoAuthenticator>(asked.Authenticator);
         }
 
         [Fact]
