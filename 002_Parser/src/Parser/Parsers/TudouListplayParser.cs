@@ -1,73 +1,16 @@
-using System.Text.RegularExpressions;
 using AuthenticationManager;
 using Parser.Parsers.Base;
 
 namespace Parser.Parsers
 {
     /// <summary>
-    /// A Tudou list (tudou.com/listplay/&lt;code&gt;.html): its items from the tvp list API
+    /// A Tudou list (tudou.com/listplay/&lt;code&gt;.html): like an album, its items from the tvp list API
     /// </summary>
-    public class TudouListplayParser : ParserBase
+    public class TudouListplayParser : TudouAlbumParser
     {
-        private static readonly Regex UrlRegex = new Regex(@"tudou\.com/listplay/(?<id>[\w-]{11})");
-
-        #region Constructor
         public TudouListplayParser(AuthenticatorBase authenticator)
-            : base(authenticator)
+            : base(authenticator, ParserId.TudouListplay, @"tudou\.com/listplay/(?<id>[\w-]{11})", "plist.action?lcode=", "list", "listplay/")
         {
         }
-        #endregion
-
-        #region Validation
-        public override ParserId GetParserId()
-        {
-            return ParserId.TudouListplay;
-        }
-
-        public override bool IsUrlSupported(string Url)
-        {
-            return base.IsUrlSupported(Url) && UrlRegex.IsMatch(Url);
-        }
-
-        public override bool IsPlaylist(string Url)
-        {
-            return true;
-        }
-
-        public override bool IsTitleSupported(string title)
-        {
-            return title.Contains("土豆");
-        }
-
-        public override string FixTitle(string title)
-        {
-            return TudouParser.TitleSuffix.Replace(title, "");
-        }
-        #endregion
-
-        #region Parse
-        public override ParseResult ParseUrl(ParseConfig parseConfig)
-        {
-            parseConfig.Url = "http://www.tudou.com/tvp/plist.action?lcode=" + UrlRegex.Match(parseConfig.Url).Groups["id"].Value;
-            return base.ParseUrl(parseConfig);
-        }
-
-        protected override ParseResult ParserContent(ParseConfig parseConfig)
-        {
-            string code = parseConfig.Url.Substring(parseConfig.Url.IndexOf('=') + 1);
-            return new PlaylistParserResult(TudouParser.ReadItems(parseConfig.PageContent), "Tudou list " + code, GetSource(), "", AuthenticationNeededReason.None,
-                                            "http://www.tudou.com/listplay/" + code + ".html", true, "", false);
-        }
-
-        public override string GetSource()
-        {
-            return "Tudou";
-        }
-
-        public override ParseResult EmptyParseResult()
-        {
-            return new PlaylistParserResult(null, "", GetSource(), "", AuthenticationNeededReason.None, "", true, "", false);
-        }
-        #endregion
     }
 }
