@@ -287,7 +287,9 @@ namespace GUI
             string fileName = string.IsNullOrEmpty(task.ResultFilePath)
                 ? System.IO.Path.Combine(task.Config.Dir, Utils.MakeValidFileName(task.ParseResult != null ? task.ParseResult.Title : "subtitle") + ".srt")
                 : task.ResultFilePath;
-            new SubtitleDownloader(task.Url, "", fileName).Show();
+            // a task started by name has the searched words as its url: the page is the one that was found
+            string url = task.ParseResult != null && !string.IsNullOrEmpty(task.ParseResult.Url) ? task.ParseResult.Url : task.Url;
+            new SubtitleDownloader(url, "", fileName).Show();
         }
 
         #endregion

@@ -1,15 +1,18 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.IO.Packaging;
 using System.Text;
 using Parser.Parsers;
 using Parser.Parsers.Base;
+using Parser.Tasks;
+using Parser.Tasks.Config;
 using Xunit;
 
 namespace Parser.Tests
 {
     /// <summary>
-    /// Parsers that read the link itself, not a page: embedded media, Instagram photo sets, FC2 player links, and a history backup
+    /// Parsers that read the link itself, not a page: embedded media, Instagram photo sets, FC2 player links, and a history backup of a download by name
     /// </summary>
     public class LinkParserTests
     {
@@ -50,31 +53,37 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void HistoryBackupIsRestoredAsAPlaylist()
+        public void DownloadByNameIsKeptInHistoryAndItsBackupRestoresTheFoundVideoEveryTime()
         {
+            SiteServer.Route("www.youtube.com", "rr1.googlevideo.com");
+            string watch = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "www.youtube.com", "watch@v=aaaaaaaaaaa"));
+            SiteServer.Add("www.youtube.com", "/results?search_query=skating%20dog", Encoding.UTF8.GetBytes(
+                "<script>var ytInitialData = {\"contents\":[{\"videoRenderer\":{\"videoId\":\"sssssssssss\",\"title\":{\"runs\":[{\"text\":\"Skating dog\"}]}}}]};</script>"));
+            SiteServer.Add("www.youtube.com", "/watch?v=sssssssssss", Encoding.UTF8.GetBytes(watch.Replace("Cat video", "Skating dog")));
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=22", Media.Bytes(30000));
+            ParserManager parsers = new ParserManager(null, null, null, null, null, null, null);
+            Media.Run(TaskFactory.CreateTask(parsers.GetYoutubeSearchParser(), new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), parsers, "skating dog", new TasksManager(null), null));
+            History.HistoryItem item = History.History.Instance.GetAllHistory().First(i => i.SongName == "Skating dog");
+            Assert.Equal("https://www.youtube.com/watch?v=sssssssssss", item.Url);
+
+            // the backup as EnterEmailWindow writes it
             string dir = Media.NewFolder();
             string file = Path.Combine(dir, "history.backup");
             using (Package package = Package.Open(file, FileMode.Create))
             {
                 PackagePart part = package.CreatePart(new Uri("/History.xml", UriKind.Relative), "text/xml");
-                byte[] xml = Encoding.UTF8.GetBytes("<History><Name>My videos</Name>"
-                    + "<item><Title>Cat jumps</Title><Url>https://vine.co/v/eKqQ7hBxWvZ</Url><Length>6</Length></item>"
-                    + "<item><Title>Cat video</Title><Url>https://xhamster.com/movies/1234567/cat_video.html</Url><Length>95</Length></item></History>");
+                byte[] xml = Encoding.UTF8.GetBytes("<Backup><Name>My videos</Name><Items><item><Url>" + item.Url + "</Url><Title>" + item.SongName
+                    + "</Title><Length>" + item.Length + "</Length></item></Items></Backup>");
                 part.GetStream().Write(xml, 0, xml.Length);
             }
 
-            PlaylistParserResult result = (PlaylistParserResult)new HistoryParser().ParseUrl(new ParseConfig(file, null));
-
-            Assert.Equal("My videos", result.Title);
-            Assert.Equal(dir, result.Url);
-            Assert.False(result.OnlyInPremium);
-            Assert.Equal(2, result.Videos.Count);
-            Assert.Equal("Cat jumps", result.Videos[0].Title);
-            Assert.Equal("https://vine.co/v/eKqQ7hBxWvZ", result.Videos[0].VideoUrl);
-            Assert.Equal("0:06", result.Videos[0].Time);
-            Assert.Equal("Cat video", result.Videos[1].Title);
-            Assert.Equal("https://xhamster.com/movies/1234567/cat_video.html", result.Videos[1].VideoUrl);
-            Assert.Equal("1:35", result.Videos[1].Time);
+            for (int restore = 0; restore < 2; restore++)
+            {
+                PlaylistParserResult result = (PlaylistParserResult)new HistoryParser().ParseUrl(new ParseConfig(file, null));
+                Assert.Equal(new[] { "My videos", dir }, new[] { result.Title, result.Url });
+                PlaylistVideo video = Assert.Single(result.Videos);
+                Assert.Equal(new[] { "Skating dog", "https://www.youtube.com/watch?v=sssssssssss", "1:35" }, new[] { video.Title, video.VideoUrl, video.Time });
+            }
         }
     }
 }

@@ -180,6 +180,23 @@ namespace Parser.Tests
         }
     
         [Fact]
+        public void NeverConvertVideoKeepsTheDownloadedFormat()
+        {
+            SiteServer.Add("cdn.xvideos.com", "/cat.flv", Media.Bytes(40000));
+            string dir = Media.NewFolder();
+            try
+            {
+                Configuration.ConfigurationManager.Instance.NeverConvertVideo = true;
+                Task task = TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p720), null, Page, new TasksManager(null), null);
+                Assert.Equal(Path.Combine(dir, "Funny cat.flv"), Media.Run(task).FileName);
+            }
+            finally
+            {
+                Configuration.ConfigurationManager.Instance.NeverConvertVideo = false;
+            }
+        }
+
+        [Fact]
         public void Mp3DownloadTakesTheBestAudioAndConvertsIt()
         {
             string dir = Media.NewFolder();
@@ -250,15 +267,22 @@ namespace Parser.Tests
             string dir = Media.NewFolder();
             TasksManager tasksManager = new TasksManager(Parsers);
             PlaylistTask playlist = (PlaylistTask)CreateTask("https://www.youtube.com/playlist?list=PLpets", new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p720), tasksManager);
+            CountdownEvent videosEnded = new CountdownEvent(2);
             playlist.PlaylistChooseNeeded += (s, e) =>
             {
                 foreach (PlaylistVideo video in e.PlaylistDetails.Videos)
                     playlist.AddVideo(video.VideoUrl, "", playlist.Url);
+                foreach (Task video in playlist.InnerTasks)
+                    video.Complete += (v, c) => videosEnded.Signal();
             };
             double progress = 0;
+            int completes = 0;
             playlist.ProgressChanged += (s, e) => progress = Math.Max(progress, e.Percantage);
+            playlist.Complete += (s, e) => Interlocked.Increment(ref completes);
 
             CompleteEventArgs done = Media.Run(playlist, tasksManager);
+            Assert.True(videosEnded.Wait(10000));
+            Assert.Equal(1, completes);
             Assert.Equal(2, done.CompleteCount);
             Assert.Equal(2, done.GenralCount);
             Assert.True(progress > 0);

@@ -104,10 +104,12 @@ namespace History
         {
             Parser.Parsers.VideoParseResult result = task.ParseResult as Parser.Parsers.VideoParseResult;
             string title = task.ParseResult != null ? task.ParseResult.Title : Path.GetFileNameWithoutExtension(task.ResultFilePath);
+            // a task started by name has the searched words as its url: keep the page that was found
+            string url = task.ParseResult != null && !string.IsNullOrEmpty(task.ParseResult.Url) ? task.ParseResult.Url : task.Url;
             lock (m_Items)
             {
-                m_Items.RemoveAll(i => i.Url == task.Url);
-                m_Items.Insert(0, new HistoryItem(task.Url, title ?? "", result != null ? result.Artist ?? "" : "", task.Length, DateTime.Now));
+                m_Items.RemoveAll(i => i.Url == url);
+                m_Items.Insert(0, new HistoryItem(url, title ?? "", result != null ? result.Artist ?? "" : "", task.Length, DateTime.Now));
                 Save();
             }
         }

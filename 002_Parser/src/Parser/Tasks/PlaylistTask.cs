@@ -371,6 +371,13 @@ namespace Parser.Tasks
             
             if (completeTask + failedTasks == totalTasks)
             {
+                // videos that end together all see the last count: the playlist ends once
+                lock (syncRoot)
+                {
+                    if (m_TaskStatus == TaskStatus.Complete || m_TaskStatus == TaskStatus.Failed)
+                        return;
+                    m_TaskStatus = completeTask >= failedTasks ? TaskStatus.Complete : TaskStatus.Failed;
+                }
                 //Complete
                 if (completeTask >= failedTasks)
                 {

@@ -23,7 +23,8 @@ namespace Parser.Tasks
         #region Overriden methods
 
         /// <summary>
-        /// The highest video that is not higher than the configured quality (the lowest one when all are higher), in the configured format when it has one
+        /// The highest video that is not higher than the configured quality (the lowest one when all are higher), in the configured format when it has one;
+        /// it is converted to the configured format unless the options say never to convert videos
         /// </summary>
         public override VideoLink FindBestVideoLinkAccordingToConfiguration()
         {
@@ -38,7 +39,7 @@ namespace Parser.Tasks
                     best = link;
             }
             if (best == null) return null;
-            m_ConversionNeeded = best.FormatInfo.Format != m_Config.Format;
+            m_ConversionNeeded = best.FormatInfo.Format != m_Config.Format && !Configuration.ConfigurationManager.Instance.NeverConvertVideo;
             return best;
         }
 

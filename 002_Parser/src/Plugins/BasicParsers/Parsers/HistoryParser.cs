@@ -36,9 +36,12 @@ namespace Parser.Parsers
         {
             try
             {
-                Package pkg = Package.Open(parseConfig.Url, FileMode.Open);
-                PackagePart packagePart = new List<PackagePart>(pkg.GetParts())[0];
-                string xml = StreamToString(packagePart.GetStream());
+                string xml;
+                using (Package pkg = Package.Open(parseConfig.Url, FileMode.Open, FileAccess.Read))
+                {
+                    PackagePart packagePart = new List<PackagePart>(pkg.GetParts())[0];
+                    xml = StreamToString(packagePart.GetStream());
+                }
 
 
                 XmlDocument document = new XmlDocument();
