@@ -39,7 +39,12 @@ namespace Parser.Tests
             byte[] media = Media.Bytes(30000);
             SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=22", media);
             Task task = TaskFactory.CreateTask(youtube, new VideoTaskConfig(Media.NewFolder(), "mp4", Configuration.VideoQuality.p720), null, "https://www.youtube.com/watch?v=aaaaaaaaaaa", new TasksManager(null), null);
+            NewRecommendedsEventArgs recommended = null;
+            task.NewRecommendeds += (s, e) => recommended = e;
             Assert.Equal(media, File.ReadAllBytes(Media.Run(task).FileName));
+            Assert.Equal(new[] { "https://www.youtube.com/watch?v=bbbbbbbbbbb Dog video 205 987 https://i.ytimg.com/vi/bbbbbbbbbbb/hqdefault.jpg",
+                "https://www.youtube.com/watch?v=eeeeeeeeeee Cat song 3725 1234567 https://i.ytimg.com/vi/eeeeeeeeeee/hqdefault.jpg" },
+                recommended.Recommendeds.Select(r => r.Link + " " + r.VideoName + " " + r.Length + " " + r.ViewCount + " " + r.ImageUrl));
         }
 
         [Fact]

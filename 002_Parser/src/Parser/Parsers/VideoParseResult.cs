@@ -15,6 +15,7 @@ namespace Parser.Parsers
         int length;
         string artist;
         string relatedPlaylist;
+        List<Recommendation> recommendations;
 
         /// <summary>
         /// Gets the links of the video, one for each format
@@ -31,6 +32,11 @@ namespace Parser.Parsers
         public bool IsVevo { get; set; }
 
         /// <summary>
+        /// Gets the videos the site recommends beside this one; null when it names none
+        /// </summary>
+        public List<Recommendation> Recommendations { get { return recommendations; } }
+
+        /// <summary>
         /// Gets or sets the address of the playlist the video was opened from (or of its channel); null when there is none
         /// </summary>
         public string RelatedPlaylist { get { return relatedPlaylist; } set { relatedPlaylist = value; } }
@@ -39,6 +45,7 @@ namespace Parser.Parsers
             string image, string artist, AuthenticationNeededReason result, string url, string relatedPlaylist, string description)
             : base(source, title, image, result, url)
         {
+            this.recommendations = recommendations;
             this.videoLinks = videoLinks;
             this.length = length;
             this.artist = artist;

@@ -17,6 +17,8 @@ namespace Parser.Tasks
     public delegate void PlaylistChooseNeededEventHandler(object sender, PlaylistChooseNeededEventArgs e);
 
     public delegate void AuthenticationNeededEventHandler(object sender, AuthenticationNeededEventArgs e);
+
+    public delegate void NewRecommendedsEventHandler(object sender, NewRecommendedsEventArgs e);
     
     #endregion
 }

@@ -432,6 +432,15 @@ namespace Parser.Tasks
             }
         }
 
+        protected virtual void OnNewRecommendeds(NewRecommendedsEventArgs e)
+        {
+            NewRecommendedsEventHandler eve = NewRecommendeds;
+            if (eve != null)
+            {
+                eve(this, e);
+            }
+        }
+
         protected virtual void OnPlaylistChooseNeeded(PlaylistChooseNeededEventArgs e)
         {
             PlaylistChooseNeededEventHandler eve = PlaylistChooseNeeded;
@@ -478,6 +487,8 @@ namespace Parser.Tasks
         public event EventHandler OnConversionStarted;
 
         public event PlaylistChooseNeededEventHandler PlaylistChooseNeeded;
+
+        public event NewRecommendedsEventHandler NewRecommendeds;
 
         public event PauseDisableEnableEventHandler PauseDisableEnable;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using AuthenticationManager;
+using Configuration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Parser.Parsers.Base;
@@ -202,7 +203,7 @@ namespace Parser.Parsers.YouTubeParser
             JArray thumbnails = details.SelectToken("thumbnail.thumbnails") as JArray;
             string image = thumbnails != null && thumbnails.Count > 0 ? (string)thumbnails.Last["url"] : "";
             string channel = (string)details["channelId"];
-            return new VideoParseResult(null, GetLinks(player["streamingData"]), null, GetSource(), (string)details["title"] ?? "", Utils.ParseInt((string)details["lengthSeconds"]),
+            return new VideoParseResult(GetRecommendations(page), GetLinks(player["streamingData"]), null, GetSource(), (string)details["title"] ?? "", Utils.ParseInt((string)details["lengthSeconds"]),
                 image, (string)details["author"] ?? "", AuthenticationNeededReason.None, parseConfig.Url, channel == null ? null : "https://www.youtube.com/channel/" + channel, "");
         }
 
@@ -269,6 +270,33 @@ namespace Parser.Parsers.YouTubeParser
                 video.Audio = bestAudio.ContainsKey(container) ? bestAudio[container] : (bestAudio.ContainsKey("m4a") ? bestAudio["m4a"] : null);
             }
             return links;
+        }
+
+        /// <summary>
+        /// The related videos of a watch page's ytInitialData, in the page's order; null when the page has no ytInitialData
+        /// </summary>
+        private static List<Recommendation> GetRecommendations(string page)
+        {
+            JObject data = FindJson(page, "ytInitialData");
+            if (data == null)
+            {
+                return null;
+            }
+            List<Recommendation> recommendations = new List<Recommendation>();
+            foreach (JToken video in data.SelectTokens("$..compactVideoRenderer"))
+            {
+                string id = (string)video["videoId"];
+                JArray thumbnails = video.SelectToken("thumbnail.thumbnails") as JArray;
+                int length = 0;
+                foreach (string part in ((string)video.SelectToken("lengthText.simpleText") ?? "").Split(':'))
+                {
+                    length = length * 60 + Utils.ParseInt(part);
+                }
+                recommendations.Add(new Recommendation("https://www.youtube.com/watch?v=" + id, (string)video.SelectToken("title.simpleText") ?? "",
+                    thumbnails != null && thumbnails.Count > 0 ? (string)thumbnails.Last["url"] : "https://i.ytimg.com/vi/" + id + "/hqdefault.jpg", length,
+                    Utils.ParseInt(Utils.RemoveAllButNumbers((string)video.SelectToken("viewCountText.simpleText") ?? "")), false));
+            }
+            return recommendations;
         }
 
         private static int GetMuxedAudioQuality(string audioQuality)

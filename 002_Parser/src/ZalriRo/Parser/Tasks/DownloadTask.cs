@@ -229,6 +229,9 @@ namespace Parser.Tasks
             if (!ret)
                 return false;
 
+            if (VidParseResult.Recommendations != null && VidParseResult.Recommendations.Count > 0)
+                OnNewRecommendeds(new NewRecommendedsEventArgs(VidParseResult.Recommendations));
+
             if (VidParseResult.VideoLinks != null && VidParseResult.VideoLinks.Count > 0)
             {
                 m_chosenVideoLink = FindBestVideoLinkAccordingToConfiguration();
