@@ -183,6 +183,22 @@ namespace GUI
             TasksPanel.Children.Insert(0, control);
             control.SetTask(task);
             task.Complete += new CompleteEventHandler(Task_Complete);
+            task.NewRecommendeds += new NewRecommendedsEventHandler(Task_NewRecommendeds);
+        }
+
+        /// <summary>
+        /// Shows the videos a task's site recommends, in place of the ones shown before
+        /// </summary>
+        private void Task_NewRecommendeds(object sender, NewRecommendedsEventArgs e)
+        {
+            List<Recommendation> recommendeds = new List<Recommendation>(e.Recommendeds);
+            recommendeds.Sort(new RecommendationComparer());
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                RecommendedPanel.Children.Clear();
+                foreach (Recommendation recommended in recommendeds)
+                    RecommendedPanel.Children.Add(new RecommendedVideo(recommended, this));
+            }));
         }
 
         /// <summary>
