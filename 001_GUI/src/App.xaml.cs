@@ -11,11 +11,12 @@ namespace GUI
         {
             ProxyUtils.Set();
             LanguageManager.Instance.SetLanguage(Resources);
-            Configuration.GlobalConfiguration.Instance.LoadConfigAsync();
 
             GUI.MainWindow window = new GUI.MainWindow();
             MainWindow = window;
             window.Show();
+            // after the window, which shows what the answer tells
+            Configuration.GlobalConfiguration.Instance.LoadConfigAsync();
         }
     }
 }

@@ -110,10 +110,24 @@ namespace GUI
             m_TrayIcon.Click += new EventHandler(TrayIcon_Click);
 
             titleBar.ShowPremiumButton(GlobalConfiguration.Instance.Limited ? Visibility.Visible : Visibility.Collapsed);
+            GlobalConfiguration.Instance.ConfigLoaded += new EventHandler(GlobalConfiguration_ConfigLoaded);
             InitDropDowns();
             if (ConfigurationManager.Instance.SearchShown)
                 ShowSearch();
             RestoreTasks();
+        }
+
+        /// <summary>
+        /// The licence server answered: the Upgrade button follows Limited, and a trial that it says is over is told
+        /// </summary>
+        private void GlobalConfiguration_ConfigLoaded(object sender, EventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                titleBar.ShowPremiumButton(GlobalConfiguration.Instance.Limited ? Visibility.Visible : Visibility.Collapsed);
+                if (GlobalConfiguration.Instance.Limited && GlobalConfiguration.Instance.TrialExpired)
+                    CreateMessageBox(Messages.Messages.TrialEnded);
+            }));
         }
 
         #region Downloads

@@ -13,7 +13,6 @@ namespace GUI
         private DownloadTask _task;
         private UIElementCollection _myContainer;
         private GetMenuItemsDelegeta _parentMenuItemCreationFunction;
-        private TasksManager _tasksManager;
 
         /// <summary>
         /// Raised when the row has left its playlist row; the sender is the row
@@ -26,7 +25,6 @@ namespace GUI
             LanguageManager.Instance.SetLanguage(this.Resources);
             _myContainer = parentContainer;
             _parentMenuItemCreationFunction = parentMenuItemCreationFunction;
-            _tasksManager = tasksManager;
             PauseResumeButton.IsMini = true;
             MouseRightButtonDown += new MouseButtonEventHandler(MiniTaskControl_MouseRightButtonDown);
         }
@@ -34,7 +32,6 @@ namespace GUI
         internal void SetTask(DownloadTask task, TasksManager tasksManager)
         {
             _task = task;
-            _tasksManager = tasksManager;
             PauseResumeButton.SetTask(task, tasksManager);
             PauseResumeButton.OnRetryClick += (s, e) => ProgressBar.Retry();
             PauseResumeButton.OnDelete += (s, e) => Delete();
@@ -42,7 +39,6 @@ namespace GUI
             TitleTextBlock.SetTaskControl(this);
             ProgressBar.SetTask(task, task.ParseResult != null && !string.IsNullOrEmpty(task.ParseResult.Title));
             task.OnDelete += new EventHandler(OnTaskDelete);
-            task.AuthenticationNeeded += new AuthenticationNeededEventHandler(OnAuthenticationNeeded);
         }
 
         private void MiniTaskControl_MouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -53,11 +49,6 @@ namespace GUI
             foreach (object item in _parentMenuItemCreationFunction(true))
                 menu.Items.Add(item);
             MainGrid.ContextMenu = menu;
-        }
-
-        private void OnAuthenticationNeeded(object sender, AuthenticationNeededEventArgs e)
-        {
-            TaskAuthenticationUtils.SafeViewAuthenticationNeeded(this, _task, _tasksManager, e, () => { });
         }
 
         private void OnTaskDelete(object sender, EventArgs e)

@@ -24,6 +24,9 @@ namespace AutoDetect
         private static extern IntPtr GetForegroundWindow();
 
         [DllImport("user32.dll")]
+        private static extern IntPtr GetClipboardOwner();
+
+        [DllImport("user32.dll")]
         private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
 
         private ParserManager m_ParserManager;
@@ -71,6 +74,12 @@ namespace AutoDetect
             if (text == null || text == m_LastText)
                 return;
             m_LastText = text;
+
+            // the program's own copy (a task's Copy URL, made with the detection off) is seen only on a later tick, so it is told by its owner
+            uint owner;
+            GetWindowThreadProcessId(GetClipboardOwner(), out owner);
+            if (owner == Process.GetCurrentProcess().Id)
+                return;
 
             string url = text.Trim();
             AutoDetectMode mode = ConfigurationManager.Instance.ClipboardAutoDetect;

@@ -51,6 +51,7 @@ namespace Configuration
         private string m_UpdateUrl = "https://www.mediagrab.example/";
         private double m_TotalTrialHours = 72;
         private ExpirationReason m_TrialExpirationReason = ExpirationReason.Time;
+        private bool m_TrialExpired;
 
         /// <summary>
         /// Gets whether the program runs in the limited (trial) mode: true unless the activation server says this machine is activated
@@ -66,6 +67,16 @@ namespace Configuration
         /// Gets how many hours the trial lasts
         /// </summary>
         public double TotalTrialHours { get { return m_TotalTrialHours; } }
+
+        /// <summary>
+        /// Gets whether the server's answer told why the trial is over (an expiration line)
+        /// </summary>
+        public bool TrialExpired { get { return m_TrialExpired; } }
+
+        /// <summary>
+        /// Raised, on the loading thread, when the server's answer has been read
+        /// </summary>
+        public event EventHandler ConfigLoaded;
 
         /// <summary>
         /// Gets or sets how many downloads by name were made; the limited mode allows a few
@@ -131,9 +142,11 @@ namespace Configuration
                         case "updaterversion": m_UpdaterVersion = pair[1]; break;
                         case "updateurl": m_UpdateUrl = pair[1]; break;
                         case "trialhours": if (double.TryParse(pair[1], out hours)) m_TotalTrialHours = hours; break;
-                        case "expiration": if (Enum.TryParse(pair[1], out reason)) m_TrialExpirationReason = reason; break;
+                        case "expiration": m_TrialExpired = true; if (Enum.TryParse(pair[1], out reason)) m_TrialExpirationReason = reason; break;
                     }
                 }
+                if (ConfigLoaded != null)
+                    ConfigLoaded(this, EventArgs.Empty);
             }
             catch (Exception e)
             {

@@ -190,7 +190,8 @@ namespace GUI
 
         private void OnAuthenticationNeeded(object sender, AuthenticationNeededEventArgs e)
         {
-            TaskAuthenticationUtils.SafeViewAuthenticationNeeded(this, this._task, this._tasksManager, e, () => _progressChanged(this, new EventArgs()));
+            // a playlist hands on the request of its video: the login is for the video that asked
+            TaskAuthenticationUtils.SafeViewAuthenticationNeeded(this, (Task)sender, this._tasksManager, e, () => { this._task.AfterAuthentication(); _progressChanged(this, new EventArgs()); });
         }
 
         private void OnTaskError(object sender, TaskErrorEventArgs e)
