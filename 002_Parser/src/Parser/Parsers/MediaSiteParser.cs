@@ -104,7 +104,7 @@ namespace Parser.Parsers
         /// <summary>
         /// The content of the meta tag with this property, name or itemprop
         /// </summary>
-        protected static string GetMeta(string page, string name)
+        internal static string GetMeta(string page, string name)
         {
             foreach (Match tag in Regex.Matches(page, "<meta[^>]+>"))
             {
@@ -155,35 +155,7 @@ namespace Parser.Parsers
         /// </summary>
         protected List<VideoLink> GetHlsLinks(string playlistUrl)
         {
-            string playlist = RetrieveURL(playlistUrl, 0);
-            List<VideoLink> links = new List<VideoLink>();
-            MatchCollection variants = Regex.Matches(playlist, "#EXT-X-STREAM-INF:[^\\n]*RESOLUTION=\\d+x(?<height>\\d+)[^\\n]*\\n(?<link>[^#\\s][^\\r\\n]*)");
-            if (variants.Count == 0)
-            {
-                links.Add(GetSegmentsLink(playlistUrl, playlist, 360));
-            }
-            foreach (Match variant in variants)
-            {
-                string url = new Uri(new Uri(playlistUrl), variant.Groups["link"].Value).AbsoluteUri;
-                links.Add(GetSegmentsLink(url, RetrieveURL(url, 0), int.Parse(variant.Groups["height"].Value)));
-            }
-            links.RemoveAll(link => link.Url.Count == 0);
-            return links;
-        }
-
-        private VideoLink GetSegmentsLink(string playlistUrl, string playlist, int height)
-        {
-            List<string> segments = new List<string>();
-            Match init = Regex.Match(playlist, "#EXT-X-MAP:URI=\"(?<link>[^\"]+)\"");
-            if (init.Success)
-            {
-                segments.Add(new Uri(new Uri(playlistUrl), init.Groups["link"].Value).AbsoluteUri);
-            }
-            foreach (Match segment in Regex.Matches(playlist, "^(?<link>[^#\\s][^\\r\\n]*)", RegexOptions.Multiline))
-            {
-                segments.Add(new Uri(new Uri(playlistUrl), segment.Groups["link"].Value.Trim()).AbsoluteUri);
-            }
-            return new VideoLink(segments, new FormatInfo("mp4", height, 128, false, false)) { BinaryMerge = true };
+            return PeriscopeParser.ExtractLinks(playlistUrl, url => RetrieveURL(url), 360, "mp4");
         }
         #endregion
     }
