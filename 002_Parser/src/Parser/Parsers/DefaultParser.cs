@@ -32,7 +32,7 @@ namespace Parser.Parsers
         /// </summary>
         public static string FindTitle(string pageContent)
         {
-            return ParseTitle(pageContent) ?? FindMeta(pageContent, "og:title") ?? "";
+            return ParseTitle(pageContent) ?? MediaSiteParser.GetMeta(pageContent, "og:title") ?? "";
         }
 
         /// <summary>
@@ -46,12 +46,6 @@ namespace Parser.Parsers
                 return null;
             }
             return Regex.Replace(WebUtility.HtmlDecode(m.Groups["title"].Value), "\\s+", " ").Trim();
-        }
-
-        private static string FindMeta(string pageContent, string property)
-        {
-            Match m = Regex.Match(pageContent ?? "", "<meta(?=[^>]*(?:property|name)\\s*=\\s*[\"']" + Regex.Escape(property) + "[\"'])[^>]*content\\s*=\\s*[\"'](?<content>[^\"']*)[\"']", RegexOptions.IgnoreCase);
-            return m.Success ? WebUtility.HtmlDecode(m.Groups["content"].Value) : null;
         }
 
         #endregion
@@ -114,7 +108,7 @@ namespace Parser.Parsers
             {
                 title = pageUri.Host;
             }
-            string image = FindMeta(page, "og:image") ?? "";
+            string image = MediaSiteParser.GetMeta(page, "og:image") ?? "";
 
             List<PlaylistVideo> videos = new List<PlaylistVideo>();
             List<string> mediaLinks = FindMediaLinks(page, pageUri);
@@ -172,7 +166,7 @@ namespace Parser.Parsers
             {
                 sources.Add(WebUtility.HtmlDecode(m.Groups["url"].Value));
             }
-            string ogVideo = FindMeta(page, "og:video");
+            string ogVideo = MediaSiteParser.GetMeta(page, "og:video");
             if (ogVideo != null)
             {
                 sources.Add(ogVideo);
