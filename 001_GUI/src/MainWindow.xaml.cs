@@ -179,7 +179,6 @@ namespace GUI
         private void ShowTask(Task task)
         {
             TaskControl control = new TaskControl(TasksPanel.Children, this, GetMenuItems, m_TasksManager);
-            control.ProgressChanged += new EventHandler(TaskControl_ProgressChanged);
             TasksPanel.Children.Insert(0, control);
             control.SetTask(task);
             task.Complete += new CompleteEventHandler(Task_Complete);
@@ -232,15 +231,6 @@ namespace GUI
                 else
                     m_TasksManager.AddTaskToQueue(task);
             }
-        }
-
-        /// <summary>
-        /// Shows in the title how many tasks are running
-        /// </summary>
-        private void TaskControl_ProgressChanged(object sender, EventArgs e)
-        {
-            int active = ActiveTasks();
-            Title = active > 0 ? ApplicationName + " (" + active + ")" : ApplicationName;
         }
 
         private int ActiveTasks()
