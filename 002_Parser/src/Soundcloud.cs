@@ -9,8 +9,8 @@ using Newtonsoft.Json;
 using Parser.Parsers;
 using Parser.Parsers.Base;
 
-namespace Parser.Parsers;
-
+namespace Parser.Parsers
+{
 public class Soundcloud : ParserBase
 {
 	public Soundcloud(AuthenticatorBase authenticator) : base(authenticator) { }
@@ -82,4 +82,5 @@ public class Soundcloud : ParserBase
     {
         return format != "mp4";
     }
+}
 }

@@ -12,8 +12,8 @@ using Parser.Parsers;
 using Parser.Parsers.Base;
 using Parser.Parsers.YouTubeParser;
 
-namespace Parser.Parsers;
-
+namespace Parser.Parsers
+{
 public class YoutubePlaylistParser : ParserBase
 {
     private YouTubeParser.YouTubeParser youtubeParser;
@@ -393,4 +393,5 @@ public class YoutubePlaylistParser : ParserBase
         }
         return "";
     }
+}
 }
