@@ -1,6 +1,5 @@
 // Stand-in for the iTunes COM type library (Interop.iTunesLib), which only exists on Windows with iTunes installed.
-// It holds only the members ItunesExporterThread calls: a library playlist that takes files and keeps them as tracks,
-// so that the export code runs and what it hands to iTunes can be seen.
+// It holds what ItunesExporterThread calls, plus Tracks, Location and one shared library so the export can be seen.
 using System.Collections;
 using System.Collections.Generic;
 
