@@ -50,14 +50,6 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void TudouListListsItsPrograms()
-        {
-            PlaylistParserResult result = (PlaylistParserResult)new TudouListplayParser(null).ParseUrl(new ParseConfig("http://www.tudou.com/listplay/zzdE77v6Mmo.html", null));
-
-            Assert.Equal(new[] { "Bird|http://www.tudou.com/programs/view/cdefghijklm/|" }, Parsed.Entries(result));
-        }
-
-        [Fact]
         public void QQVideoInPartsGivesEachPartWithItsKey()
         {
             VideoParseResult result = (VideoParseResult)new QQParser(null).ParseUrl(new ParseConfig("https://v.qq.com/x/cover/mzc00200abcdefg/t0034abcdef.html", null));

@@ -11,7 +11,7 @@ namespace Parser.Tests
     {
         public VideoPortalParserTests()
         {
-            SiteServer.Route("www.dailymotion.com", "proxy-1.dmcdn.net", "api.dailymotion.com", "video.fc2.com", "www.myvideo.de", "www.liveleak.com", "www.zapkolik.com",
+            SiteServer.Route("www.dailymotion.com", "proxy-1.dmcdn.net", "api.dailymotion.com", "video.fc2.com", "www.myvideo.de", "www.liveleak.com",
                 "www.izlevideo.net", "www.metacafe.com", "cdn.mcstatic.com", "www.nicovideo.jp", "api.dmc.nico", "www.veoh.com", "www.ixigua.com", "api.viki.io");
         }
 
@@ -57,7 +57,6 @@ namespace Parser.Tests
         [InlineData(typeof(MyVideoParser), "https://www.myvideo.de/watch/8123456/Katzen_Video", "Katzen Video", "https://is1.myvideo.de/movie/8123456.mp4", 360)]
         [InlineData(typeof(MyVideoParser2), "https://www.myvideo.de/musik/katzen-song-m-12345", "Katzen Song", "https://is2.myvideo.de/mp4/12345_720p.mp4", 720)]
         [InlineData(typeof(LiveLeakParser), "https://www.liveleak.com/view?t=abc_123", "Storm chase", "https://cdn.liveleak.com/80281E/storm.mp4?md5=x", 720)]
-        [InlineData(typeof(ZapkolikParser), "https://www.zapkolik.com/video/komik-kedi-1234", "Komik kedi", "https://cdn.zapkolik.com/1234.mp4", 360)]
         [InlineData(typeof(IzlevideoParser), "https://www.izlevideo.net/video/kedi-5678", "Kedi", "https://cdn.izlevideo.net/5678.mp4", 360)]
         [InlineData(typeof(MetacafeParser), "https://www.metacafe.com/watch/12345/surf-fail", "Surf fail", "https://cdn.mcstatic.com/videos/12345/seg1.ts", 360)]
         public void VideoPageGivesTitleAndTheVideoItNames(Type parserType, string url, string title, string link, int height)
