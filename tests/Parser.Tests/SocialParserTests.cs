@@ -32,7 +32,7 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void FacebookLoginPageNeedsLogin()
+        public void FacebookLoginPageGivesWrongAge()
         {
             ParseResult result = new FacebookParser(null).ParseUrl(new ParseConfig("https://www.facebook.com/video.php?v=1111111111", null));
 
