@@ -19,7 +19,7 @@ namespace Parser.Tests
 
         public YouTubeTests()
         {
-            SiteServer.Route("www.youtube.com", "rr1.googlevideo.com");
+            SiteServer.Route("www.youtube.com", "rr1.googlevideo.com", "www.break.com", "www.vevo.com");
         }
 
         private static string[] Urls(ParseResult result)
@@ -78,6 +78,17 @@ namespace Parser.Tests
             YouTubeShare share = new YouTubeShare(null, youtube);
             Assert.True(share.IsUrlSupported("https://youtu.be/aaaaaaaaaaa?t=5"));
             Assert.Equal("Cat video", share.ParseUrl(new ParseConfig("https://youtu.be/aaaaaaaaaaa?t=5", null)).Title);
+        }
+
+        [Fact]
+        public void BreakAndVevoPagesGiveTheirYouTubeVideoAndVevoIsMarked()
+        {
+            ParserManager parsers = new ParserManager(null, null, null, null, null, null, null);
+            string[] urls = { "https://www.break.com/video/cat-video-2912345", "https://www.vevo.com/watch/cat-band/purr/USUV71400001" };
+            VideoParseResult[] results = urls.Select(url => (VideoParseResult)parsers.GetParserForUrl(url).ParseUrl(new ParseConfig(url, null))).ToArray();
+
+            Assert.Equal(new[] { "Cat video", "Cat video" }, results.Select(r => r.Title));
+            Assert.Equal(new[] { false, true }, results.Select(r => r.IsVevo));
         }
 
         [Fact]
