@@ -46,7 +46,7 @@ namespace Parser.Tests
         /// <summary>
         /// A video task for an xvideos page whose flv link is the given path on cdn.xvideos.com
         /// </summary>
-        private static Task CreateTask(string mediaPath, string dir, TasksManager tasksManager = null)
+        internal static Task CreateTask(string mediaPath, string dir, TasksManager tasksManager = null)
         {
             string page = "/video" + mediaPath.GetHashCode() + "/clip";
             SiteServer.Add("www.xvideos.com", page, Encoding.UTF8.GetBytes(
@@ -162,23 +162,6 @@ namespace Parser.Tests
             Assert.Equal(TaskStatus.Deleted, task.TaskStatus);
         }
 
-        [Fact]
-        public void SpeedLimitSlowsTheReads()
-        {
-            SiteServer.Add("cdn.xvideos.com", "/limited.flv", Media.Bytes(700000));
-            Stopwatch watch = Stopwatch.StartNew();
-            try
-            {
-                Configuration.ConfigurationManager.Instance.SpeedLimit = Configuration.SpeedLimit.Slowest;
-                Media.Run(CreateTask("/limited.flv", Media.NewFolder()));
-            }
-            finally
-            {
-                Configuration.ConfigurationManager.Instance.SpeedLimit = Configuration.SpeedLimit.Disabled;
-            }
-            Assert.True(watch.ElapsedMilliseconds > 1500, "700 KB at 256 KB/s took " + watch.ElapsedMilliseconds + " ms");
-        }
-    
         [Fact]
         public void Mp3DownloadTakesTheBestAudioAndConvertsIt()
         {
