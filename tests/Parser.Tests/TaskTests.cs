@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Linq;
@@ -46,7 +45,7 @@ namespace Parser.Tests
         /// <summary>
         /// A video task for an xvideos page whose flv link is the given path on cdn.xvideos.com
         /// </summary>
-        private static Task CreateTask(string mediaPath, string dir, TasksManager tasksManager = null)
+        internal static Task CreateTask(string mediaPath, string dir, TasksManager tasksManager = null)
         {
             string page = "/video" + mediaPath.GetHashCode() + "/clip";
             SiteServer.Add("www.xvideos.com", page, Encoding.UTF8.GetBytes(
@@ -160,40 +159,6 @@ namespace Parser.Tests
             Assert.True(deleted.WaitOne(30000));
             Assert.Empty(Directory.GetFiles(dir));
             Assert.Equal(TaskStatus.Deleted, task.TaskStatus);
-        }
-
-        [Fact]
-        public void SpeedLimitSlowsTheReads()
-        {
-            SiteServer.Add("cdn.xvideos.com", "/limited.flv", Media.Bytes(700000));
-            Stopwatch watch = Stopwatch.StartNew();
-            try
-            {
-                Configuration.ConfigurationManager.Instance.SpeedLimit = Configuration.SpeedLimit.Slowest;
-                Media.Run(CreateTask("/limited.flv", Media.NewFolder()));
-            }
-            finally
-            {
-                Configuration.ConfigurationManager.Instance.SpeedLimit = Configuration.SpeedLimit.Disabled;
-            }
-            Assert.True(watch.ElapsedMilliseconds > 1500, "700 KB at 256 KB/s took " + watch.ElapsedMilliseconds + " ms");
-        }
-    
-        [Fact]
-        public void NeverConvertVideoKeepsTheDownloadedFormat()
-        {
-            SiteServer.Add("cdn.xvideos.com", "/cat.flv", Media.Bytes(40000));
-            string dir = Media.NewFolder();
-            try
-            {
-                Configuration.ConfigurationManager.Instance.NeverConvertVideo = true;
-                Task task = TaskFactory.CreateTask(new XVideoParser(null), new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p720), null, Page, new TasksManager(null), null);
-                Assert.Equal(Path.Combine(dir, "Funny cat.flv"), Media.Run(task).FileName);
-            }
-            finally
-            {
-                Configuration.ConfigurationManager.Instance.NeverConvertVideo = false;
-            }
         }
 
         [Fact]
