@@ -126,7 +126,7 @@ namespace GUI.Messages
             {
                 WebClient w = new WebClient();
                 w.Headers.Add("Content-Type", "binary/octet-stream");
-                byte[] bytes = w.UploadFile("http://backup.vendor.example/Backup.php?email=" + HttpUtility.UrlEncode(currentEmail) + "&user=" + ConfigurationManager.Instance.Core.ToString(), "POST", tempZipPath);
+                byte[] bytes = w.UploadFile("https://backup.vendor.example/Backup.php?email=" + HttpUtility.UrlEncode(currentEmail) + "&user=" + ConfigurationManager.Instance.Core.ToString(), "POST", tempZipPath);
                 string status = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 
                 return (status == "yes");
