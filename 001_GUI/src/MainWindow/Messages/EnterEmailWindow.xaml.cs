@@ -39,7 +39,7 @@ namespace GUI.Messages
         {
             var lastIndex = email.LastIndexOf("@");
             var lastDot = email.LastIndexOf(".");
-            return ((lastIndex > 0 && lastDot > lastIndex + 1 && email.Length > lastDot && email.Length > 8));
+            return ((lastIndex > 0 && lastDot > lastIndex + 1 && email.Length > lastDot + 1 && email.Length > 8));
         }
 
         private void DisableWindow(bool enable)
@@ -105,8 +105,10 @@ namespace GUI.Messages
             {
                 textBox.Background = new SolidColorBrush(Color.FromRgb(255, 60, 60));
                 textBox.Foreground = Brushes.White;
-                originalText = textBox.Text;
-                textBox.Text = FindResource("Invalid_Email").ToString();
+                string invalidText = FindResource("Invalid_Email").ToString();
+                if (textBox.Text != invalidText)
+                    originalText = textBox.Text;
+                textBox.Text = invalidText;
                 System.Windows.Forms.Timer tmr = new System.Windows.Forms.Timer();
                 tmr.Interval = 1500;
                 tmr.Tick += t_Tick;
@@ -178,11 +180,18 @@ namespace GUI.Messages
                 }
             }
 
-            doc.Save(tempPath);
-            
-            WinUtils.CompressFile(tempPath, tempZipPath);
+            bool ret = false;
+            try
+            {
+                doc.Save(tempPath);
 
-            bool ret = Upload();
+                WinUtils.CompressFile(tempPath, tempZipPath);
+
+                ret = Upload();
+            }
+            catch (Exception)
+            {
+            }
 
             //clean the temporary file
             if (File.Exists(tempZipPath))
