@@ -698,6 +698,7 @@ namespace GUI.Messages
 				process.StartInfo.CreateNoWindow = true;
 				
 				process.Start();
+				process.BeginErrorReadLine();
 
 				if (!process.HasExited)
 				{
