@@ -721,9 +721,16 @@ namespace GUI.Messages
 		private void Finish()
 		{
 			bool state = true;
+			bool failed = process.ExitCode != 0;
+			process.Close();
 			try
 			{
-				if (chkSaveAs.IsChecked == state)
+				if (failed)
+				{
+					System.IO.File.Move(leftFile, m_source);
+					System.IO.File.Delete(rightFile);
+				}
+				else if (chkSaveAs.IsChecked == state)
 				{
 					System.IO.File.Move(leftFile, m_source);
 					System.IO.File.Move(rightFile, finalFile);
@@ -737,9 +744,10 @@ namespace GUI.Messages
 			catch
 			{
                CoreManager.Instance.AddError("cutter", 209);
+               failed = true;
 			}
 			
-			if (process.ExitCode != 0)
+			if (failed)
 			{
 				NiceMessageBox info = new NiceMessageBox();
 				info.CutFailed();
