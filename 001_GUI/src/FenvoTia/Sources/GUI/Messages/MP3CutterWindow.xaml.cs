@@ -686,6 +686,10 @@ namespace GUI.Messages
 				catch (System.IO.IOException)
 				{
                     CoreManager.Instance.AddError("cutter", 210);
+					NiceMessageBox info = new NiceMessageBox();
+					info.CutFailed();
+					info.ShowDialog();
+					return;
 				}
 
 				
