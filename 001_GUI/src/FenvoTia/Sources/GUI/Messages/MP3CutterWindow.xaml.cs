@@ -376,6 +376,7 @@ namespace GUI.Messages
 			if (m_MediaPlayer != null)
 			{
 				m_MediaPlayer.Stop();
+				m_MediaPlayer.Close();
 				m_timer.Stop();
 				m_timer.Interval = new TimeSpan(0,0,0,0,0);
 			}
@@ -595,7 +596,7 @@ namespace GUI.Messages
 				UpdateCutPositionSelector1(mousePosX);
 				LabelLeft1.Content = GetSelTimeText(GetSelTime(mousePosX));
 				
-				ChangeLeftTime(Math.Max(mousePosX - 10, CutPositionLine.Margin.Left));
+				ChangeLeftTime(Math.Max(mousePosX - 10, CutPositionLine.X1));
 				
 				//button
 				mousePosX = Math.Max(mousePosX - CutButton1.ActualWidth / 2, CutButton.Margin.Left + CutButton.ActualWidth);
