@@ -738,6 +738,7 @@ namespace GUI.Messages
 				else if (chkSaveAs.IsChecked == state)
 				{
 					System.IO.File.Move(leftFile, m_source);
+					System.IO.File.Delete(finalFile);
 					System.IO.File.Move(rightFile, finalFile);
 				}
 				else
