@@ -45,6 +45,8 @@ namespace GUI
 
         private void UserControl_MouseMove(object sender, MouseEventArgs e)
         {
+            if (e.LeftButton != MouseButtonState.Pressed)
+                return;
             ReleaseCapture();
             SendMessage(new WindowInteropHelper(this.ParentWindow).Handle, WM_NCLBUTTONDOWN, HT_CAPTION, 0);
         }

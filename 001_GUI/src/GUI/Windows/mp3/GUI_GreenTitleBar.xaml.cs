@@ -53,6 +53,8 @@ namespace GUI
 
         private void UserControl_MouseMove(object sender, MouseEventArgs e)
         {
+            if (e.LeftButton != MouseButtonState.Pressed)
+                return;
             ReleaseCapture();
             SendMessage(new WindowInteropHelper(ParentWindow).Handle, WM_NCLBUTTONDOWN, HT_CAPTION, 0);
         }

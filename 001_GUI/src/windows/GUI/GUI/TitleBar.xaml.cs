@@ -56,6 +56,9 @@ namespace GUI
 
         private void TitleBar_MouseMove(object sender, MouseEventArgs e)
         {
+            if (e.LeftButton != MouseButtonState.Pressed)
+                return;
+            ReleaseCapture();
             SendMessage(new System.Windows.Interop.WindowInteropHelper(ParentWindow).Handle, WM_NCLBUTTONDOWN, HT_CAPTION, 0);
         }
 
