@@ -37,6 +37,14 @@ namespace GUI
         public static bool CanAcceessPath(string p)
         {
             bool AbleToAccess = true;
+            try
+            {
+                System.IO.File.Delete(p + "/ytbc.dow");
+            }
+            catch
+            {
+                AbleToAccess = false;
+            }
             if (!System.IO.File.Exists(p + "/ytbc.dow"))
             {
                 try
