@@ -170,7 +170,7 @@ namespace GUI
 
         private void OnPlaylistChooseNeeded(object sender, PlaylistChooseNeededEventArgs e)
         {
-            if (e.PlaylistDetails.Videos.Count <= 1 && (e.PlaylistDetails.Source != "Instagram" || (e.PlaylistDetails.Source == "Instagram" && !appearsTwice(e.PlaylistDetails.Videos[0].VideoUrl, "|(@@)|"))))
+            if (e.PlaylistDetails.Videos.Count == 1 && (e.PlaylistDetails.Source != "Instagram" || (e.PlaylistDetails.Source == "Instagram" && !appearsTwice(e.PlaylistDetails.Videos[0].VideoUrl, "|(@@)|"))))
             {
                 ((PlaylistTask)sender).AddVideo(e.PlaylistDetails.Videos[0].VideoUrl, "", ((PlaylistTask)sender).Url);
             }
