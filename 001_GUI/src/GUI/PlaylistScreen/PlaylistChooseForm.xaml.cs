@@ -143,6 +143,7 @@ namespace GUI
 			catch (System.Exception)
 			{
 				_audioFormat = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
+				ChangePath();
 				directoryInfo = new System.IO.DirectoryInfo(ChoosenFolderPath);
 				dirDelete = new System.IO.DirectoryInfo(_audioFormat);
 			}
