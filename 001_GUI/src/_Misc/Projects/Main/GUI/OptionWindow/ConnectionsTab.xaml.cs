@@ -132,7 +132,7 @@ namespace GUI.OptionWindow
         {
             portTextBox.Text = Utils.RemoveAllButNumbers(portTextBox.Text);
 
-            if (portTextBox.Text != "" && int.Parse(portTextBox.Text) > 65535)
+            if (portTextBox.Text != "" && (!int.TryParse(portTextBox.Text, out int port) || port > 65535))
                 portTextBox.Text = "65535";
         }
 
