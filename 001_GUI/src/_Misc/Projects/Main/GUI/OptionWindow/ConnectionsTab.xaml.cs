@@ -100,11 +100,8 @@ namespace GUI.OptionWindow
             ConfigurationManager.Instance.UseDefaultProxy = systemDefaultProxyCheckBox.IsChecked == true;
             ConfigurationManager.Instance.UseProxy = proxyCheckBox.IsChecked == true;
 
-            if (ipTextBox.Text != "")
-                ConfigurationManager.Instance.ProxyIP = ipTextBox.Text;
-
-            if (portTextBox.Text != "")
-                ConfigurationManager.Instance.ProxyPort = int.Parse(portTextBox.Text);
+            ConfigurationManager.Instance.ProxyIP = ipTextBox.Text;
+            ConfigurationManager.Instance.ProxyPort = portTextBox.Text != "" ? int.Parse(portTextBox.Text) : 0;
 
             if (authCheckBox.IsChecked == true)
             {
