@@ -58,16 +58,16 @@ namespace GUI.OptionWindow
 
         private int queue()
         {
-            if (queueCheckBox.IsChecked == true && queueTextBox.Text != "" && int.Parse(queueTextBox.Text) > 0)
-                return int.Parse(queueTextBox.Text);
+            if (queueCheckBox.IsChecked == true && int.TryParse(queueTextBox.Text, out int size) && size > 0)
+                return size;
             else
                 return int.MaxValue;
         }
 
         private int convertqueue()
         {
-            if (convertqueueCheckBox.IsChecked == true && convertqueueTextBox.Text != "" && int.Parse(convertqueueTextBox.Text) > 0)
-                return int.Parse(convertqueueTextBox.Text);
+            if (convertqueueCheckBox.IsChecked == true && int.TryParse(convertqueueTextBox.Text, out int size) && size > 0)
+                return size;
             else
                 return int.MaxValue;
         }
