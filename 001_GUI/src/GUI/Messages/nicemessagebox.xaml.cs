@@ -258,7 +258,7 @@ namespace GUI.Messages
             this.Body.Text = (string)this.FindResource("Delete_History_msg");
             this.TitleBar.SetTitle((string)this.FindResource("Delete_History"));
             this.leftButtonText.Content = (string)this.FindResource("Yes");
-            this.leftButtonText.ToolTip = (string)this.FindResource("No");
+            this.leftButtonText.ToolTip = (string)this.FindResource("Yes");
         }
 
         internal void SetAlreadyDownloadedInPlaylist(int count)
