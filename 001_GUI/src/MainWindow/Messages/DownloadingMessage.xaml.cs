@@ -29,6 +29,7 @@ namespace GUI.Messages
             dispatcherTimer.Start();
 
             window.Closed += window_Closed;
+            Closed += (x, y) => { dispatcherTimer.Stop(); m_Window.Closed -= window_Closed; };
         }
 
         /// <summary>
