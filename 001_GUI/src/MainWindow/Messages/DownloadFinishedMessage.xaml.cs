@@ -48,6 +48,7 @@ namespace GUI.Messages
             this.dirPath = dirPath;
 
             m_MainWindow.Closed += m_MainWindow_Closed;
+            Closed += (x, y) => m_MainWindow.Closed -= m_MainWindow_Closed;
 
             m_DirLink.ToolTip = dirPath;
         }
