@@ -60,6 +60,7 @@ namespace GUI.Messages
             this.url = url;
             label2.Content = title;
             MainWindow.win.Closed += new EventHandler(win_Closed);
+            this.Closed += new EventHandler((o, args) => MainWindow.win.Closed -= new EventHandler(win_Closed));
 
             if (this.parserSingle != null)
             {
