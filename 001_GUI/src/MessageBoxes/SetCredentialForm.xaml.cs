@@ -442,6 +442,7 @@ namespace GUI.Messages
         {
             if(m_task!=null)
             {
+                m_auth.OnLogingIn -= authenticator_OnLogingIn;
                 if(!loggingIn)
                 {
                     m_task.Stop(TaskErrors.UserExit);
