@@ -81,17 +81,18 @@ namespace GUI
             {
                 if (ParentTask.Percentage == 0)
                 {
-                    NameLabel.Content = this.FindResource("Failed_to_retrieve_data").ToString();
+                    DesiredName = this.FindResource("Failed_to_retrieve_data").ToString();
                 }
             }
             else if (e.Error == TaskErrors.LOGIN_REQUIRED)
             {
-                NameLabel.Content = this.FindResource("Login_required").ToString();
+                DesiredName = this.FindResource("Login_required").ToString();
             }
             else if (e.Error == TaskErrors.PRIVATE_VIDEO)
             {
-                NameLabel.Content = this.FindResource("Private_video").ToString();
+                DesiredName = this.FindResource("Private_video").ToString();
             }
+            Container_SizeChanged();
         }
 
         private void OnParseFinished(object sender, ParsedFinishEventArgs e)
