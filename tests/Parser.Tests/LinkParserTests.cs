@@ -25,6 +25,8 @@ namespace Parser.Tests
             VideoLink link = Assert.Single(result.VideoLinks);
             Assert.Equal("https://scontent.cdninstagram.com/v/cat.webm", Assert.Single(link.Url));
             Assert.Equal("webm", link.FormatInfo.Format);
+            VideoParseResult image = (VideoParseResult)new EmbeddedParser(null).ParseUrl(new ParseConfig("https://pbs.twimg.com/media/cat.jpg", null));
+            Assert.Equal("jpg", Assert.Single(image.VideoLinks).FormatInfo.Format);
         }
 
         [Fact]

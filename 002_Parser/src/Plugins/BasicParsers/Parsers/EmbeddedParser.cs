@@ -60,6 +60,10 @@ namespace Parser.Parsers
             {
                 ext = "gif";
             }
+            else if (splitted[0].EndsWith(".jpg"))
+            {
+                ext = "jpg";
+            }
             else if (splitted[0].Contains(".mp3"))
             {
                 ext = "mp3";
