@@ -99,7 +99,7 @@ public class YoutubePlaylistParser : ParserBase
                 {
                     continue;
                 }
-                PlaylistVideo pv = new PlaylistVideo(vtitle, "http://www.youtube.com/watch?v=" + videoId, "", GetThumbnailUrl(content2), GetTime(content2));
+                PlaylistVideo pv = new PlaylistVideo(vtitle, "http://www.youtube.com/watch?v=" + videoId, GetTime(content2), GetThumbnailUrl(content2));
                 if (idFromUrl == videoId)
                 {
                     playlist.Insert(0, pv);

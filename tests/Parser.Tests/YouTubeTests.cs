@@ -154,5 +154,14 @@ namespace Parser.Tests
             Assert.Equal("Mix", result.Title);
             Assert.Equal(new[] { "https://www.youtube.com/watch?v=bbbbbbbbbbb", "https://www.youtube.com/watch?v=aaaaaaaaaaa" }, Urls(result));
         }
+
+        [Fact]
+        public void OldWatchPageOfAPlaylistGivesTheLengthOfEachVideo()
+        {
+            ParseResult result = new YoutubePlaylistParser(null, youtube).ParseUrl(new ParseConfig("https://www.youtube.com/watch?v=eeeeeeeeeee&list=PLold", null));
+
+            PlaylistVideo video = Assert.Single(((PlaylistParserResult)result).Videos);
+            Assert.Equal(new[] { "Old cats", "Cat video", "1:35", "" }, new[] { result.Title, video.Title, video.Time, video.Author });
+        }
     }
 }
