@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using Parser.Parsers;
+using Parser.Parsers.Base;
 using Parser.Tasks;
 using Parser.Tasks.Config;
 using Xunit;
@@ -8,7 +9,7 @@ using Xunit;
 namespace Parser.Tests
 {
     /// <summary>
-    /// The speed limit and the never-convert option are program-wide: their tests run alone, after the tests that run in parallel, so that they change none of them
+    /// The speed limit, the never-convert option and the online mode are program-wide: their tests run alone, after the tests that run in parallel, so that they change none of them
     /// </summary>
     [CollectionDefinition("Program-wide options", DisableParallelization = true)]
     public class ProgramWideOptionCollection
@@ -55,6 +56,22 @@ namespace Parser.Tests
             finally
             {
                 Configuration.ConfigurationManager.Instance.NeverConvertVideo = false;
+            }
+        }
+
+        [Fact]
+        public void OnlineInstagramPostListsItsPhotoItems()
+        {
+            SiteServer.Route("www.instagram.com");
+            try
+            {
+                ParserBase.Online = true;
+                PlaylistParserResult result = (PlaylistParserResult)new InstagramParser(null).ParseUrl(new ParseConfig("https://www.instagram.com/p/Bphoto", null));
+                Assert.Equal("https://scontent.cdninstagram.com/p1.jpg?dl=1|(*)|A box", Assert.Single(result.Videos).VideoUrl);
+            }
+            finally
+            {
+                ParserBase.Online = false;
             }
         }
     }

@@ -291,7 +291,7 @@ namespace Parser.Parsers
             }
 
 
-            string toParse = videoUrl;
+            string toParse = videoUrl ?? imageUrl;
 
 
 
@@ -446,7 +446,7 @@ namespace Parser.Parsers
                 int end = start;
                 while (content[end] != '\"' || content[end - 1] == '\\') end++;
 
-                title = Utils.ParseJsonString(content.Substring(start, end - start));
+                title = content.Substring(start, end - start);
             }
 
             if (!String.IsNullOrEmpty(title) && title != "pk")
