@@ -22,6 +22,14 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void ImageUrlWithOnlyASizeGivesTheOriginalImage()
+        {
+            VideoParseResult result = (VideoParseResult)new TwitterWimgParser(null).ParseUrl(new ParseConfig("https://pbs.twimg.com/media/Cat1?name=small", null));
+
+            Assert.Equal("https://pbs.twimg.com/media/Cat1?format=jpg&name=orig", Assert.Single(result.VideoLinks).Url[0]);
+        }
+
+        [Fact]
         public void ShortLinkHandsItsTargetOnToTheTweetParser()
         {
             TwitterRedirectParser parser = new TwitterRedirectParser(new TwitterWimgParser(null), null, null);

@@ -68,7 +68,7 @@ namespace Parser.Parsers
             }
             if (mediaUrl.Contains("pbs.twimg.com"))
             {
-                Match image = Regex.Match(mediaUrl, @"^(?<path>[^?]+?)(\.(?<ext>jpg|png))?(\?.*format=(?<ext>jpg|png|webp).*)?$");
+                Match image = Regex.Match(mediaUrl, @"^(?<path>[^?]+?)(\.(?<ext>jpg|png))?(\?(.*format=(?<ext>jpg|png|webp))?.*)?$");
                 string ext = image.Groups["ext"].Success ? image.Groups["ext"].Value : "jpg";
                 return new List<VideoLink> { new VideoLink(image.Groups["path"].Value + "?format=" + ext + "&name=orig", new FormatInfo(ext, 0, 0, false, false)) };
             }
