@@ -307,7 +307,7 @@ namespace Parser.Parsers
 			{
 				return imageMatch.Groups["image"].Value;
 			}
-			return "Untitled";
+			return "";
 		}
 
 		private int FindDuration(string vimeoParsePage)
