@@ -63,7 +63,7 @@ namespace Parser.Parsers.PornHub
             if (varName.StartsWith("\""))
                 return varName.Trim('\"');
             string prefix = "\\s*=\\s*(?<value>[^;]*);";
-            Match m = Regex.Match(videoData, varName + prefix);
+            Match m = Regex.Match(videoData, "\\b" + varName + prefix);
             if (m.Success)
             {
                 return HttpUtility.HtmlDecode(m.Groups["value"].Value.Replace("\"", "").Replace("+", "").Replace(" ", ""));
