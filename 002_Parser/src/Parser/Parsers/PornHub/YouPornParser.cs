@@ -113,7 +113,7 @@ namespace Parser.Parsers.PornHub
             foreach (Match m in Regex.Matches(PageContent, @"(\n|\r)(?<quality>\d*)\s*:\s*['""](?<link>http[^'""]*\.mp4[^'""]*)['""]"))
             {
                 links.Add(new VideoLink(m.Groups["link"].Value,
-                          new FormatInfo("flv", Utils.ParseInt(m.Groups["quality"].Value), 128, false)));
+                          new FormatInfo("mp4", Utils.ParseInt(m.Groups["quality"].Value), 128, false)));
             }
             if (links.Count == 0)
             {
