@@ -46,8 +46,8 @@ namespace Parser.Parsers
                 parseConfig.Url = "http://" + parseConfig.Url.Split(new string[] { "Strict standards" }, System.StringSplitOptions.None).Last().Split(new string[] { "http://" }, System.StringSplitOptions.None).Last();
             }
 
-            int index = parseConfig.Url.IndexOf("mid=") + 36;
-            parseConfig.Url = parseConfig.Url.Substring(0, index);
+            int index = parseConfig.Url.ToLower().IndexOf("mid=") + 36;
+            parseConfig.Url = parseConfig.Url.Substring(0, System.Math.Min(index, parseConfig.Url.Length));
 
             List<VideoLink> links = new List<VideoLink>();
             links.Add(new VideoLink(parseConfig.Url, new FormatInfo("flv", 480, 128, false, false)));
