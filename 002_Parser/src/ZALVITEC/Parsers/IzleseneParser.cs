@@ -40,9 +40,9 @@ namespace Parser.Parsers
             if (url.Contains("izlesene.com/video/"))
             {
                 string id = url.Substring(url.LastIndexOf('/') + 1);
+                id = id.Replace("#", "").Replace("_","");
                 if (id.Length >= 5)
                 {
-                    id = id.Replace("#", "").Replace("_","");
                     return Utils.ParseInt(id.Substring(0, 5)) != 0;
                 }
                 else
