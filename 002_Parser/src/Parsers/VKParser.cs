@@ -184,9 +184,16 @@ namespace Parser.Parsers
                 throw e;
             }
 
-            var reader = new StreamReader(response.GetResponseStream(), GetEncoding());
-            string content = reader.ReadToEnd();
-            response.Close();
+            string content;
+            try
+            {
+                var reader = new StreamReader(response.GetResponseStream(), GetEncoding());
+                content = reader.ReadToEnd();
+            }
+            finally
+            {
+                response.Close();
+            }
 
             if (TestMode)
             {
