@@ -332,8 +332,15 @@ namespace Parser.Parsers
 
                     Stream s = wres.GetResponseStream();
                     Encoding encoding = GetEncoding();
-                    string content = new StreamReader(s, encoding).ReadToEnd();
-                    wres.Close();
+                    string content;
+                    try
+                    {
+                        content = new StreamReader(s, encoding).ReadToEnd();
+                    }
+                    finally
+                    {
+                        wres.Close();
+                    }
                     links = GetAllVideoLinks(content, GetId(parseConfig.Url));
                 }
                 else
@@ -536,7 +543,7 @@ namespace Parser.Parsers
                 foreach (Match m in mc)
                 {
                     int index1 = videoData.IndexOf('[', m.Index);
-                    int index2 = index1 + 1;
+                    int index2 = index1;
                     int depth = 1;
 
                     while (depth > 0)
