@@ -29,6 +29,8 @@ namespace Parser.Parsers.YouTubeParser
         /// </summary>
         public static string extraCookies = "";
 
+        private static readonly object m_ExtraCookiesLock = new object();
+
         private bool m_Captcha;
 
         /// <summary>
@@ -54,7 +56,13 @@ namespace Parser.Parsers.YouTubeParser
             {
                 return false;
             }
-            extraCookies += ConsentCookies;
+            lock (m_ExtraCookiesLock)
+            {
+                if (!extraCookies.Contains(ConsentCookies))
+                {
+                    extraCookies += ConsentCookies;
+                }
+            }
             if (authenticator != null)
             {
                 authenticator.GetCookieContainer().Add(new Cookie("CONSENT", "YES+cb", "/", ".youtube.com"));
