@@ -281,7 +281,7 @@ namespace Parser.Tasks
             m_TaskStatus = TaskStatus.Parsing;
             if (!m_deleted)
             {
-                m_ParseCompletedSucessfully = Parse();
+                m_ParseCompletedSucessfully = Parse() || m_ParseCompletedSucessfully;
 
                 m_Res.Add(m_ParseCompletedSucessfully);
             }
@@ -329,7 +329,7 @@ namespace Parser.Tasks
                     if (res.Result == LoginStatus.LoggedIn)
                     {
                         m_firstTimeAuthenticating = false;
-                        RunTask();
+                        m_ParseCompletedSucessfully = Parse();
                     }
                 }
             }
