@@ -228,8 +228,13 @@ namespace Parser.Tasks
         private void WaitAndRun()
         {
             m_TaskThread.Join();
-            if (m_TaskStatus == TaskStatus.Parsing)
-                RunTask();
+            lock (m_TaskLock)
+            {
+                if (m_TaskStatus != TaskStatus.Parsing || m_TaskThread.IsAlive)
+                    return;
+                m_TaskThread = Thread.CurrentThread;
+            }
+            RunTask();
         }
 
         public void SetConifg(TaskConfig config)
