@@ -187,6 +187,15 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void AudioTaskWithNoLinksFindsNoLink()
+        {
+            AudioTask task = (AudioTask)TaskFactory.CreateTask(new XVideoParser(null), new AudioTaskConfig(Media.NewFolder(), "mp3", Configuration.AudioQuality.Standard), null, Page, new TasksManager(null), null);
+            task.SetParseResult(new VideoParseResult(null, new System.Collections.Generic.List<VideoLink>(), null, "XVideos", "Clip", 60, "", "", AuthenticationManager.AuthenticationNeededReason.None, Page, null, ""));
+
+            Assert.Null(task.FindBestVideoLinkAccordingToConfiguration());
+        }
+
+        [Fact]
         public void FinishedAudioTaskIsExportedToItunes()
         {
             Task task = DownloadMp3(Media.NewFolder());

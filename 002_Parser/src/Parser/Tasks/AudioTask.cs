@@ -108,8 +108,8 @@ namespace Parser.Tasks
 
             var quality = int.Parse(((AudioTaskConfig)m_Config).AudioQuality.ToString().Substring(1));
             VidParseResult.VideoLinks.Sort(new AudioQualityComparer(quality, SeuqenceIndex((AudioTaskConfig)m_Config)));
-            var link = VidParseResult.VideoLinks.Last();
-            if (link.FormatInfo == null) return null; 
+            var link = VidParseResult.VideoLinks.LastOrDefault();
+            if (link == null || link.FormatInfo == null) return null;
             m_ConversionNeeded = (!m_Config.Format.Equals(link.FormatInfo.Format) || link.FormatInfo.Format == "m4a");
             return link;
         }
