@@ -80,6 +80,17 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void InstagramPostWithoutCaptionGivesItsVideo()
+        {
+            SiteServer.Add("www.instagram.com", "/p/Bnocap", System.Text.Encoding.UTF8.GetBytes("<script>{\"caption\":\"\",\"edges\":[{\"node\":{\"__typename\":\"GraphVideo\","
+                + "\"display_url\":\"https:\\/\\/scontent.cdninstagram.com\\/v2.jpg\",\"is_video\":true,\"video_url\":\"https:\\/\\/scontent.cdninstagram.com\\/v2.mp4\"}}]}</script>"));
+            PlaylistParserResult result = (PlaylistParserResult)new InstagramParser(null).ParseUrl(new ParseConfig("https://www.instagram.com/p/Bnocap", null));
+
+            Assert.Equal(AuthenticationNeededReason.None, result.Result);
+            Assert.StartsWith("https://scontent.cdninstagram.com/v2.mp4|(*)|", Assert.Single(result.Videos).VideoUrl);
+        }
+
+        [Fact]
         public void InstagramLoginPageIsPrivate()
         {
             ParseResult result = new InstagramParser(null).ParseUrl(new ParseConfig("https://www.instagram.com/p/Bprivate", null));

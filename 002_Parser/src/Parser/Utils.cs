@@ -91,7 +91,7 @@ namespace Parser
             var split = str.Split(new string[] { "\\u" }, StringSplitOptions.RemoveEmptyEntries);
             string returned = "";
             int begin = 0;
-            if (!str.StartsWith("\\u"))
+            if (split.Length > 0 && !str.StartsWith("\\u"))
             {
                 returned = split[0];
                 begin = 1;
