@@ -45,6 +45,7 @@ namespace Parser.Tests
             Assert.Equal("ann", loaded.GetCredentioal("Facebook").Key);
             Assert.Equal("secret", loaded.GetCredentioal("Facebook").Value);
             Assert.Equal("", loaded.GetCredentioal("VK").Key);
+            Assert.DoesNotContain("secret", File.ReadAllText(file));
         }
 
         [Fact]

@@ -1,11 +1,15 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Xml;
 
 namespace AuthenticationManager
 {
     /// <summary>
-    /// The user names and passwords stored for each site, kept in an XML file in the application data folder
+    /// The user names and passwords stored for each site, kept in an XML file in the application data folder;
+    /// the passwords are encrypted for the Windows user (DPAPI)
     /// </summary>
     public class CredentialManager
     {
@@ -21,7 +25,7 @@ namespace AuthenticationManager
                 XmlDocument doc = new XmlDocument();
                 doc.Load(m_FilePath);
                 foreach (XmlElement e in doc.DocumentElement.ChildNodes)
-                    m_Credentials[e.GetAttribute("Source")] = new KeyValuePair<string, string>(e.GetAttribute("User"), e.GetAttribute("Password"));
+                    m_Credentials[e.GetAttribute("Source")] = new KeyValuePair<string, string>(e.GetAttribute("User"), Unprotect(e.GetAttribute("Password")));
             }
         }
 
@@ -90,10 +94,27 @@ namespace AuthenticationManager
                 XmlElement e = doc.CreateElement("Credential");
                 e.SetAttribute("Source", pair.Key);
                 e.SetAttribute("User", pair.Value.Key);
-                e.SetAttribute("Password", pair.Value.Value);
+                e.SetAttribute("Password", Protect(pair.Value.Value));
                 root.AppendChild(e);
             }
             doc.Save(m_FilePath);
+        }
+
+        /// <summary>
+        /// The password encrypted for the Windows user, in base64; an empty password (a proxy without login) stays empty
+        /// </summary>
+        private static string Protect(string password)
+        {
+            if (password == "")
+                return "";
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        private static string Unprotect(string password)
+        {
+            if (password == "")
+                return "";
+            return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(password), null, DataProtectionScope.CurrentUser));
         }
     }
 }
