@@ -49,6 +49,18 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void DamagedCredentialsFileGivesNoCredentials()
+        {
+            string file = Path.Combine(Media.NewFolder(), "Credentials.xml");
+            File.WriteAllText(file, "<Credentials><Credential Source=\"VK\" Us");
+
+            CredentialManager credentials = new CredentialManager(file);
+            Assert.Equal("", credentials.GetCredentioal("VK").Key);
+            credentials.AddCredentioal("bob", "pass", "VK");
+            Assert.Equal("pass", new CredentialManager(file).GetCredentioal("VK").Value);
+        }
+
+        [Fact]
         public void HistoryKeepsNewestDownloadOfEachPage()
         {
             string file = Path.Combine(Media.NewFolder(), "History.xml");

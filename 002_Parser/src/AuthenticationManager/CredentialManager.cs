@@ -22,10 +22,17 @@ namespace AuthenticationManager
             m_FilePath = filePath;
             if (File.Exists(m_FilePath))
             {
-                XmlDocument doc = new XmlDocument();
-                doc.Load(m_FilePath);
-                foreach (XmlElement e in doc.DocumentElement.ChildNodes)
-                    m_Credentials[e.GetAttribute("Source")] = new KeyValuePair<string, string>(e.GetAttribute("User"), Unprotect(e.GetAttribute("Password")));
+                try
+                {
+                    XmlDocument doc = new XmlDocument();
+                    doc.Load(m_FilePath);
+                    foreach (XmlElement e in doc.DocumentElement.SelectNodes("Credential"))
+                        m_Credentials[e.GetAttribute("Source")] = new KeyValuePair<string, string>(e.GetAttribute("User"), Unprotect(e.GetAttribute("Password")));
+                }
+                catch (Exception e)
+                {
+                    Core.CoreManager.Instance.AddError("Credentials: " + e.Message, 601);
+                }
             }
         }
 
