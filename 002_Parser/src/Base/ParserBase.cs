@@ -99,8 +99,15 @@ namespace Parser.Parsers.Base
 			}
 			Stream s = resp.GetResponseStream();
             Encoding encode = GetEncoding();
-			string pageContent = new StreamReader(s, encode).ReadToEnd();
-			resp.Close();
+			string pageContent;
+			try
+			{
+				pageContent = new StreamReader(s, encode).ReadToEnd();
+			}
+			finally
+			{
+				resp.Close();
+			}
 
 			if (req.RequestUri.ToString().Contains("mobile.twitter"))
 			{
@@ -205,7 +212,7 @@ namespace Parser.Parsers.Base
             }
             catch (Exception e)
             {
-                if (m_WriteDebugLog)
+                if (m_WriteDebugLog && debugLogLocation != null)
                 {
                     WriteError(e);
                 }
