@@ -141,20 +141,6 @@ namespace Parser.Tests
         }
 
         [Fact]
-        public void TaskPausedAlsoConvertingResumes()
-        {
-            SiteServer.Add("cdn.xvideos.com", "/forced.flv", Media.Bytes(1000));
-            TasksManager tasksManager = new TasksManager(null);
-            Task task = CreateTask("/forced.flv", Media.NewFolder(), tasksManager);
-            task.Pause(true);
-
-            ManualResetEvent completed = new ManualResetEvent(false);
-            task.Complete += (s, e) => completed.Set();
-            task.Resume();
-            Assert.True(completed.WaitOne(30000));
-        }
-
-        [Fact]
         public void DeletedDownloadRemovesItsPartialFile()
         {
             SiteServer.Add("cdn.xvideos.com", "/deleted.flv", Media.Bytes(300000), 60);

@@ -388,6 +388,7 @@ namespace Parser.Tasks
         public virtual void Pause(bool pauseAlsoConverting)
         {
             m_Paused = true;
+            m_deleted = pauseAlsoConverting;
             if (OnPause != null)
                 OnPause(this, EventArgs.Empty);
         }
