@@ -45,6 +45,19 @@ namespace Parser.Tests
             Assert.Equal("ann", loaded.GetCredentioal("Facebook").Key);
             Assert.Equal("secret", loaded.GetCredentioal("Facebook").Value);
             Assert.Equal("", loaded.GetCredentioal("VK").Key);
+            Assert.DoesNotContain("secret", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void DamagedCredentialsFileGivesNoCredentials()
+        {
+            string file = Path.Combine(Media.NewFolder(), "Credentials.xml");
+            File.WriteAllText(file, "<Credentials><Credential Source=\"VK\" Us");
+
+            CredentialManager credentials = new CredentialManager(file);
+            Assert.Equal("", credentials.GetCredentioal("VK").Key);
+            credentials.AddCredentioal("bob", "pass", "VK");
+            Assert.Equal("pass", new CredentialManager(file).GetCredentioal("VK").Value);
         }
 
         [Fact]

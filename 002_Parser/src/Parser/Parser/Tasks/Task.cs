@@ -228,8 +228,13 @@ namespace Parser.Tasks
         private void WaitAndRun()
         {
             m_TaskThread.Join();
-            if (m_TaskStatus == TaskStatus.Parsing)
-                RunTask();
+            lock (m_TaskLock)
+            {
+                if (m_TaskStatus != TaskStatus.Parsing || m_TaskThread.IsAlive)
+                    return;
+                m_TaskThread = Thread.CurrentThread;
+            }
+            RunTask();
         }
 
         public void SetConifg(TaskConfig config)
@@ -281,7 +286,7 @@ namespace Parser.Tasks
             m_TaskStatus = TaskStatus.Parsing;
             if (!m_deleted)
             {
-                m_ParseCompletedSucessfully = Parse();
+                m_ParseCompletedSucessfully = Parse() || m_ParseCompletedSucessfully;
 
                 m_Res.Add(m_ParseCompletedSucessfully);
             }
@@ -329,7 +334,7 @@ namespace Parser.Tasks
                     if (res.Result == LoginStatus.LoggedIn)
                     {
                         m_firstTimeAuthenticating = false;
-                        RunTask();
+                        m_ParseCompletedSucessfully = Parse();
                     }
                 }
             }
