@@ -173,6 +173,18 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void VideoAndAudioThatFfmpegCannotMuxEndInConversionErrorAndAreKept()
+        {
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=140", Media.Sound("m4a"));
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=137", Encoding.UTF8.GetBytes("not a video"));
+            string dir = Media.NewFolder();
+            Task task = CreateTask("https://www.youtube.com/watch?v=aaaaaaaaaaa", new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p1080), new TasksManager(Parsers));
+
+            Assert.Equal(TaskErrors.ConversionError, RunToError(task));
+            Assert.Equal(2, Directory.GetFiles(dir).Length);
+        }
+
+        [Fact]
         public void FinishedAudioTaskIsExportedToItunes()
         {
             Task task = DownloadMp3(Media.NewFolder());

@@ -1551,6 +1551,8 @@ namespace Parser.Tasks
                 return false;
             }
 
+            if (m_converterProccess.ExitCode != 0)
+                return false;
 
             foreach (DownloadFile df in m_Files)
             {
