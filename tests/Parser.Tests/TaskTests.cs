@@ -20,7 +20,7 @@ namespace Parser.Tests
 
         public TaskTests()
         {
-            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com", "vimeo.com");
+            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com", "vimeo.com", "www.tudou.com", "v2.tudou.com", "f.tudou.com");
         }
 
         /// <summary>
@@ -84,6 +84,32 @@ namespace Parser.Tests
         public void LinkThatAnswers404EndsInError()
         {
             Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.flv", Media.NewFolder())));
+        }
+
+        /// <summary>
+        /// A Tudou program whose 480p parts are the given media
+        /// </summary>
+        private static Task CreateTudouTask(string code, string dir, params byte[][] parts)
+        {
+            string segs = string.Join(",", parts.Select((p, i) => "{'k':'" + code + i + "','seconds':1000}"));
+            SiteServer.Add("www.tudou.com", "/tvp/getItemInfo.action?ic=" + code, Encoding.UTF8.GetBytes("{'kw':'Cat parts','itemSegs':\"{'4':[" + segs + "]}\"}"));
+            for (int i = 0; i < parts.Length; i++)
+            {
+                SiteServer.Add("v2.tudou.com", "/f?id=" + code + i + "&hd=4", Encoding.UTF8.GetBytes("<f>http://f.tudou.com/" + code + i + ".flv</f>"));
+                SiteServer.Add("f.tudou.com", "/" + code + i + ".flv", parts[i]);
+            }
+            return TaskFactory.CreateTask(new TudouParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p480), null,
+                "http://www.tudou.com/programs/view/" + code + "/", new TasksManager(null), null);
+        }
+
+        [Fact]
+        public void PartsThatFfmpegCannotJoinEndInConversionErrorAndAreKept()
+        {
+            string dir = Media.NewFolder();
+            byte[] notMedia = Encoding.UTF8.GetBytes("not a video");
+
+            Assert.Equal(TaskErrors.ConversionError, RunToError(CreateTudouTask("notmedia111", dir, notMedia, notMedia)));
+            Assert.Equal(2, Directory.GetFiles(dir).Length);
         }
 
         [Fact]

@@ -1334,6 +1334,9 @@ namespace Parser.Tasks
                     }
                     catch
                     { }
+
+                if (m_converterProccess.ExitCode != 0)
+                    return false;
             }
 
 
