@@ -103,6 +103,17 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void VideoInPartsIsJoinedIntoOneFile()
+        {
+            string dir = Media.NewFolder();
+            byte[] part = Media.Sound("flv", 1);
+            CompleteEventArgs done = Media.Run(CreateTudouTask("threeparts1", dir, part, part, part));
+
+            Assert.Equal(new[] { Path.Combine(dir, "Cat parts.flv") }, Directory.GetFiles(dir));
+            Assert.Equal("FLV", Encoding.ASCII.GetString(File.ReadAllBytes(done.FileName), 0, 3));
+        }
+
+        [Fact]
         public void PartsThatFfmpegCannotJoinEndInConversionErrorAndAreKept()
         {
             string dir = Media.NewFolder();

@@ -1114,10 +1114,11 @@ namespace Parser.Tasks
         private long GetUrlSize(string url, string referrer = null)
         {
             bool tempCon, tempTO;
-            HttpWebResponse response = HttpUtils.GetWebResponse(url, m_existingData, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
+            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
 
             if (response != null)
-                return response.ContentLength;
+                using (response)
+                    return response.ContentLength;
             else  
                 return 0;
         }
