@@ -81,6 +81,20 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void SegmentsOfAPlaylistAreDownloadedIntoOneFile()
+        {
+            byte[] first = Media.Bytes(20000), second = Media.Bytes(30000);
+            SiteServer.Add("cdn.xvideos.com", "/hls/first.ts", first);
+            SiteServer.Add("cdn.xvideos.com", "/hls/second.ts", second);
+            SiteServer.Add("cdn.xvideos.com", "/hls/clip.m3u8", Encoding.UTF8.GetBytes(
+                "#EXTM3U\n#EXTINF:2,\nhttps://cdn.xvideos.com/hls/first.ts\n#EXTINF:2,\nhttps://cdn.xvideos.com/hls/second.ts\n#EXT-X-ENDLIST\n"));
+
+            CompleteEventArgs done = Media.Run(CreateTask("/hls/clip.m3u8", Media.NewFolder()));
+
+            Assert.Equal(first.Concat(second), File.ReadAllBytes(done.FileName));
+        }
+
+        [Fact]
         public void LinkThatAnswers404EndsInError()
         {
             Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.flv", Media.NewFolder())));

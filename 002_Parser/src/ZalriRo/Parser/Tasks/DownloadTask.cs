@@ -1065,7 +1065,7 @@ namespace Parser.Tasks
 
 
         /// <summary>
-        /// return the Sequence number (the /sq/ part) of a segment link, or null if there is none
+        /// return the Sequence number (the /sq/ part) of a segment link, or the link itself if there is none
         /// </summary>
         private string GetSeq(string url)
         {
@@ -1073,7 +1073,7 @@ namespace Parser.Tasks
             if (m.Success)
                 return m.Groups["sq"].Value;
             else
-                return null;
+                return url;
         }
 
            /// <summary>
