@@ -98,6 +98,7 @@ namespace Parser.Tests
         public void LinkThatAnswers404EndsInError()
         {
             Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.flv", Media.NewFolder())));
+            Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.m3u8", Media.NewFolder())));
         }
 
         /// <summary>

@@ -711,6 +711,13 @@ namespace Parser.Tasks
                 m_Files[0].m3u8Links = new List<string>();
                 RefreshM3u8Links();
 
+                if (m_Files[0].m3u8Links.Count == 0)
+                {
+                    m_TaskStatus = TaskStatus.Failed;
+                    OnError(new TaskErrorEventArgs(TaskErrors.ParseError));
+                    return;
+                }
+
                 m_Files[0].FileSize = m_Files[0].m3u8Links.Count * 1000000;
 
 
