@@ -259,6 +259,7 @@ namespace Parser.Tasks
                 if (audioCount + m_chosenVideoLink.Url.Count != m_Files.Count)
                 {
                     DeletePreviousFiles();
+                    m_Files.Clear();
                     InitFiles();
                     m_existingData = 0;
                 }
