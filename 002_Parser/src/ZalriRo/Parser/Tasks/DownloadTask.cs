@@ -824,6 +824,7 @@ namespace Parser.Tasks
 
                     if (m_Paused)
                     {
+                        fileDownloadResponse.Close();
                         fs.Close();
                         break;
                     }
@@ -1495,6 +1496,8 @@ namespace Parser.Tasks
                 {
                     if (i < retries - 1)
                         Thread.Sleep(2000);
+                    else
+                        finalPath = sourcePath;
                 }
             }
 
@@ -1607,25 +1610,30 @@ namespace Parser.Tasks
                             FileStream destStream = new FileStream(GetPictureLocation(), FileMode.Create);
                             int bytes;
                             long totalSize = 0;
-                            while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                            using (destStream)
                             {
-                                totalSize += bytes;
-                                destStream.Write(buffer, 0, bytes);
+                                while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                                {
+                                    totalSize += bytes;
+                                    destStream.Write(buffer, 0, bytes);
+                                }
                             }
-
-                            destStream.Close();
 
                             if (totalSize <= 127492) // maximum of tag image size
                             {
                                 TagLib.IPicture pic = new TagLib.Picture(GetPictureLocation());
                                 pic.Type = TagLib.PictureType.Other;
-                                pic.MimeType = FindMimeType(GetPictureLocation());
+                                pic.MimeType = FindMimeType(m_ParseResult.Image);
                                 file.Tag.Pictures = new TagLib.IPicture[] { pic };
                             }
                         }
                         catch
                         {
                             Core.CoreManager.Instance.AddError("Attach Image", 600);
+                        }
+                        finally
+                        {
+                            response.Close();
                         }
                     }
                  
