@@ -20,7 +20,7 @@ namespace Parser.Tests
 
         public TaskTests()
         {
-            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com", "vimeo.com");
+            SiteServer.Route("www.xvideos.com", "cdn.xvideos.com", "www.youtube.com", "rr1.googlevideo.com", "vimeo.com", "www.tudou.com", "v2.tudou.com", "f.tudou.com");
         }
 
         /// <summary>
@@ -81,9 +81,61 @@ namespace Parser.Tests
         }
 
         [Fact]
+        public void SegmentsOfAPlaylistAreDownloadedIntoOneFile()
+        {
+            byte[] first = Media.Bytes(20000), second = Media.Bytes(30000);
+            SiteServer.Add("cdn.xvideos.com", "/hls/first.ts", first);
+            SiteServer.Add("cdn.xvideos.com", "/hls/second.ts", second);
+            SiteServer.Add("cdn.xvideos.com", "/hls/clip.m3u8", Encoding.UTF8.GetBytes(
+                "#EXTM3U\n#EXTINF:2,\nhttps://cdn.xvideos.com/hls/first.ts\n#EXTINF:2,\nhttps://cdn.xvideos.com/hls/second.ts\n#EXT-X-ENDLIST\n"));
+
+            CompleteEventArgs done = Media.Run(CreateTask("/hls/clip.m3u8", Media.NewFolder()));
+
+            Assert.Equal(first.Concat(second), File.ReadAllBytes(done.FileName));
+        }
+
+        [Fact]
         public void LinkThatAnswers404EndsInError()
         {
             Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.flv", Media.NewFolder())));
+            Assert.Equal(TaskErrors.ParseError, RunToError(CreateTask("/gone.m3u8", Media.NewFolder())));
+        }
+
+        /// <summary>
+        /// A Tudou program whose 480p parts are the given media
+        /// </summary>
+        private static Task CreateTudouTask(string code, string dir, params byte[][] parts)
+        {
+            string segs = string.Join(",", parts.Select((p, i) => "{'k':'" + code + i + "','seconds':1000}"));
+            SiteServer.Add("www.tudou.com", "/tvp/getItemInfo.action?ic=" + code, Encoding.UTF8.GetBytes("{'kw':'Cat parts','itemSegs':\"{'4':[" + segs + "]}\"}"));
+            for (int i = 0; i < parts.Length; i++)
+            {
+                SiteServer.Add("v2.tudou.com", "/f?id=" + code + i + "&hd=4", Encoding.UTF8.GetBytes("<f>http://f.tudou.com/" + code + i + ".flv</f>"));
+                SiteServer.Add("f.tudou.com", "/" + code + i + ".flv", parts[i]);
+            }
+            return TaskFactory.CreateTask(new TudouParser(null), new VideoTaskConfig(dir, "flv", Configuration.VideoQuality.p480), null,
+                "http://www.tudou.com/programs/view/" + code + "/", new TasksManager(null), null);
+        }
+
+        [Fact]
+        public void VideoInPartsIsJoinedIntoOneFile()
+        {
+            string dir = Media.NewFolder();
+            byte[] part = Media.Sound("flv", 1);
+            CompleteEventArgs done = Media.Run(CreateTudouTask("threeparts1", dir, part, part, part));
+
+            Assert.Equal(new[] { Path.Combine(dir, "Cat parts.flv") }, Directory.GetFiles(dir));
+            Assert.Equal("FLV", Encoding.ASCII.GetString(File.ReadAllBytes(done.FileName), 0, 3));
+        }
+
+        [Fact]
+        public void PartsThatFfmpegCannotJoinEndInConversionErrorAndAreKept()
+        {
+            string dir = Media.NewFolder();
+            byte[] notMedia = Encoding.UTF8.GetBytes("not a video");
+
+            Assert.Equal(TaskErrors.ConversionError, RunToError(CreateTudouTask("notmedia111", dir, notMedia, notMedia)));
+            Assert.Equal(2, Directory.GetFiles(dir).Length);
         }
 
         [Fact]
@@ -179,6 +231,18 @@ namespace Parser.Tests
             task.SetParseResult(new VideoParseResult(null, new System.Collections.Generic.List<VideoLink>(), null, "XVideos", "Clip", 60, "", "", AuthenticationManager.AuthenticationNeededReason.None, Page, null, ""));
 
             Assert.Null(task.FindBestVideoLinkAccordingToConfiguration());
+        }
+
+        [Fact]
+        public void VideoAndAudioThatFfmpegCannotMuxEndInConversionErrorAndAreKept()
+        {
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=140", Media.Sound("m4a"));
+            SiteServer.Add("rr1.googlevideo.com", "/videoplayback?itag=137", Encoding.UTF8.GetBytes("not a video"));
+            string dir = Media.NewFolder();
+            Task task = CreateTask("https://www.youtube.com/watch?v=aaaaaaaaaaa", new VideoTaskConfig(dir, "mp4", Configuration.VideoQuality.p1080), new TasksManager(Parsers));
+
+            Assert.Equal(TaskErrors.ConversionError, RunToError(task));
+            Assert.Equal(2, Directory.GetFiles(dir).Length);
         }
 
         [Fact]

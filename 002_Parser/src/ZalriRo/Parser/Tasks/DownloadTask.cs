@@ -259,6 +259,7 @@ namespace Parser.Tasks
                 if (audioCount + m_chosenVideoLink.Url.Count != m_Files.Count)
                 {
                     DeletePreviousFiles();
+                    m_Files.Clear();
                     InitFiles();
                     m_existingData = 0;
                 }
@@ -711,6 +712,13 @@ namespace Parser.Tasks
                 m_Files[0].m3u8Links = new List<string>();
                 RefreshM3u8Links();
 
+                if (m_Files[0].m3u8Links.Count == 0)
+                {
+                    m_TaskStatus = TaskStatus.Failed;
+                    OnError(new TaskErrorEventArgs(TaskErrors.ParseError));
+                    return;
+                }
+
                 m_Files[0].FileSize = m_Files[0].m3u8Links.Count * 1000000;
 
 
@@ -816,6 +824,7 @@ namespace Parser.Tasks
 
                     if (m_Paused)
                     {
+                        fileDownloadResponse.Close();
                         fs.Close();
                         break;
                     }
@@ -1065,7 +1074,7 @@ namespace Parser.Tasks
 
 
         /// <summary>
-        /// return the Sequence number (the /sq/ part) of a segment link, or null if there is none
+        /// return the Sequence number (the /sq/ part) of a segment link, or the link itself if there is none
         /// </summary>
         private string GetSeq(string url)
         {
@@ -1073,7 +1082,7 @@ namespace Parser.Tasks
             if (m.Success)
                 return m.Groups["sq"].Value;
             else
-                return null;
+                return url;
         }
 
            /// <summary>
@@ -1114,10 +1123,11 @@ namespace Parser.Tasks
         private long GetUrlSize(string url, string referrer = null)
         {
             bool tempCon, tempTO;
-            HttpWebResponse response = HttpUtils.GetWebResponse(url, m_existingData, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
+            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
 
             if (response != null)
-                return response.ContentLength;
+                using (response)
+                    return response.ContentLength;
             else  
                 return 0;
         }
@@ -1334,6 +1344,9 @@ namespace Parser.Tasks
                     }
                     catch
                     { }
+
+                if (m_converterProccess.ExitCode != 0)
+                    return false;
             }
 
 
@@ -1483,6 +1496,8 @@ namespace Parser.Tasks
                 {
                     if (i < retries - 1)
                         Thread.Sleep(2000);
+                    else
+                        finalPath = sourcePath;
                 }
             }
 
@@ -1551,6 +1566,8 @@ namespace Parser.Tasks
                 return false;
             }
 
+            if (m_converterProccess.ExitCode != 0)
+                return false;
 
             foreach (DownloadFile df in m_Files)
             {
@@ -1593,25 +1610,30 @@ namespace Parser.Tasks
                             FileStream destStream = new FileStream(GetPictureLocation(), FileMode.Create);
                             int bytes;
                             long totalSize = 0;
-                            while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                            using (destStream)
                             {
-                                totalSize += bytes;
-                                destStream.Write(buffer, 0, bytes);
+                                while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                                {
+                                    totalSize += bytes;
+                                    destStream.Write(buffer, 0, bytes);
+                                }
                             }
-
-                            destStream.Close();
 
                             if (totalSize <= 127492) // maximum of tag image size
                             {
                                 TagLib.IPicture pic = new TagLib.Picture(GetPictureLocation());
                                 pic.Type = TagLib.PictureType.Other;
-                                pic.MimeType = FindMimeType(GetPictureLocation());
+                                pic.MimeType = FindMimeType(m_ParseResult.Image);
                                 file.Tag.Pictures = new TagLib.IPicture[] { pic };
                             }
                         }
                         catch
                         {
                             Core.CoreManager.Instance.AddError("Attach Image", 600);
+                        }
+                        finally
+                        {
+                            response.Close();
                         }
                     }
                  
