@@ -80,9 +80,9 @@ public class YoutubePlaylistParser : ParserBase
         string image = "";
         bool first = true;
         List<PlaylistVideo> playlist = new List<PlaylistVideo>();
-        foreach (string content2 in content)
+        foreach (string videoHtml in content)
         {
-            string videoId = FindStringBetween(content2, "data-video-id=\"", '"');
+            string videoId = FindStringBetween(videoHtml, "data-video-id=\"", '"');
             if (!string.IsNullOrEmpty(videoId))
             {
                 if (first)
@@ -90,7 +90,7 @@ public class YoutubePlaylistParser : ParserBase
                     image = GetImageUrl(videoId);
                     first = false;
                 }
-                string vtitle = FindStringBetween(content2, "data-video-title=\"", '"');
+                string vtitle = FindStringBetween(videoHtml, "data-video-title=\"", '"');
                 vtitle = vtitle.Replace("\n", string.Empty);
                 vtitle = vtitle.Trim();
                 vtitle = System.Net.WebUtility.HtmlDecode(vtitle);
@@ -99,7 +99,7 @@ public class YoutubePlaylistParser : ParserBase
                 {
                     continue;
                 }
-                PlaylistVideo pv = new PlaylistVideo(vtitle, "http://www.youtube.com/watch?v=" + videoId, GetTime(content2), GetThumbnailUrl(content2));
+                PlaylistVideo pv = new PlaylistVideo(vtitle, "http://www.youtube.com/watch?v=" + videoId, GetTime(videoHtml), GetThumbnailUrl(videoHtml));
                 if (idFromUrl == videoId)
                 {
                     playlist.Insert(0, pv);
@@ -210,8 +210,8 @@ public class YoutubePlaylistParser : ParserBase
                 if (item["playlistPanelVideoRenderer"] != null
                     && item["playlistPanelVideoRenderer"]["videoId"] != null)
                 {
-                    JContainer item2 = item["playlistPanelVideoRenderer"] as JContainer;
-                    PlaylistVideo v = ProcessPlaylistVideo(i, item2, out string videoId);
+                    JContainer renderer = item["playlistPanelVideoRenderer"] as JContainer;
+                    PlaylistVideo v = ProcessPlaylistVideo(i, renderer, out string videoId);
                     if (v != null)
                     {
                         i++;
@@ -235,22 +235,22 @@ public class YoutubePlaylistParser : ParserBase
         return playlist;
     }
 
-    public static Parser.Parsers.Base.PlaylistVideo ProcessPlaylistVideo(int i, Newtonsoft.Json.Linq.JContainer item2, out string videoId)
+    public static Parser.Parsers.Base.PlaylistVideo ProcessPlaylistVideo(int i, Newtonsoft.Json.Linq.JContainer renderer, out string videoId)
     {
-        videoId = item2["videoId"].ToString();
+        videoId = renderer["videoId"].ToString();
 
         //Sometimes, text property is missing, this happend to a playlist with only one unavailable song
         //Videos can also have a different text property with different name
         string text;
-        if (item2["title"] != null && item2["title"]["simpleText"] != null)
+        if (renderer["title"] != null && renderer["title"]["simpleText"] != null)
         {
-            text = item2["title"]["simpleText"].ToString();
+            text = renderer["title"]["simpleText"].ToString();
         }
         else
         {
-            if (item2["unplayableText"] != null && item2["unplayableText"]["simpleText"] != null)
+            if (renderer["unplayableText"] != null && renderer["unplayableText"]["simpleText"] != null)
             {
-                String st = item2["unplayableText"]["simpleText"].ToString().ToLower();
+                String st = renderer["unplayableText"]["simpleText"].ToString().ToLower();
                 if (st == "[private video]" || st == "[deleted video]")
                 {
                     return null;
@@ -258,9 +258,9 @@ public class YoutubePlaylistParser : ParserBase
             }
 
             text = "Video " + i;
-            if (item2["title"] != null && item2["title"]["runs"] != null)
+            if (renderer["title"] != null && renderer["title"]["runs"] != null)
             {
-                JArray t = item2["title"]["runs"] as JArray;
+                JArray t = renderer["title"]["runs"] as JArray;
                 if (t != null && t.Count > 0 && t[0]["text"] != null)
                 {
                     text = t[0]["text"].ToString();
@@ -270,27 +270,27 @@ public class YoutubePlaylistParser : ParserBase
 
         string thumb = null;
 
-        if (item2["thumbnail"] != null && item2["thumbnail"]["thumbnails"] is JContainer
-                    && (item2["thumbnail"]["thumbnails"] as JContainer).Count > 0
-                    && item2["thumbnail"]["thumbnails"][0]["url"] != null)
+        if (renderer["thumbnail"] != null && renderer["thumbnail"]["thumbnails"] is JContainer
+                    && (renderer["thumbnail"]["thumbnails"] as JContainer).Count > 0
+                    && renderer["thumbnail"]["thumbnails"][0]["url"] != null)
         {
-            thumb = item2["thumbnail"]["thumbnails"][0]["url"].ToString();
+            thumb = renderer["thumbnail"]["thumbnails"][0]["url"].ToString();
         }
 
         string artist = "";
 
-        if (item2["shortBylineText"] != null && item2["shortBylineText"]["runs"] is JContainer
-            && (item2["shortBylineText"]["runs"] as JContainer).Count > 0
-            && item2["shortBylineText"]["runs"][0]["text"] != null)
+        if (renderer["shortBylineText"] != null && renderer["shortBylineText"]["runs"] is JContainer
+            && (renderer["shortBylineText"]["runs"] as JContainer).Count > 0
+            && renderer["shortBylineText"]["runs"][0]["text"] != null)
         {
-            artist = item2["shortBylineText"]["runs"][0]["text"].ToString();
+            artist = renderer["shortBylineText"]["runs"][0]["text"].ToString();
         }
 
         string length = "";
-        if (item2["lengthText"] != null && item2["lengthText"]["simpleText"] != null)
+        if (renderer["lengthText"] != null && renderer["lengthText"]["simpleText"] != null)
         {
             //2:27
-            length = item2["lengthText"]["simpleText"].ToString();
+            length = renderer["lengthText"]["simpleText"].ToString();
         }
         return new PlaylistVideo(text, "https://www.youtube.com/watch?v=" + videoId, length, thumb, artist);
     }
@@ -333,9 +333,9 @@ public class YoutubePlaylistParser : ParserBase
         return "";
     }
 
-    private string GetImageUrl(string content)
+    private string GetImageUrl(string videoId)
     {
-        return "https://img.youtube.com/vi/" + content + "/1.jpg";
+        return "https://img.youtube.com/vi/" + videoId + "/1.jpg";
     }
 
     public override ParseResult ParseUrl(ParseConfig parseConfig)
