@@ -108,10 +108,10 @@ namespace Parser.Parsers.YouTubeSearch
     {
         internal static List<PlaylistVideo> ParseResults(string result)
         {
-            var jsonMatch = Regex.Match(result, "(?<allData><ol\\s+id=\"item-section-\\d+\"\\s+class=\"item-section\">(.|\n)*)</html>");
-            if (jsonMatch.Success)
+            var listMatch = Regex.Match(result, "(?<allData><ol\\s+id=\"item-section-\\d+\"\\s+class=\"item-section\">(.|\n)*)</html>");
+            if (listMatch.Success)
             {
-                string all = jsonMatch.Groups["allData"].Value;
+                string all = listMatch.Groups["allData"].Value;
                 string relevant = all.Substring(0, GetTag(all, 0, "ol"));
                 return HarvestResults(SplitByLi(relevant));
             }
@@ -137,8 +137,7 @@ namespace Parser.Parsers.YouTubeSearch
 
                     string image = ExtractImageUrl(items[i]);
 
-                    var result_ = new PlaylistVideo(ExtractVideoName(items[i]), url, "", image, "");
-                    returned.Add(result_);
+                    returned.Add(new PlaylistVideo(ExtractVideoName(items[i]), url, "", image, ""));
                 }
             }
 
@@ -148,10 +147,10 @@ namespace Parser.Parsers.YouTubeSearch
         private static string ExtractVideoName(string str)
         {
             int titleIndex = str.IndexOf("\"title\"");
-            int asd = str.IndexOf("\"publishedTimeText\"", titleIndex);
-            if(asd != -1)
+            int publishedIndex = str.IndexOf("\"publishedTimeText\"", titleIndex);
+            if(publishedIndex != -1)
             {
-                str = str.Substring(0, asd);
+                str = str.Substring(0, publishedIndex);
             }
 
             int start = str.IndexOf("\"simpleText\":\"", titleIndex) + 14;
@@ -225,16 +224,16 @@ namespace Parser.Parsers.YouTubeSearch
 
         private static string GetUser(string str)
         {
-            string[] asd = str.Split(new string[] { "<a href=\"/user/" }, StringSplitOptions.None);
-            if(asd.Length > 1)
+            string[] parts = str.Split(new string[] { "<a href=\"/user/" }, StringSplitOptions.None);
+            if(parts.Length > 1)
             {
-                asd = asd[1].Split(new string[] { "</" }, StringSplitOptions.None);
-                if(asd.Length > 1)
+                parts = parts[1].Split(new string[] { "</" }, StringSplitOptions.None);
+                if(parts.Length > 1)
                 {
-                    asd = asd[0].Split(new string[] { ">" }, StringSplitOptions.None);
-                    if(asd.Length > 1)
+                    parts = parts[0].Split(new string[] { ">" }, StringSplitOptions.None);
+                    if(parts.Length > 1)
                     {
-                        return asd[1];
+                        return parts[1];
                     }
                 }
             }
@@ -251,10 +250,10 @@ namespace Parser.Parsers.YouTubeSearch
             }
             else
             {
-                string[] asd = str.Split(new string[] { "data-thumb=\"//" }, StringSplitOptions.None);
-                if(asd.Length > 1)
+                string[] parts = str.Split(new string[] { "data-thumb=\"//" }, StringSplitOptions.None);
+                if(parts.Length > 1)
                 {
-                    thumbnail = "https://" + asd[1].Split('\"')[0];
+                    thumbnail = "https://" + parts[1].Split('\"')[0];
                 }
             }
             if(thumbnail == null || thumbnail.Contains("pixel"))
