@@ -90,8 +90,7 @@ namespace Parser.Parsers
             WebException we = e as WebException;
             if (we != null)
             {
-                WebException webException = we;
-                if (webException.Status == WebExceptionStatus.ProtocolError && webException.Message != null && webException.Message.Contains("403"))
+                if (we.Status == WebExceptionStatus.ProtocolError && we.Message != null && we.Message.Contains("403"))
                 {
                     return
                         new VideoParseResult(null, null, null, GetSource(), "", 0, "",
@@ -145,7 +144,7 @@ namespace Parser.Parsers
             }
 
             return new VideoParseResult(null, vLinks, null, GetSource(), GetTitle(parseConfig.PageContent),
-                                        GetDurationMiliseconds(parseConfig.PageContent),
+                                        GetDuration(parseConfig.PageContent),
                                         GetImage(parseConfig.PageContent), "", AuthenticationNeededReason.Unknown, parseConfig.Url, "",
                                         "");
         }
@@ -213,7 +212,7 @@ namespace Parser.Parsers
             return null;
         }
 
-        private int GetDurationMiliseconds(string pageContent)
+        private int GetDuration(string pageContent)
         {
             Match m = Regex.Match(pageContent, "\"duration\":(?<duration>\\d+)[^\\d]");
             if (m.Success)
