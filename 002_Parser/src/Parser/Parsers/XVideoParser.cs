@@ -21,10 +21,9 @@ namespace Parser.Parsers
         {
             foreach (string currentUrl in Url.Split('/'))
             {
-                string currentUrlP = currentUrl;
-                if (currentUrlP.StartsWith("video"))
+                if (currentUrl.StartsWith("video"))
                 {
-                    return "xvideos" + currentUrlP.Substring(5);
+                    return "xvideos" + currentUrl.Substring(5);
                 }
             }
             return "xvideos-unknown";
