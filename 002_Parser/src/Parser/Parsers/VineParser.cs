@@ -180,8 +180,8 @@ namespace Parser.Parsers
 				return videoLinks;
 			}
 
-			MatchCollection kandMatches = Regex.Matches(pageContent, @"\{[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\}]*\,[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""");
-			var allMatches = Regex.Matches(pageContent, @"\{[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""[^\}]*\,[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\d]").OfType<Match>().Concat(kandMatches.OfType<Match>()).Where(a => a.Success);
+			MatchCollection rateFirstMatches = Regex.Matches(pageContent, @"\{[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\}]*\,[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""");
+			var allMatches = Regex.Matches(pageContent, @"\{[^\}]*""videoUrl""\s*:\s*""(?<link>http[^""]*\.mp4[^""]*)""[^\}]*\,[^\}]*""rate""\s*:\s*(?<rate>\d+)[^\d]").OfType<Match>().Concat(rateFirstMatches.OfType<Match>()).Where(a => a.Success);
 
 			int maxRate = -1;
 			VideoLink selectedVideoLink = null;
