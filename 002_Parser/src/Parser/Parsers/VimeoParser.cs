@@ -368,7 +368,7 @@ namespace Parser.Parsers
 			return GetResponse(request);
 		}
 
-		private string FindVideoFormats(string pageContent)
+		private string FindSignature(string pageContent)
 		{
 			return pageContent.Split(new string[] { "\"signature\":\"" }, StringSplitOptions.RemoveEmptyEntries)[1].Split('"')[0];
 		}
