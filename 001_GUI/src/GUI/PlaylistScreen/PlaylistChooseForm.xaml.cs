@@ -27,7 +27,7 @@ namespace GUI
 		    get { return this._optionalVideos; }
 		    private set { this._optionalVideos = value; }
 		}
-		private string _audioFormat = "";
+		private string _baseFolder = "";
 		private Configuration.VideoQuality _choosenVideoQuality;
 		private Configuration.AudioQuality _choosenAudioQuality;
 		private Configuration.VideoQuality _customVideoQuality;
@@ -35,7 +35,7 @@ namespace GUI
 		#endregion
 		#region init
 
-		private bool changeQualityListNotByUser = true;
+		private bool changeQualityListByUser = true;
 		public PlaylistChooseForm()
 		{
 			this.InitializeComponent();
@@ -102,7 +102,7 @@ namespace GUI
 			this.LengthColumn.Header = this.FindResource("Length").ToString();
 			gtTitle.SetTitle(this.FindResource("Playlist").ToString());
 			tbPlaylistName.Text = playlist.Title;
-			_audioFormat = task.Config.Dir;
+			_baseFolder = task.Config.Dir;
 			NewFolderName = Parser.Utils.MakeValidFileName(playlist.Title);
 			tbDirectoryCreateFolderName.MaxLength = MaxFolderLength;
 			ChangePath();
@@ -134,18 +134,18 @@ namespace GUI
 				tbIsBestQuality.IsChecked = false;
 				tbIsCustomQuality.IsChecked = true;
 			}
-			System.IO.DirectoryInfo directoryInfo, dirDelete;
+			System.IO.DirectoryInfo directoryInfo, baseDirectory;
 			try
 			{
 				directoryInfo = new System.IO.DirectoryInfo(ChoosenFolderPath);
-				dirDelete = new System.IO.DirectoryInfo(_audioFormat);
+				baseDirectory = new System.IO.DirectoryInfo(_baseFolder);
 			}
 			catch (System.Exception)
 			{
-				_audioFormat = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
+				_baseFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
 				ChangePath();
 				directoryInfo = new System.IO.DirectoryInfo(ChoosenFolderPath);
-				dirDelete = new System.IO.DirectoryInfo(_audioFormat);
+				baseDirectory = new System.IO.DirectoryInfo(_baseFolder);
 			}
 			this.optionalVideoList = new System.Collections.Generic.List<PlaylistScreen.OptionalVideo>();
 			int playlistVideoPosition = 1;
@@ -154,7 +154,7 @@ namespace GUI
 			int formatedNumberLength = 1 + (int)System.Math.Floor(System.Math.Log10(playlist.Videos.Count));
 
 			System.Collections.Generic.List<string> filesList = GetFilenames(directoryInfo);
-			System.Collections.Generic.List<string> dirList = GetFilenames(dirDelete);
+			System.Collections.Generic.List<string> dirList = GetFilenames(baseDirectory);
 
 			foreach (Parser.Parsers.Base.PlaylistVideo video in playlist.Videos)
 			{
@@ -457,8 +457,8 @@ namespace GUI
 			}
 			set
 			{
-				_audioFormat = value;
-				tbDirectoryPath.Text = _audioFormat + "\\" + NewFolderName;
+				_baseFolder = value;
+				tbDirectoryPath.Text = _baseFolder + "\\" + NewFolderName;
 			}
 		}
 
@@ -483,7 +483,7 @@ namespace GUI
 		{
 			get
 			{
-				return System.Math.Min(258 - _audioFormat.Length, 247);
+				return System.Math.Min(258 - _baseFolder.Length, 247);
 			}
 		}
 
@@ -491,11 +491,11 @@ namespace GUI
 		{
 			if (tbIsCreateFolder.IsChecked == true)
 			{
-				tbDirectoryPath.Text = _audioFormat + "\\" + NewFolderName;
+				tbDirectoryPath.Text = _baseFolder + "\\" + NewFolderName;
 			}
 			else
 			{
-				tbDirectoryPath.Text = _audioFormat;
+				tbDirectoryPath.Text = _baseFolder;
 			}
 		}
 
@@ -507,7 +507,7 @@ namespace GUI
 			{
 				if (GuiUtils.CanAcceessPath(fd.SelectedPath))
 				{
-					_audioFormat = fd.SelectedPath;
+					_baseFolder = fd.SelectedPath;
 					ChangePath();
 					WarnDeletedVideo();
 				}
@@ -548,16 +548,16 @@ namespace GUI
             try
             {
                     System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(ChoosenFolderPath);
-                    System.IO.DirectoryInfo dirDelete = new System.IO.DirectoryInfo(_audioFormat);
-                    System.Collections.Generic.List<bool> prevList = new System.Collections.Generic.List<bool>();
+                    System.IO.DirectoryInfo baseDirectory = new System.IO.DirectoryInfo(_baseFolder);
+                    System.Collections.Generic.List<bool> newSelection = new System.Collections.Generic.List<bool>();
                     int skipCounter = 0;
                     foreach (PlaylistScreen.OptionalVideo video in optionalVideoList)
                     {
-                        bool willX = (dirInfo.Exists && dirInfo.GetFiles(video.FileSystemTitle + ".*").Length > 0 ||
-                                     (dirDelete.Exists && dirDelete.GetFiles(video.FileSystemTitle + ".*").Length > 0));
-                        if (willX)
+                        bool alreadyDownloaded = (dirInfo.Exists && dirInfo.GetFiles(video.FileSystemTitle + ".*").Length > 0 ||
+                                     (baseDirectory.Exists && baseDirectory.GetFiles(video.FileSystemTitle + ".*").Length > 0));
+                        if (alreadyDownloaded)
                             skipCounter++;
-                        prevList.Add(video.IsSelected && !willX);
+                        newSelection.Add(video.IsSelected && !alreadyDownloaded);
                     }
                     if (skipCounter > 0)
                     {
@@ -568,7 +568,7 @@ namespace GUI
                         {
                             for (int i = 0; i < optionalVideoList.Count; i++)
                             {
-                                optionalVideoList[i].IsSelected = prevList[i];
+                                optionalVideoList[i].IsSelected = newSelection[i];
                             }
                         }
                     }
@@ -593,7 +593,7 @@ namespace GUI
 
 		private void ChooseQuality_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			if (changeQualityListNotByUser)
+			if (changeQualityListByUser)
 			{
 				if (ChooseQuality.SelectedValue != null)
 				{
@@ -611,12 +611,12 @@ namespace GUI
 				tbIsCustomQuality.IsChecked = true;
 				CustomQuality_Checked(this, null);
 			}
-			changeQualityListNotByUser = true;
+			changeQualityListByUser = true;
 		}
 
 		private void UpdateQualityList()
 		{
-			changeQualityListNotByUser = false;
+			changeQualityListByUser = false;
 			if (tbIsVideoFormat.IsChecked == true)
 			{
 				ChooseQuality.ItemsSource = Configuration.ConfigurationManager.Instance.AllVideoQualities();
