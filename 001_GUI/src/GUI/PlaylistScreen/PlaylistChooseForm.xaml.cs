@@ -186,7 +186,7 @@ namespace GUI
 				{
 					Core.CoreManager.Instance.AddError("GetFiles", 9999);
 				}
-				PlaylistScreen.OptionalVideo viedoRecord = new PlaylistScreen.OptionalVideo(video.Title, video.Time, video.VideoUrl, !item_contains, title, System.Convert.ToString(itemNumber.PadLeft(itemNumberLength, '0')));
+				PlaylistScreen.OptionalVideo viedoRecord = new PlaylistScreen.OptionalVideo(video.Title, video.Time, video.VideoUrl, !item_contains, title, itemNumber.PadLeft(itemNumberLength, '0'));
 				viedoRecord.PropertyChanged += item_PropertyChanged;
 
 				this.optionalVideoList.Add(viedoRecord);
