@@ -23,7 +23,7 @@ namespace GUI
         private string _existingImage;
         private MainWindow _mainWindow;
         private double _minHeight;
-        private double _heightRefresher;
+        private double _expandedHeight;
         private EventHandler _progressChanged;
         private bool _supposeToOpenWhenCompleted;
         private TasksManager _tasksManager;
@@ -106,7 +106,7 @@ namespace GUI
             ContextMenu targetContextMenu = this.PauseResumeButton.GetTaskContextMenuItems();
             List<object> sharedMenuItems = this._parentMenuItemCreationFunction(true);
 
-            targetContextMenu.Items.Add(new Separator());  // set sepetaror
+            targetContextMenu.Items.Add(new Separator());  // set separator
 
             var SubtitleDownload = MainWindow.CreateMenuItem(this.FindResource("Download_subtitle").ToString());
             SubtitleDownload.Click += new RoutedEventHandler(SubtitleDownload_Click);
@@ -314,7 +314,7 @@ namespace GUI
                 this.Content.Children.Add(miniTaskControl);
                 double newHeight = this.Height + miniTaskControl.Height;
                 if (this._supposeToOpenWhenCompleted) { this.Height = newHeight; }
-                this._heightRefresher = newHeight;
+                this._expandedHeight = newHeight;
                 numToDo--;
                 this._currentAddedPlaylistVideos++;
             }
@@ -346,7 +346,7 @@ namespace GUI
         void NewMini_Deleted(object sender, EventArgs e)
         {
             this.Height = this.Height - ((MiniTaskControl)sender).Height;
-            this._heightRefresher = this._heightRefresher - ((MiniTaskControl)sender).Height;
+            this._expandedHeight = this._expandedHeight - ((MiniTaskControl)sender).Height;
             this.PlaylistButton.Content = this.Content.Children.Count.ToString() + " videos";
             if (this.Content.Children.Count == 0)
             {
@@ -571,7 +571,7 @@ namespace GUI
             {
                 _supposeToOpenWhenCompleted = true;
                 if (this._currentAddedPlaylistVideos == 0) { this.ExpandPlaylist(); }
-                this.Height = this._heightRefresher;
+                this.Height = this._expandedHeight;
             
             }
             else
