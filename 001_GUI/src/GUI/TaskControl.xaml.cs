@@ -562,7 +562,7 @@ namespace GUI
 
         private void ReleatedPlaylist_Click(object sender, RoutedEventArgs e)
         {
-            this._mainWindow.DownloadPlaylist(Core.Mechanism.playlistSearchButton, (string)this._relatedPlaylist, this._task.Config);
+            this._mainWindow.DownloadPlaylist(Core.Mechanism.playlistSearchButton, this._relatedPlaylist, this._task.Config);
         }
 
         private void ExpandPlaylist_Click(object sender, RoutedEventArgs e)
