@@ -66,11 +66,11 @@ namespace GUI
         {
             if (e.ClickCount == 2)
             {
-                DoSelectSearch();
+                ToggleMaximized();
             }
         }
 
-        private void DoSelectSearch()
+        private void ToggleMaximized()
         {
             if (ParentWindow.WindowState == WindowState.Maximized)
                 ParentWindow.WindowState = WindowState.Normal;
@@ -78,7 +78,7 @@ namespace GUI
                 ParentWindow.WindowState = WindowState.Maximized;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void FacebookButton_Click(object sender, RoutedEventArgs e)
         {
             Core.CoreManager.Instance.AddAction("Facebook");
             GuiUtils.SafeStart("https://www.facebook.com/pages/Example-App/000000000000000");
@@ -94,7 +94,7 @@ namespace GUI
 
         private void Maximized_Click(object sender, RoutedEventArgs e)
         {
-            DoSelectSearch();
+            ToggleMaximized();
         }
 
         private void Miniimized_Click(object sender, RoutedEventArgs e)
@@ -102,7 +102,7 @@ namespace GUI
             ParentWindow.WindowState = WindowState.Minimized;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void MenuButton_Click(object sender, RoutedEventArgs e)
         {
             if(ContextMenuClick!=null)
                 ContextMenuClick(sender, EventArgs.Empty);
