@@ -298,7 +298,7 @@ namespace GUI
                     BindMenuItemToButton(this.ItunesMenuItems, this._playButton.MainButton);
                     BindMenuItemToButton(this.UrlMenuItems, this._playButton.MainButton);
 
-                    LayoutRoot.Children.Add((UIElement)this._playButton);
+                    LayoutRoot.Children.Add(this._playButton);
                 }
                 return this._playButton.MainButton;
             }
@@ -316,7 +316,7 @@ namespace GUI
 
                     BindMenuItemToButton(this.ResumeMenuItem, this._resumeButton.MainButton);
 
-                    LayoutRoot.Children.Add((UIElement)this._resumeButton);
+                    LayoutRoot.Children.Add(this._resumeButton);
                 }
                 return this._resumeButton.MainButton;
             }
@@ -332,7 +332,7 @@ namespace GUI
                     this._retryButton.Init(this.IsMini);
                     this._retryButton.OnRetryClick += new EventHandler(this.RetryButton_Click);
 
-                    LayoutRoot.Children.Add((UIElement)this._retryButton);
+                    LayoutRoot.Children.Add(this._retryButton);
                 }
                 return this._retryButton;
             }
@@ -355,7 +355,7 @@ namespace GUI
                 if (!this.Dispatcher.CheckAccess())
                 {
                     PauseDisableEnableEventHandler method = new PauseDisableEnableEventHandler(this.OnPauseDisableEnable);
-                    this.TryInvoke(method, false, new object[2] { sender, e });
+                    this.TryInvoke(method, false, sender, e);
                     return;
                 }
                 this.UpdateEnableDisablePauseButton(e.Enable);
@@ -368,7 +368,7 @@ namespace GUI
             if (!this.Dispatcher.CheckAccess())
             {
                 EventHandler method = new EventHandler(this.OnTaskConversionStarted);
-                this.TryInvoke(method, false, new object[2] { sender, e });
+                this.TryInvoke(method, false, sender, e);
                 return;
             }
             this.UpdateEnableDisablePauseButton(false);
@@ -385,7 +385,7 @@ namespace GUI
             if (!this.Dispatcher.CheckAccess())
             {
                 ErrorEventHandler method = new ErrorEventHandler(this.OnTaskError);
-                this.TryInvoke(method, false, new object[2] { sender, e });
+                this.TryInvoke(method, false, sender, e);
                 return;
             }
 
@@ -398,7 +398,7 @@ namespace GUI
             if (!this.Dispatcher.CheckAccess())
             {
                 CompleteEventHandler method = new CompleteEventHandler(this.OnTaskComplete);
-                this.TryInvoke(method, false, new object[2] { sender, e });
+                this.TryInvoke(method, false, sender, e);
                 return;
             }
             this.ActivePlayButton.Visibility = Visibility.Visible;
@@ -413,7 +413,7 @@ namespace GUI
             if (!this.Dispatcher.CheckAccess())
             {
                 EventHandler method = new EventHandler(this.OnTaskPause);
-                this.TryInvoke(method, false, new object[2] { sender, e });
+                this.TryInvoke(method, false, sender, e);
                 return;
             }
             this.ActiveResumeButton.Visibility = Visibility.Visible;
@@ -425,7 +425,7 @@ namespace GUI
             if (!this.Dispatcher.CheckAccess())
             {
                 EventHandler method = new EventHandler(this.OnTaskResume);
-                this.TryInvoke(method, false, new object[2] { sender, e });
+                this.TryInvoke(method, false, sender, e);
                 return;
             }
             this.ActiveResumeButton.Visibility = Visibility.Hidden;
@@ -457,11 +457,11 @@ namespace GUI
         {
             add
             {
-                this._onRetryClickDelegate = (EventHandler)System.Delegate.Combine(this._onRetryClickDelegate, value);
+                this._onRetryClickDelegate += value;
             }
             remove
             {
-                this._onRetryClickDelegate = (EventHandler)System.Delegate.Remove(this._onRetryClickDelegate, value);
+                this._onRetryClickDelegate -= value;
             }
         }
 
