@@ -58,7 +58,7 @@ namespace GUI
             }
         }
 
-        private void ItunesButton_Click(object sender, RoutedEventArgs e)
+        private void EditorButton_Click(object sender, RoutedEventArgs e)
         {
             if (task.ResultFilePath != null)
             {
