@@ -97,8 +97,8 @@ namespace GUI
             else
                 background = "/GUI;component/Images/MainToolbar/dropdown/closed-not-focus.png";
 
-            Image Image2 = (Image)this.mainButton.Template.FindName("dropdownImg", this.mainButton);
-            Image2.Source = new BitmapImage(new Uri(background, UriKind.Relative));
+            Image image = (Image)this.mainButton.Template.FindName("dropdownImg", this.mainButton);
+            image.Source = new BitmapImage(new Uri(background, UriKind.Relative));
         }
 
 
