@@ -34,14 +34,12 @@ namespace GUI
         /// </summary>
         public static string ApplicationName = "YouTube By Click";
         public static string appName = ApplicationName;
-        public static string EncodingName = ApplicationName;
 
         /// <summary>
         /// The program's logo, in the sizes the windows show it
         /// </summary>
         public static ImageSource LogoBrush = new BitmapImage(GetThumb());
         public static ImageSource m_RegularSmall = LogoBrush;
-        public static ImageSource winIcon2 = LogoBrush;
 
         /// <summary>
         /// Places in the options that open the premium offer, named in its address

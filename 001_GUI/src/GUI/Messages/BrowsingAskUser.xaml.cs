@@ -112,7 +112,7 @@ namespace GUI.Messages
         public BrowsingAskUser()
         {
             InitializeComponent();
-            MainLogo.Source = MainWindow.winIcon2;
+            MainLogo.Source = MainWindow.LogoBrush;
             LanguageManager.Instance.SetLanguage(Resources);
 
             dispatcherTimer = new System.Windows.Threading.DispatcherTimer();

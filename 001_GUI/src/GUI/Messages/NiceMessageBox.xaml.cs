@@ -58,9 +58,9 @@ namespace GUI.Messages
 
         public void SetRegisteredSuccessfully()
         {
-            this.Header.Content = ((string)this.FindResource("YouTube_by_Click_Activated")).Replace("YouTube By Click", MainWindow.EncodingName);
-            this.Body.Text = ((string)this.FindResource("Activated_Sucessfully")).Replace("YouTube By Click", MainWindow.EncodingName);
-            this.TitleBar.SetTitle(((string)this.FindResource("YouTube_by_Click_Activated")).Replace("YouTube By Click", MainWindow.EncodingName));
+            this.Header.Content = ((string)this.FindResource("YouTube_by_Click_Activated")).Replace("YouTube By Click", MainWindow.ApplicationName);
+            this.Body.Text = ((string)this.FindResource("Activated_Sucessfully")).Replace("YouTube By Click", MainWindow.ApplicationName);
+            this.TitleBar.SetTitle(((string)this.FindResource("YouTube_by_Click_Activated")).Replace("YouTube By Click", MainWindow.ApplicationName));
             this.leftButtonText.Content = (string)this.FindResource("Close");
             this.leftButtonText.ToolTip = (string)this.FindResource("Close");
             rightBigSeparator.Width = new GridLength(0);
@@ -196,14 +196,14 @@ namespace GUI.Messages
         {
             if (outOfDate)
             {
-                this.TitleBar.SetTitle(((string)this.FindResource("YouTube_by_click_is_out_of_date")).Replace("YouTube By Click", MainWindow.EncodingName));
+                this.TitleBar.SetTitle(((string)this.FindResource("YouTube_by_click_is_out_of_date")).Replace("YouTube By Click", MainWindow.ApplicationName));
                 this.Header.Content = (string)this.FindResource("Update_now_to_the_latest_version");
                 this.Body.Text = (string)this.FindResource("Update_now_to_get_the_latest_features");
             }
             else
             {
                 this.TitleBar.SetTitle((string)this.FindResource("New_version_available"));
-                this.Header.Content = ((string)this.FindResource("New_version_of_YouTube_by_click_is_available")).Replace("YouTube By Click", MainWindow.EncodingName);
+                this.Header.Content = ((string)this.FindResource("New_version_of_YouTube_by_click_is_available")).Replace("YouTube By Click", MainWindow.ApplicationName);
                 this.Body.Text = (string)this.FindResource("Update_now_to_get_the_latest_features");
             }
             this.leftButtonText.Content = (string)this.FindResource("Update");
@@ -216,7 +216,7 @@ namespace GUI.Messages
         internal void SetForOutFile(string info)
         {
             this.Header.Content = (string)this.FindResource("Cant_access_to_folder");
-            this.Body.Text = String.Format(((string)this.FindResource("YouTube_by_click_doesnt_have_write_permissions_to")).Replace("YouTube By Click",MainWindow.EncodingName), info);
+            this.Body.Text = String.Format(((string)this.FindResource("YouTube_by_click_doesnt_have_write_permissions_to")).Replace("YouTube By Click",MainWindow.ApplicationName), info);
             this.TitleBar.SetTitle((string)this.FindResource("Permission_error"));
             this.leftButtonText.Content = (string)this.FindResource("Close");
             this.leftButtonText.ToolTip = (string)this.FindResource("Close");
