@@ -19,18 +19,18 @@ namespace Parser.Tasks
     {
         long m_startDataForExist;
         long m_existingData;
-        private string[] m_jpgLinks = new string[] { "jpg", "gif" };
+        private string[] m_ImageFormats = new string[] { "jpg", "gif" };
 
         public static string extraData = "";
 
-        private Object tpSahredPointsLock = new object();
+        private Object sharedPointsLock = new object();
 
-        private DateTime prevProxyGet = DateTime.MinValue;
+        private DateTime prevM3u8Refresh = DateTime.MinValue;
 
         public abstract string GetConversionParams(string originalFile, string convertedFilePath);
 
        /// <summary>
-       /// Files to be downloaded from.  if more than one file then after downloading them we need to combine them together in order to have a meafatech that will play on ipod.
+       /// Files to be downloaded from.  if more than one file then after downloading them we need to combine them together in order to have a media file that will play on ipod.
        /// </summary>
 
        protected List<DownloadFile> m_Files;
@@ -44,8 +44,8 @@ namespace Parser.Tasks
         private Process DownloadProcess = null;
         bool m_killed = false;
         string m_convertedFilePath = "";
-        double fileToAudioMergeL = 100;
-        double audioToLastConvertL = 100;
+        double mergeProgressShare = 100;
+        double convertProgressShare = 100;
         private List<KeyValuePair<long, long>> speedQueue = new List<KeyValuePair<long, long>>();
 
         public DownloadTask(ParserBase parser, TaskConfig config, string url, TasksManager tasksManager, string referrer)
@@ -274,7 +274,7 @@ namespace Parser.Tasks
            bool shouldConvert = m_ConversionNeeded || m_chosenVideoLink.Audio != null || m_chosenVideoLink.Url.Count > 1;
 
 
-            if (m_chosenVideoLink.Url.Count > 1 && !m_jpgLinks.Contains(m_chosenVideoLink.FormatInfo.Format))
+            if (m_chosenVideoLink.Url.Count > 1 && !m_ImageFormats.Contains(m_chosenVideoLink.FormatInfo.Format))
             {
                 if (!(m_chosenVideoLink.IsLive == true) && (m_chosenVideoLink.Url[0].Contains(".ts") || m_chosenVideoLink.BinaryMerge == true))
                     m_IsMergingVideoFilesNeeded = IsMergingVideoFilesNeeded.BinaryMerge;
@@ -472,7 +472,7 @@ namespace Parser.Tasks
         public virtual VideoLink FindBestVideoLinkAccordingToConfiguration()
         {
             // special case
-            if (VidParseResult.VideoLinks.Count == 1 && m_jpgLinks.Contains(VidParseResult.VideoLinks[0].FormatInfo.Format) == true)
+            if (VidParseResult.VideoLinks.Count == 1 && m_ImageFormats.Contains(VidParseResult.VideoLinks[0].FormatInfo.Format) == true)
             {
                 m_ConversionNeeded = false;
                 return VidParseResult.VideoLinks[0];
@@ -1013,13 +1013,13 @@ namespace Parser.Tasks
         {
             if (m_Files[0].m3u8Links.Count > 0)
             {
-                TimeSpan timeSpan = DateTime.Now.Subtract(prevProxyGet);
+                TimeSpan timeSpan = DateTime.Now.Subtract(prevM3u8Refresh);
 
                 if (timeSpan.TotalMilliseconds < 8500)
                     Thread.Sleep(8500 - (int)timeSpan.TotalMilliseconds);
             }
 
-            prevProxyGet = DateTime.Now;
+            prevM3u8Refresh = DateTime.Now;
 
             string str = GetM3u8LinksString();
             if (str != null)
@@ -1139,32 +1139,32 @@ namespace Parser.Tasks
             else
                 return FileMode.Append;
         }
-        private void SpecifyFilesThatBelongeToIpodVideo()
+        private void SetProgressShares()
         {
 
             if (m_Files.Count > 1)
             {
                 if (m_ConversionNeeded)
                 {
-                    fileToAudioMergeL = 1;
-                    audioToLastConvertL = 99;
+                    mergeProgressShare = 1;
+                    convertProgressShare = 99;
                 }
                 else
                 {
-                    fileToAudioMergeL = 100;
-                    audioToLastConvertL = 0;
+                    mergeProgressShare = 100;
+                    convertProgressShare = 0;
                 }
             }
             else if (m_Files.Count == 1)
             {
-                fileToAudioMergeL = 0;
-                audioToLastConvertL = 100;
+                mergeProgressShare = 0;
+                convertProgressShare = 100;
             }
         }
 
         private bool CombineFiles()
         {
-            SpecifyFilesThatBelongeToIpodVideo();
+            SetProgressShares();
 
 
             bool success = true;
@@ -1521,7 +1521,7 @@ namespace Parser.Tasks
                 if (m_Config.Format == "mp4")
                 {
                     m_ConversionNeeded = false;
-                    SpecifyFilesThatBelongeToIpodVideo();
+                    SetProgressShares();
                 }
             }
 
@@ -1676,7 +1676,7 @@ namespace Parser.Tasks
             double p1 = GetPercentageFromErrorLine(e.Data);
             if (p1 != -1)
             {
-                m_PrevPercantage = fileToAudioMergeL + (audioToLastConvertL / 100) * p1;
+                m_PrevPercantage = mergeProgressShare + (convertProgressShare / 100) * p1;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "",0));
             }
         }
@@ -1686,7 +1686,7 @@ namespace Parser.Tasks
             double p1 = GetPercentageFromErrorLine(e.Data);
             if (p1 != -1)
             {
-                m_PrevPercantage = fileToAudioMergeL / 100 * p1;
+                m_PrevPercantage = mergeProgressShare / 100 * p1;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "", 0));
             }
         }
@@ -1789,20 +1789,20 @@ namespace Parser.Tasks
             else if (m_PrevPercantage + 0.5 < currentProgress | fireAction)
             {
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Downloading, currentProgress, Utils.SpeedtoString(m_Speed), TotalFilesSize));
-                 yes++;
+                 progressEventsFired++;
                 m_PrevPercantage = currentProgress;
             }
             else
             {
-                no++;
+                progressEventsSkipped++;
             }
       
             #endregion
 
         }
 
-        public static int yes = 0;
-        public static int no = 0;
+        public static int progressEventsFired = 0;
+        public static int progressEventsSkipped = 0;
 
           private void AddDownloadSpeed(long bytesDownloaded, long milliseconds)
         {
