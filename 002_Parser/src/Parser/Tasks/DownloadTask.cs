@@ -324,8 +324,8 @@ namespace Parser.Tasks
             {
                 m_IsMergingVideoAndAudioNeeded = true;
 
-                long tSize11 = 0;
-                long tSize2 = 0;
+                long firstAudioSize = 0;
+                long secondAudioSize = 0;
 
                 for (int i = 0; i < m_chosenVideoLink.Audio.Url.Count; i++)
                 {
@@ -337,17 +337,17 @@ namespace Parser.Tasks
                     if (i == 0)
                     {
                         tSize = GetUrlSize(audioLink, m_chosenVideoLink.Audio.Referer);
-                        tSize11 = tSize;
+                        firstAudioSize = tSize;
                     }
                     else if (i == 1)
                     {
                         tSize = GetUrlSize(audioLink);
-                        tSize2 = tSize;
+                        secondAudioSize = tSize;
                     }
                     else if (m_chosenVideoLink.Audio.IsFirstFileIsMetaDataFile)
-                        tSize = tSize2;
+                        tSize = secondAudioSize;
                     else
-                        tSize = tSize11;
+                        tSize = firstAudioSize;
                     if (tSize == -1)
                         tSize = 10000;
 
@@ -888,8 +888,8 @@ namespace Parser.Tasks
                     {
                             
 
-                            long tameFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
-                            m_Files[fileIndex].FileSize = (tameFileSize / (m_Files[0].m3u8Index + 1)) * (m_Files[0].m3u8Links.Count);
+                            long downloadedFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
+                            m_Files[fileIndex].FileSize = (downloadedFileSize / (m_Files[0].m3u8Index + 1)) * (m_Files[0].m3u8Links.Count);
                         
                         if (bytesRead == 0)
                         {
@@ -900,7 +900,7 @@ namespace Parser.Tasks
                             {
                                 RefreshM3u8Links();
 
-                                m_Files[fileIndex].FileSize = (tameFileSize / m_Files[0].m3u8Index) * m_Files[0].m3u8Links.Count;
+                                m_Files[fileIndex].FileSize = (downloadedFileSize / m_Files[0].m3u8Index) * m_Files[0].m3u8Links.Count;
                                     
 
                             }
@@ -920,13 +920,13 @@ namespace Parser.Tasks
                     {
                         if (m_Files[fileIndex].IsFileSizeRealValue == false)
                         {
-                            long tameFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
+                            long downloadedFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
 
 
-                            if (bytesRead == 0 && tameFileSize > 0)
-                                m_Files[fileIndex].FileSize = tameFileSize;
+                            if (bytesRead == 0 && downloadedFileSize > 0)
+                                m_Files[fileIndex].FileSize = downloadedFileSize;
                             else
-                                m_Files[fileIndex].FileSize = tameFileSize + 1; // to avoid dividing by zero error.
+                                m_Files[fileIndex].FileSize = downloadedFileSize + 1; // to avoid dividing by zero error.
                         }
                     }
                     #endregion
@@ -1042,8 +1042,8 @@ namespace Parser.Tasks
         {
             try
             {
-                bool con, f404;
-                HttpWebResponse m3u8Res = HttpUtils.GetWebResponse(m_chosenVideoLink.Url[0], 0, out con,out f404, m_Parser.Authenticator, m_chosenVideoLink.Referer, false, true);
+                bool isFatal, isNotFound;
+                HttpWebResponse m3u8Res = HttpUtils.GetWebResponse(m_chosenVideoLink.Url[0], 0, out isFatal,out isNotFound, m_Parser.Authenticator, m_chosenVideoLink.Referer, false, true);
 
                 Stream m3u8stream = m3u8Res.GetResponseStream();
 
@@ -1122,8 +1122,8 @@ namespace Parser.Tasks
         }
         private long GetUrlSize(string url, string referrer = null)
         {
-            bool tempCon, tempTO;
-            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
+            bool isFatal, isNotFound;
+            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out isFatal, out isNotFound, m_Parser.Authenticator, referrer);
 
             if (response != null)
                 using (response)
@@ -1598,13 +1598,13 @@ namespace Parser.Tasks
 
                     file.RemoveTags(TagLib.TagTypes.Id3v1);
 
-                    bool temp, temp1;
-                    var response = HttpUtils.GetWebResponse(m_ParseResult.Image, 0, out temp, out temp1, m_Parser.Authenticator);
+                    bool isFatal, isNotFound;
+                    var response = HttpUtils.GetWebResponse(m_ParseResult.Image, 0, out isFatal, out isNotFound, m_Parser.Authenticator);
                     if (response != null)
                     {
                         try
                         {
-                            var Stream = response.GetResponseStream();
+                            var imageStream = response.GetResponseStream();
 
                             Byte[] buffer = new Byte[1024];
                             FileStream destStream = new FileStream(GetPictureLocation(), FileMode.Create);
@@ -1612,7 +1612,7 @@ namespace Parser.Tasks
                             long totalSize = 0;
                             using (destStream)
                             {
-                                while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                                while ((bytes = imageStream.Read(buffer, 0, buffer.Length)) != 0)
                                 {
                                     totalSize += bytes;
                                     destStream.Write(buffer, 0, bytes);
@@ -1673,20 +1673,20 @@ namespace Parser.Tasks
 
         private void d_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            double p1 = GetPercentageFromErrorLine(e.Data);
-            if (p1 != -1)
+            double percentage = GetPercentageFromErrorLine(e.Data);
+            if (percentage != -1)
             {
-                m_PrevPercantage = mergeProgressShare + (convertProgressShare / 100) * p1;
+                m_PrevPercantage = mergeProgressShare + (convertProgressShare / 100) * percentage;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "",0));
             }
         }
 
         private void d_ErrorDataReceivedMuxer(object sender, DataReceivedEventArgs e)
         {
-            double p1 = GetPercentageFromErrorLine(e.Data);
-            if (p1 != -1)
+            double percentage = GetPercentageFromErrorLine(e.Data);
+            if (percentage != -1)
             {
-                m_PrevPercantage = mergeProgressShare / 100 * p1;
+                m_PrevPercantage = mergeProgressShare / 100 * percentage;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "", 0));
             }
         }
@@ -1699,14 +1699,14 @@ namespace Parser.Tasks
             if(totalSeconds == 0 && data != null)
             {
 
-                Match match2 = Regex.Match(data, @"Duration: (?<hours>[0-9]{2}):(?<mins>[0-9]{2}):(?<secs>[0-9]{2})");
+                Match match = Regex.Match(data, @"Duration: (?<hours>[0-9]{2}):(?<mins>[0-9]{2}):(?<secs>[0-9]{2})");
 
 
-                if (match2.Success)
+                if (match.Success)
                 {
-                    totalSeconds = Utils.ParseInt(match2.Groups["hours"].Value) * 3600 +
-                    Utils.ParseInt(match2.Groups["mins"].Value) * 60 +
-                     Utils.ParseInt(match2.Groups["secs"].Value)+1;
+                    totalSeconds = Utils.ParseInt(match.Groups["hours"].Value) * 3600 +
+                    Utils.ParseInt(match.Groups["mins"].Value) * 60 +
+                     Utils.ParseInt(match.Groups["secs"].Value)+1;
                 }
             }
 
@@ -1733,14 +1733,14 @@ namespace Parser.Tasks
         private double GetSecondFromFFmpegFormat(string input)
         {
 
-            Match match2 = Regex.Match(input, @"(?<hours>\d\d):(?<mins>\d\d):(?<seconds>\d\d)\.(\d\d)");
+            Match match = Regex.Match(input, @"(?<hours>\d\d):(?<mins>\d\d):(?<seconds>\d\d)\.(\d\d)");
 
 
-            if (match2.Success)
+            if (match.Success)
             {
-                return int.Parse(match2.Groups["hours"].Value) * 3600 +
-                int.Parse(match2.Groups["mins"].Value) * 60 +
-                int.Parse(match2.Groups["seconds"].Value);
+                return int.Parse(match.Groups["hours"].Value) * 3600 +
+                int.Parse(match.Groups["mins"].Value) * 60 +
+                int.Parse(match.Groups["seconds"].Value);
             }
             else
                 return 0;
