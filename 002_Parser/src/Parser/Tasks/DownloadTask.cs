@@ -513,7 +513,7 @@ namespace Parser.Tasks
 
                 if (m_chosenVideoLink.Url[0].StartsWith("-r \"rtmp://"))
                 {
-                    DownloadD();
+                    DownloadRtmp();
                     return;
                 }
 
@@ -633,7 +633,7 @@ namespace Parser.Tasks
         }
 
 
-        private void DownloadD()
+        private void DownloadRtmp()
         {
            DownloadProcess = new Process
                {
@@ -651,7 +651,7 @@ namespace Parser.Tasks
             totalSeconds = VidParseResult.Length;
         
 
-            DownloadProcess.ErrorDataReceived += new DataReceivedEventHandler(d_D_ErrorDataReceived);
+            DownloadProcess.ErrorDataReceived += new DataReceivedEventHandler(RtmpDump_ErrorDataReceived);
 
             DownloadProcess.Start();
 
@@ -670,7 +670,7 @@ namespace Parser.Tasks
         {
             File.Copy(m_chosenVideoLink.Url[0].Substring(5), m_Files[0].DownloadFilePath);
         }
-        private void d_D_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        private void RtmpDump_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (e.Data != null)
             {
@@ -1418,7 +1418,7 @@ namespace Parser.Tasks
                     }
                 };
 
-                m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(d_ErrorDataReceived);
+                m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(Converter_ErrorDataReceived);
 
                 try
                 {
@@ -1543,7 +1543,7 @@ namespace Parser.Tasks
              };
 
 
-            m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(d_ErrorDataReceivedMuxer);
+            m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(Muxer_ErrorDataReceived);
 
             try
             {
@@ -1671,7 +1671,7 @@ namespace Parser.Tasks
                          + @"\YouTubeByClick\Images\" + Id.ToString() + ".jpg";
         }
 
-        private void d_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        private void Converter_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             double percentage = GetPercentageFromErrorLine(e.Data);
             if (percentage != -1)
@@ -1681,7 +1681,7 @@ namespace Parser.Tasks
             }
         }
 
-        private void d_ErrorDataReceivedMuxer(object sender, DataReceivedEventArgs e)
+        private void Muxer_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             double percentage = GetPercentageFromErrorLine(e.Data);
             if (percentage != -1)
