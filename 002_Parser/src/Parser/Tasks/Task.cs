@@ -106,7 +106,7 @@ namespace Parser.Tasks
         protected string m_Referrer;
 
         protected Thread m_TaskThread;
-        private int m_rand;
+        private int m_Id;
 
         public bool IsInQueue { get { return m_IsInQueue; } }
 
@@ -122,7 +122,7 @@ namespace Parser.Tasks
         protected object m_TaskLock = new object();
 
         public string ResultFilePath { get { return m_resultFilePath; } }
-        public int Id { get { return m_rand; } }
+        public int Id { get { return m_Id; } }
         public TaskConfig Config { get { return m_Config; } }
 
         protected enum IsMergingVideoFilesNeeded
@@ -176,7 +176,7 @@ namespace Parser.Tasks
             m_PrevPercantage = 0;
             m_Url = url;
             m_Referrer = referrer;
-            m_rand = Task.rand.Next(10000000, Int32.MaxValue);
+            m_Id = Task.rand.Next(10000000, Int32.MaxValue);
             m_TasksManager = tasksManager;
             m_IsInQueue = false;
         }
@@ -185,26 +185,26 @@ namespace Parser.Tasks
         {
             m_Parser = parser;
             m_Url = t.SelectSingleNode("Url").InnerText;
-            m_rand = Utils.ParseInt(t.GetElementsByTagName("Id")[0].InnerText);
+            m_Id = Utils.ParseInt(t.GetElementsByTagName("Id")[0].InnerText);
             m_PrevPercantage = Double.Parse(t.GetElementsByTagName("Percentage")[0].InnerText);
             m_Paused = Boolean.Parse(t.GetElementsByTagName("Paused")[0].InnerText);
             m_TaskStatus = TaskStatus.Parsing;
             m_ParseCompletedSucessfully = false;
             m_IsInQueue = false;
             m_TasksManager = tasksManager;
-            XmlNodeList convertingList = t.GetElementsByTagName("Converting");
-            if (convertingList.Count > 0 && Boolean.Parse(convertingList[0].InnerText))
+            XmlNodeList nodes = t.GetElementsByTagName("Converting");
+            if (nodes.Count > 0 && Boolean.Parse(nodes[0].InnerText))
             {
                 m_TaskStatus = TaskStatus.Converting;
                 m_ParseCompletedSucessfully = true;
                 m_ConversionNeeded = true;
             }
-            convertingList = t.GetElementsByTagName("ConversionNeeded");
-            if (convertingList.Count > 0)
-                m_ConversionNeeded = Boolean.Parse(convertingList[0].InnerText);
-            convertingList = t.GetElementsByTagName("Referrer");
-            if (convertingList.Count > 0)
-                m_Referrer = convertingList[0].InnerText;
+            nodes = t.GetElementsByTagName("ConversionNeeded");
+            if (nodes.Count > 0)
+                m_ConversionNeeded = Boolean.Parse(nodes[0].InnerText);
+            nodes = t.GetElementsByTagName("Referrer");
+            if (nodes.Count > 0)
+                m_Referrer = nodes[0].InnerText;
         }
 
         public void StartTask()
@@ -218,8 +218,8 @@ namespace Parser.Tasks
                 }
                 else
                 {
-                    Thread task = new Thread(new ThreadStart(WaitAndRun));
-                    task.Start();
+                    Thread thread = new Thread(new ThreadStart(WaitAndRun));
+                    thread.Start();
                     return;
                 }
             }
@@ -268,7 +268,7 @@ namespace Parser.Tasks
             taskElement.AppendChild(conversionNeeded);
 
             XmlElement id = doc.CreateElement("Id");
-            id.InnerText = m_rand.ToString();
+            id.InnerText = m_Id.ToString();
             taskElement.AppendChild(id);
 
             if (m_Referrer != null)
@@ -360,8 +360,8 @@ namespace Parser.Tasks
                 if (!m_Paused)
                 {
                     Pause(true);
-                    Thread task = new Thread(new ThreadStart(WaitToDeleteTask));
-                    task.Start();
+                    Thread thread = new Thread(new ThreadStart(WaitToDeleteTask));
+                    thread.Start();
                 }
                 else
                     DeleteTask();
