@@ -581,7 +581,7 @@ namespace Parser.Tasks
                     m_TaskStatus = TaskStatus.Converting;
                     m_PrevPercantage = 0;
 
-                    FireConversionStaetedEvent();
+                    FireConversionStartedEvent();
 
                     if (!m_TasksManager.AddTaskToConvertingQueueIfNeeded(this))
                         failedOnConversionError = !(continueWithConversion = CombineFiles());

@@ -455,7 +455,7 @@ namespace Parser.Tasks
             }
         }
 
-        protected void FireConversionStaetedEvent()
+        protected void FireConversionStartedEvent()
         {
             if(OnConversionStarted != null)
                 OnConversionStarted(this, EventArgs.Empty);
