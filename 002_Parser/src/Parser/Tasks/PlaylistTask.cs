@@ -29,7 +29,7 @@ namespace Parser.Tasks
         /// <summary>
         /// Gets the parse result details
         /// </summary>
-        public Parsers.PlaylistParserResult PlylstParseResult
+        public Parsers.PlaylistParserResult PlaylistParseResult
         {
             get
             {
@@ -38,7 +38,7 @@ namespace Parser.Tasks
         }
 
         protected object syncRoot = new object();
-        protected object syncRoot2 = new object();
+        protected object loginRequestsLock = new object();
         private DateTime lastTime = DateTime.Now;
         private LoginState loginState = LoginState.NoLogin;
         private List<DownloadTask> loginRequests;
@@ -73,10 +73,10 @@ namespace Parser.Tasks
             if(t.GetElementsByTagName("ParseResult").Count > 0)
                 this.ParseResult = new Parsers.PlaylistParserResult((XmlElement)t.GetElementsByTagName("ParseResult")[0]);
 
-            foreach (XmlElement ttt in t.GetElementsByTagName("InnerTasks")[0].ChildNodes)
+            foreach (XmlElement taskElement in t.GetElementsByTagName("InnerTasks")[0].ChildNodes)
             {
-                Parsers.Base.ParserBase p = parserManager.GetParserForUrl(TasksManager.GetUrl(ttt), null, false);
-                Task task = TaskFactory.CreateTask(ttt, p, base.m_TasksManager);
+                Parsers.Base.ParserBase p = parserManager.GetParserForUrl(TasksManager.GetUrl(taskElement), null, false);
+                Task task = TaskFactory.CreateTask(taskElement, p, base.m_TasksManager);
                 addTaskToList(task);
             }
 
@@ -99,15 +99,15 @@ namespace Parser.Tasks
         /// <returns>An XmlNode which contains all information to resume the taks</returns>
         public override XmlElement GetData(XmlDocument doc)
         {
-            XmlElement ttt = base.GetData(doc);
+            XmlElement taskElement = base.GetData(doc);
 
             //saving inner tasks
             XmlElement innerTasks = doc.CreateElement("InnerTasks");
-            ttt.AppendChild(innerTasks);
+            taskElement.AppendChild(innerTasks);
             foreach (Task t in this.innerTasks)
                 if (t.TaskStatus != TaskStatus.Complete && t.TaskStatus != TaskStatus.Failed && t.TaskStatus != TaskStatus.Deleted)
                     innerTasks.AppendChild(t.GetData(doc));
-            return ttt;
+            return taskElement;
         }
 
         //Returns true if the ParseResult is not null and contains any inner videos
@@ -133,10 +133,10 @@ namespace Parser.Tasks
             if (!parseResult)
                 return false;
 
-            if (this.PlylstParseResult != null && this.PlylstParseResult.Videos != null && this.PlylstParseResult.Videos.Count > 0)
+            if (this.PlaylistParseResult != null && this.PlaylistParseResult.Videos != null && this.PlaylistParseResult.Videos.Count > 0)
             {
                 //Choose Needed 
-                OnPlaylistChooseNeeded(new PlaylistChooseNeededEventArgs(this.PlylstParseResult));
+                OnPlaylistChooseNeeded(new PlaylistChooseNeededEventArgs(this.PlaylistParseResult));
                 OnParseFinished(new ParsedFinishEventArgs(this.ParseResult, 0, m_Config.Format));
                 return true;
             }
@@ -186,18 +186,18 @@ namespace Parser.Tasks
                 }
         }
 
-        public void AddVideo(string Url, string prefix, string parentUrl = null)
+        public void AddVideo(string videoUrl, string prefix, string parentUrl = null)
         {
-            Parser.Parsers.Base.ParserBase parser = parserManager.GetParserForUrl(Url, null, false);
+            Parser.Parsers.Base.ParserBase parser = parserManager.GetParserForUrl(videoUrl, null, false);
             if (parser == null)
             {
-                Core.CoreManager.Instance.AddError(this.Url + "|" + Url, 401);
+                Core.CoreManager.Instance.AddError(this.Url + "|" + videoUrl, 401);
                 return;
             }
             TaskConfig config = m_Config.Clone();
             config.Prefix = prefix;
 
-            Task t = TaskFactory.CreateTask(parser, config, parserManager, Url, m_TasksManager, parentUrl);
+            Task t = TaskFactory.CreateTask(parser, config, parserManager, videoUrl, m_TasksManager, parentUrl);
             addTaskToList(t);
         }
 
@@ -218,7 +218,7 @@ namespace Parser.Tasks
             task.OnDelete += t_OnDelete;
             task.OnPause += t_OnPause;
             task.OnResume += t_OnResume;
-            task.AuthenticationNeeded += new AuthenticationNeededEventHandler(m_AuthenticationNeeded);
+            task.AuthenticationNeeded += new AuthenticationNeededEventHandler(t_AuthenticationNeeded);
         }
         private void removeEvents(DownloadTask task)
         {
@@ -230,7 +230,7 @@ namespace Parser.Tasks
             task.OnResume -= t_OnResume;
         }
 
-        void m_AuthenticationNeeded(object sender, AuthenticationNeededEventArgs e)
+        void t_AuthenticationNeeded(object sender, AuthenticationNeededEventArgs e)
         {
             if (e.Source == "Vimeo")
             {
@@ -250,7 +250,7 @@ namespace Parser.Tasks
             }
 
             if (!authRequestWasTheFirst)
-                lock (syncRoot2)
+                lock (loginRequestsLock)
                 {
                     if (loginState == LoginState.LoginFinished)
                     {
@@ -268,7 +268,7 @@ namespace Parser.Tasks
         /// </summary>
         public override void AfterAuthentication()
         {
-            lock (syncRoot2)
+            lock (loginRequestsLock)
             {
                 loginState = LoginState.LoginFinished;
                 if (loginRequests != null)
