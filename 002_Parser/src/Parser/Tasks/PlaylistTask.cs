@@ -275,7 +275,7 @@ namespace Parser.Tasks
                 {
                     foreach (DownloadTask t in loginRequests)
                     {
-                        m_TasksManager.AddTaskToQueue((DownloadTask)t);
+                        m_TasksManager.AddTaskToQueue(t);
                     }
                     loginRequests.Clear();
                 }
