@@ -22,7 +22,7 @@ namespace Parser.Tasks
 
         #region Private methods
         
-        private Dictionary<string, int> SeuqenceIndex(AudioTaskConfig config)
+        private Dictionary<string, int> SequenceIndex(AudioTaskConfig config)
         {
             Dictionary<string, int> res = new Dictionary<string, int>();
             if (config.Format != "m4a" && config.Format != "aac" && config.Format != "wav")
@@ -107,7 +107,7 @@ namespace Parser.Tasks
             
 
             var quality = int.Parse(((AudioTaskConfig)m_Config).AudioQuality.ToString().Substring(1));
-            VidParseResult.VideoLinks.Sort(new AudioQualityComparer(quality, SeuqenceIndex((AudioTaskConfig)m_Config)));
+            VidParseResult.VideoLinks.Sort(new AudioQualityComparer(quality, SequenceIndex((AudioTaskConfig)m_Config)));
             var link = VidParseResult.VideoLinks.LastOrDefault();
             if (link == null || link.FormatInfo == null) return null;
             m_ConversionNeeded = (!m_Config.Format.Equals(link.FormatInfo.Format) || link.FormatInfo.Format == "m4a");
