@@ -7,7 +7,7 @@ namespace Parser.Parsers.Base
         string format;
         int height;
         int width;
-        int audioQaulity;
+        int audioQuality;
         bool is3d;
         bool is60FPS;
 
@@ -31,7 +31,7 @@ namespace Parser.Parsers.Base
 
         public int AudioQuality
         {
-            get { return audioQaulity; }
+            get { return audioQuality; }
         }
 
         public bool Is3D
@@ -44,17 +44,17 @@ namespace Parser.Parsers.Base
             get { return is60FPS; }
         }
         
-        public FormatInfo(string format, int width, int height, int audioQaulity, bool is3d = false, bool is60FPS = false)
+        public FormatInfo(string format, int width, int height, int audioQuality, bool is3d = false, bool is60FPS = false)
         {
             this.format = format;
             this.width = width;
             this.height = height;
-            this.audioQaulity = audioQaulity;
+            this.audioQuality = audioQuality;
             this.is3d = is3d;
             this.is60FPS = is60FPS;
         }
 
-        public FormatInfo(string format, int height, int audioQaulity, bool is3d = false, bool is60FPS = false)
+        public FormatInfo(string format, int height, int audioQuality, bool is3d = false, bool is60FPS = false)
         {
             this.format = format;
             this.height = height;
@@ -67,7 +67,7 @@ namespace Parser.Parsers.Base
             {
                 this.width = height * 16 / 9;
             }
-            this.audioQaulity = audioQaulity;
+            this.audioQuality = audioQuality;
             this.is60FPS = is60FPS;
         }
     }
