@@ -14,8 +14,8 @@ namespace Parser
 
         public void StartExportingAsync()
         {
-            Thread asd = new Thread(ExportToItunes);
-            asd.Start();
+            Thread thread = new Thread(ExportToItunes);
+            thread.Start();
         }
 
         public void ExportToItunes()
@@ -23,19 +23,19 @@ namespace Parser
             try
             {
                 iTunesApp iTunesApplication = new iTunesApp();
-                IITOperationStatus iTrack = iTunesApplication.LibraryPlaylist.AddFile(task.ResultFilePath);
-                while (iTrack.InProgress)
+                IITOperationStatus status = iTunesApplication.LibraryPlaylist.AddFile(task.ResultFilePath);
+                while (status.InProgress)
                 {
                     Thread.Sleep(100);
                 }
                 Thread.Sleep(100);
                 if (task is AudioTask)
                 {
-                    AudioTask url = task as AudioTask;
-                    foreach (IITTrack track in iTrack.Tracks)
+                    AudioTask audioTask = task as AudioTask;
+                    foreach (IITTrack track in status.Tracks)
                     {
-                        track.Name = url.VidParseResult.GetSongName();
-                        track.Artist = url.VidParseResult.Artist;
+                        track.Name = audioTask.VidParseResult.GetSongName();
+                        track.Artist = audioTask.VidParseResult.Artist;
                     }
                 }
             }
