@@ -179,15 +179,15 @@ namespace Parser
             if (url.Contains("http") && !url.Contains("<div") && !url.StartsWith("http") && !url.StartsWith("fpvo("))
             {
                 url = url.Substring(url.IndexOf("http"));
-                int a = url.IndexOf(" ");
-                if (a > -1)
+                int index = url.IndexOf(" ");
+                if (index > -1)
                 {
-                    url = url.Remove(a);
+                    url = url.Remove(index);
                 }
-                a = url.IndexOf("\"");
-                if (a > -1)
+                index = url.IndexOf("\"");
+                if (index > -1)
                 {
-                    url = url.Remove(a);
+                    url = url.Remove(index);
                 }
             }
             if (!url.ToLower().StartsWith("http") && !url.StartsWith("fpvo("))
