@@ -264,13 +264,13 @@ namespace Parser.Parsers.Base
         protected List<PlaylistVideo> VideoToPlayListVideos(List<VideoLink> videos, string title, string image, int Length)
         {
             List<PlaylistVideo> playlist = new List<PlaylistVideo>();
-            List<string> link = videos[videos.Count - 1].Url;
-            for (int i = 0; i < link.Count; i++)
+            List<string> links = videos[videos.Count - 1].Url;
+            for (int i = 0; i < links.Count; i++)
             {
-                int s = (Length / link.Count) * i;
-                int e = (Length / link.Count) * (i+1);
-                string ss = Utils.SecondsToString(s) + " - " + Utils.SecondsToString(e) + " [Part " + (i+1) + "]";
-                playlist.Add(new PlaylistVideo(title, link[i], ss, image, ""));
+                int start = (Length / links.Count) * i;
+                int end = (Length / links.Count) * (i+1);
+                string time = Utils.SecondsToString(start) + " - " + Utils.SecondsToString(end) + " [Part " + (i+1) + "]";
+                playlist.Add(new PlaylistVideo(title, links[i], time, image, ""));
             }
             return playlist;
         }
