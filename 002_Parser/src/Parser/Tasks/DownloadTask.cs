@@ -19,18 +19,18 @@ namespace Parser.Tasks
     {
         long m_startDataForExist;
         long m_existingData;
-        private string[] m_jpgLinks = new string[] { "jpg", "gif" };
+        private string[] m_ImageFormats = new string[] { "jpg", "gif" };
 
         public static string extraData = "";
 
-        private Object tpSahredPointsLock = new object();
+        private Object sharedPointsLock = new object();
 
-        private DateTime prevProxyGet = DateTime.MinValue;
+        private DateTime prevM3u8Refresh = DateTime.MinValue;
 
         public abstract string GetConversionParams(string originalFile, string convertedFilePath);
 
        /// <summary>
-       /// Files to be downloaded from.  if more than one file then after downloading them we need to combine them together in order to have a meafatech that will play on ipod.
+       /// Files to be downloaded from.  if more than one file then after downloading them we need to combine them together in order to have a media file that will play on ipod.
        /// </summary>
 
        protected List<DownloadFile> m_Files;
@@ -44,8 +44,8 @@ namespace Parser.Tasks
         private Process DownloadProcess = null;
         bool m_killed = false;
         string m_convertedFilePath = "";
-        double fileToAudioMergeL = 100;
-        double audioToLastConvertL = 100;
+        double mergeProgressShare = 100;
+        double convertProgressShare = 100;
         private List<KeyValuePair<long, long>> speedQueue = new List<KeyValuePair<long, long>>();
 
         public DownloadTask(ParserBase parser, TaskConfig config, string url, TasksManager tasksManager, string referrer)
@@ -274,7 +274,7 @@ namespace Parser.Tasks
            bool shouldConvert = m_ConversionNeeded || m_chosenVideoLink.Audio != null || m_chosenVideoLink.Url.Count > 1;
 
 
-            if (m_chosenVideoLink.Url.Count > 1 && !m_jpgLinks.Contains(m_chosenVideoLink.FormatInfo.Format))
+            if (m_chosenVideoLink.Url.Count > 1 && !m_ImageFormats.Contains(m_chosenVideoLink.FormatInfo.Format))
             {
                 if (!(m_chosenVideoLink.IsLive == true) && (m_chosenVideoLink.Url[0].Contains(".ts") || m_chosenVideoLink.BinaryMerge == true))
                     m_IsMergingVideoFilesNeeded = IsMergingVideoFilesNeeded.BinaryMerge;
@@ -324,8 +324,8 @@ namespace Parser.Tasks
             {
                 m_IsMergingVideoAndAudioNeeded = true;
 
-                long tSize11 = 0;
-                long tSize2 = 0;
+                long firstAudioSize = 0;
+                long secondAudioSize = 0;
 
                 for (int i = 0; i < m_chosenVideoLink.Audio.Url.Count; i++)
                 {
@@ -337,17 +337,17 @@ namespace Parser.Tasks
                     if (i == 0)
                     {
                         tSize = GetUrlSize(audioLink, m_chosenVideoLink.Audio.Referer);
-                        tSize11 = tSize;
+                        firstAudioSize = tSize;
                     }
                     else if (i == 1)
                     {
                         tSize = GetUrlSize(audioLink);
-                        tSize2 = tSize;
+                        secondAudioSize = tSize;
                     }
                     else if (m_chosenVideoLink.Audio.IsFirstFileIsMetaDataFile)
-                        tSize = tSize2;
+                        tSize = secondAudioSize;
                     else
-                        tSize = tSize11;
+                        tSize = firstAudioSize;
                     if (tSize == -1)
                         tSize = 10000;
 
@@ -472,7 +472,7 @@ namespace Parser.Tasks
         public virtual VideoLink FindBestVideoLinkAccordingToConfiguration()
         {
             // special case
-            if (VidParseResult.VideoLinks.Count == 1 && m_jpgLinks.Contains(VidParseResult.VideoLinks[0].FormatInfo.Format) == true)
+            if (VidParseResult.VideoLinks.Count == 1 && m_ImageFormats.Contains(VidParseResult.VideoLinks[0].FormatInfo.Format) == true)
             {
                 m_ConversionNeeded = false;
                 return VidParseResult.VideoLinks[0];
@@ -513,7 +513,7 @@ namespace Parser.Tasks
 
                 if (m_chosenVideoLink.Url[0].StartsWith("-r \"rtmp://"))
                 {
-                    DownloadD();
+                    DownloadRtmp();
                     return;
                 }
 
@@ -581,7 +581,7 @@ namespace Parser.Tasks
                     m_TaskStatus = TaskStatus.Converting;
                     m_PrevPercantage = 0;
 
-                    FireConversionStaetedEvent();
+                    FireConversionStartedEvent();
 
                     if (!m_TasksManager.AddTaskToConvertingQueueIfNeeded(this))
                         failedOnConversionError = !(continueWithConversion = CombineFiles());
@@ -633,7 +633,7 @@ namespace Parser.Tasks
         }
 
 
-        private void DownloadD()
+        private void DownloadRtmp()
         {
            DownloadProcess = new Process
                {
@@ -651,7 +651,7 @@ namespace Parser.Tasks
             totalSeconds = VidParseResult.Length;
         
 
-            DownloadProcess.ErrorDataReceived += new DataReceivedEventHandler(d_D_ErrorDataReceived);
+            DownloadProcess.ErrorDataReceived += new DataReceivedEventHandler(RtmpDump_ErrorDataReceived);
 
             DownloadProcess.Start();
 
@@ -670,7 +670,7 @@ namespace Parser.Tasks
         {
             File.Copy(m_chosenVideoLink.Url[0].Substring(5), m_Files[0].DownloadFilePath);
         }
-        private void d_D_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        private void RtmpDump_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
             if (e.Data != null)
             {
@@ -888,8 +888,8 @@ namespace Parser.Tasks
                     {
                             
 
-                            long tameFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
-                            m_Files[fileIndex].FileSize = (tameFileSize / (m_Files[0].m3u8Index + 1)) * (m_Files[0].m3u8Links.Count);
+                            long downloadedFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
+                            m_Files[fileIndex].FileSize = (downloadedFileSize / (m_Files[0].m3u8Index + 1)) * (m_Files[0].m3u8Links.Count);
                         
                         if (bytesRead == 0)
                         {
@@ -900,7 +900,7 @@ namespace Parser.Tasks
                             {
                                 RefreshM3u8Links();
 
-                                m_Files[fileIndex].FileSize = (tameFileSize / m_Files[0].m3u8Index) * m_Files[0].m3u8Links.Count;
+                                m_Files[fileIndex].FileSize = (downloadedFileSize / m_Files[0].m3u8Index) * m_Files[0].m3u8Links.Count;
                                     
 
                             }
@@ -920,13 +920,13 @@ namespace Parser.Tasks
                     {
                         if (m_Files[fileIndex].IsFileSizeRealValue == false)
                         {
-                            long tameFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
+                            long downloadedFileSize = new FileInfo(m_Files[fileIndex].DownloadFilePath).Length;
 
 
-                            if (bytesRead == 0 && tameFileSize > 0)
-                                m_Files[fileIndex].FileSize = tameFileSize;
+                            if (bytesRead == 0 && downloadedFileSize > 0)
+                                m_Files[fileIndex].FileSize = downloadedFileSize;
                             else
-                                m_Files[fileIndex].FileSize = tameFileSize + 1; // to avoid dividing by zero error.
+                                m_Files[fileIndex].FileSize = downloadedFileSize + 1; // to avoid dividing by zero error.
                         }
                     }
                     #endregion
@@ -1013,13 +1013,13 @@ namespace Parser.Tasks
         {
             if (m_Files[0].m3u8Links.Count > 0)
             {
-                TimeSpan timeSpan = DateTime.Now.Subtract(prevProxyGet);
+                TimeSpan timeSpan = DateTime.Now.Subtract(prevM3u8Refresh);
 
                 if (timeSpan.TotalMilliseconds < 8500)
                     Thread.Sleep(8500 - (int)timeSpan.TotalMilliseconds);
             }
 
-            prevProxyGet = DateTime.Now;
+            prevM3u8Refresh = DateTime.Now;
 
             string str = GetM3u8LinksString();
             if (str != null)
@@ -1042,8 +1042,8 @@ namespace Parser.Tasks
         {
             try
             {
-                bool con, f404;
-                HttpWebResponse m3u8Res = HttpUtils.GetWebResponse(m_chosenVideoLink.Url[0], 0, out con,out f404, m_Parser.Authenticator, m_chosenVideoLink.Referer, false, true);
+                bool isFatal, isNotFound;
+                HttpWebResponse m3u8Res = HttpUtils.GetWebResponse(m_chosenVideoLink.Url[0], 0, out isFatal,out isNotFound, m_Parser.Authenticator, m_chosenVideoLink.Referer, false, true);
 
                 Stream m3u8stream = m3u8Res.GetResponseStream();
 
@@ -1122,8 +1122,8 @@ namespace Parser.Tasks
         }
         private long GetUrlSize(string url, string referrer = null)
         {
-            bool tempCon, tempTO;
-            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out tempCon, out tempTO, m_Parser.Authenticator, referrer);
+            bool isFatal, isNotFound;
+            HttpWebResponse response = HttpUtils.GetWebResponse(url, 0, out isFatal, out isNotFound, m_Parser.Authenticator, referrer);
 
             if (response != null)
                 using (response)
@@ -1139,32 +1139,32 @@ namespace Parser.Tasks
             else
                 return FileMode.Append;
         }
-        private void SpecifyFilesThatBelongeToIpodVideo()
+        private void SetProgressShares()
         {
 
             if (m_Files.Count > 1)
             {
                 if (m_ConversionNeeded)
                 {
-                    fileToAudioMergeL = 1;
-                    audioToLastConvertL = 99;
+                    mergeProgressShare = 1;
+                    convertProgressShare = 99;
                 }
                 else
                 {
-                    fileToAudioMergeL = 100;
-                    audioToLastConvertL = 0;
+                    mergeProgressShare = 100;
+                    convertProgressShare = 0;
                 }
             }
             else if (m_Files.Count == 1)
             {
-                fileToAudioMergeL = 0;
-                audioToLastConvertL = 100;
+                mergeProgressShare = 0;
+                convertProgressShare = 100;
             }
         }
 
         private bool CombineFiles()
         {
-            SpecifyFilesThatBelongeToIpodVideo();
+            SetProgressShares();
 
 
             bool success = true;
@@ -1418,7 +1418,7 @@ namespace Parser.Tasks
                     }
                 };
 
-                m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(d_ErrorDataReceived);
+                m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(Converter_ErrorDataReceived);
 
                 try
                 {
@@ -1521,7 +1521,7 @@ namespace Parser.Tasks
                 if (m_Config.Format == "mp4")
                 {
                     m_ConversionNeeded = false;
-                    SpecifyFilesThatBelongeToIpodVideo();
+                    SetProgressShares();
                 }
             }
 
@@ -1543,7 +1543,7 @@ namespace Parser.Tasks
              };
 
 
-            m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(d_ErrorDataReceivedMuxer);
+            m_converterProccess.ErrorDataReceived += new DataReceivedEventHandler(Muxer_ErrorDataReceived);
 
             try
             {
@@ -1598,13 +1598,13 @@ namespace Parser.Tasks
 
                     file.RemoveTags(TagLib.TagTypes.Id3v1);
 
-                    bool temp, temp1;
-                    var response = HttpUtils.GetWebResponse(m_ParseResult.Image, 0, out temp, out temp1, m_Parser.Authenticator);
+                    bool isFatal, isNotFound;
+                    var response = HttpUtils.GetWebResponse(m_ParseResult.Image, 0, out isFatal, out isNotFound, m_Parser.Authenticator);
                     if (response != null)
                     {
                         try
                         {
-                            var Stream = response.GetResponseStream();
+                            var imageStream = response.GetResponseStream();
 
                             Byte[] buffer = new Byte[1024];
                             FileStream destStream = new FileStream(GetPictureLocation(), FileMode.Create);
@@ -1612,7 +1612,7 @@ namespace Parser.Tasks
                             long totalSize = 0;
                             using (destStream)
                             {
-                                while ((bytes = Stream.Read(buffer, 0, buffer.Length)) != 0)
+                                while ((bytes = imageStream.Read(buffer, 0, buffer.Length)) != 0)
                                 {
                                     totalSize += bytes;
                                     destStream.Write(buffer, 0, bytes);
@@ -1671,22 +1671,22 @@ namespace Parser.Tasks
                          + @"\YouTubeByClick\Images\" + Id.ToString() + ".jpg";
         }
 
-        private void d_ErrorDataReceived(object sender, DataReceivedEventArgs e)
+        private void Converter_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            double p1 = GetPercentageFromErrorLine(e.Data);
-            if (p1 != -1)
+            double percentage = GetPercentageFromErrorLine(e.Data);
+            if (percentage != -1)
             {
-                m_PrevPercantage = fileToAudioMergeL + (audioToLastConvertL / 100) * p1;
+                m_PrevPercantage = mergeProgressShare + (convertProgressShare / 100) * percentage;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "",0));
             }
         }
 
-        private void d_ErrorDataReceivedMuxer(object sender, DataReceivedEventArgs e)
+        private void Muxer_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            double p1 = GetPercentageFromErrorLine(e.Data);
-            if (p1 != -1)
+            double percentage = GetPercentageFromErrorLine(e.Data);
+            if (percentage != -1)
             {
-                m_PrevPercantage = fileToAudioMergeL / 100 * p1;
+                m_PrevPercantage = mergeProgressShare / 100 * percentage;
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Converting, m_PrevPercantage, "", 0));
             }
         }
@@ -1699,14 +1699,14 @@ namespace Parser.Tasks
             if(totalSeconds == 0 && data != null)
             {
 
-                Match match2 = Regex.Match(data, @"Duration: (?<hours>[0-9]{2}):(?<mins>[0-9]{2}):(?<secs>[0-9]{2})");
+                Match match = Regex.Match(data, @"Duration: (?<hours>[0-9]{2}):(?<mins>[0-9]{2}):(?<secs>[0-9]{2})");
 
 
-                if (match2.Success)
+                if (match.Success)
                 {
-                    totalSeconds = Utils.ParseInt(match2.Groups["hours"].Value) * 3600 +
-                    Utils.ParseInt(match2.Groups["mins"].Value) * 60 +
-                     Utils.ParseInt(match2.Groups["secs"].Value)+1;
+                    totalSeconds = Utils.ParseInt(match.Groups["hours"].Value) * 3600 +
+                    Utils.ParseInt(match.Groups["mins"].Value) * 60 +
+                     Utils.ParseInt(match.Groups["secs"].Value)+1;
                 }
             }
 
@@ -1733,14 +1733,14 @@ namespace Parser.Tasks
         private double GetSecondFromFFmpegFormat(string input)
         {
 
-            Match match2 = Regex.Match(input, @"(?<hours>\d\d):(?<mins>\d\d):(?<seconds>\d\d)\.(\d\d)");
+            Match match = Regex.Match(input, @"(?<hours>\d\d):(?<mins>\d\d):(?<seconds>\d\d)\.(\d\d)");
 
 
-            if (match2.Success)
+            if (match.Success)
             {
-                return int.Parse(match2.Groups["hours"].Value) * 3600 +
-                int.Parse(match2.Groups["mins"].Value) * 60 +
-                int.Parse(match2.Groups["seconds"].Value);
+                return int.Parse(match.Groups["hours"].Value) * 3600 +
+                int.Parse(match.Groups["mins"].Value) * 60 +
+                int.Parse(match.Groups["seconds"].Value);
             }
             else
                 return 0;
@@ -1789,20 +1789,20 @@ namespace Parser.Tasks
             else if (m_PrevPercantage + 0.5 < currentProgress | fireAction)
             {
                 OnProgressChanged(new ProgressChangedEventArgs(ProgressState.Downloading, currentProgress, Utils.SpeedtoString(m_Speed), TotalFilesSize));
-                 yes++;
+                 progressEventsFired++;
                 m_PrevPercantage = currentProgress;
             }
             else
             {
-                no++;
+                progressEventsSkipped++;
             }
       
             #endregion
 
         }
 
-        public static int yes = 0;
-        public static int no = 0;
+        public static int progressEventsFired = 0;
+        public static int progressEventsSkipped = 0;
 
           private void AddDownloadSpeed(long bytesDownloaded, long milliseconds)
         {
