@@ -197,15 +197,15 @@ namespace Parser.Parsers
                     {
                         string pageletData = m.Groups["data"].Value.Replace("\\\"", "\"").Replace("\\\\", "\\");
 
-                        Match m2 = Regex.Match(pageContent, @"""async_get_token""\s*:\s*""(?<async>[^\""]*)""");
+                        Match tokenMatch = Regex.Match(pageContent, @"""async_get_token""\s*:\s*""(?<async>[^\""]*)""");
                         string asyncToken = "";
-                        if (m2.Success)
+                        if (tokenMatch.Success)
                         {
-                            asyncToken = "&fb_dtsg_ag=" + HttpUtility.UrlEncode(m2.Groups["async"].Value);
+                            asyncToken = "&fb_dtsg_ag=" + HttpUtility.UrlEncode(tokenMatch.Groups["async"].Value);
                         }
 
-                        string newContent = "https://www.facebook.com/ajax/pagelet/generic.php/" + m.Groups["q"].Value + "?data=" + HttpUtility.UrlEncode(pageletData) + "&__a=1" + asyncToken;
-                        pageContent = RetrieveJson(newContent);
+                        string pageletUrl = "https://www.facebook.com/ajax/pagelet/generic.php/" + m.Groups["q"].Value + "?data=" + HttpUtility.UrlEncode(pageletData) + "&__a=1" + asyncToken;
+                        pageContent = RetrieveJson(pageletUrl);
                     }
                     else
                     {
