@@ -324,10 +324,10 @@ namespace Parser.Parsers
                     {
                         wres = (HttpWebResponse)req.GetResponse();
                     }
-                    catch (Exception e2)
+                    catch (Exception e)
                     {
                         req.Abort();
-                        throw e2;
+                        throw e;
                     }
 
                     Stream s = wres.GetResponseStream();
@@ -425,9 +425,9 @@ namespace Parser.Parsers
                 MatchCollection mc = Regex.Matches(pageContent, @"""?video_ids""?:\[\[?(?<ids>[^\[\]]*)\]");
                 List<String> video_ids = new List<String>();
                 foreach (Match m in mc)
-                    foreach (String id2 in m.Groups["ids"].Value.Split(new char[] { ',' }))
+                    foreach (String quotedId in m.Groups["ids"].Value.Split(new char[] { ',' }))
                     {
-                        String id = id2.Trim(new char[] { '"' });
+                        String id = quotedId.Trim(new char[] { '"' });
                         if (!video_ids.Contains(id))
                             video_ids.Add(id);
                     }
@@ -542,20 +542,20 @@ namespace Parser.Parsers
                 MatchCollection mc = Regex.Matches(videoData, "\"videoData\"\\s*:\\s*\\[");
                 foreach (Match m in mc)
                 {
-                    int index1 = videoData.IndexOf('[', m.Index);
-                    int index2 = index1;
+                    int start = videoData.IndexOf('[', m.Index);
+                    int end = start;
                     int depth = 1;
 
                     while (depth > 0)
                     {
-                        index2++;
-                        if (videoData[index2] == '[')
+                        end++;
+                        if (videoData[end] == '[')
                             depth++;
-                        else if (videoData[index2] == ']')
+                        else if (videoData[end] == ']')
                             depth--;
                     }
 
-                    String videoDataPart = videoData.Substring(index1, index2 - index1);
+                    String videoDataPart = videoData.Substring(start, end - start);
                     if (videoDataPart.Contains(videoId))
                     {
                         videoData = videoDataPart;
@@ -605,8 +605,8 @@ namespace Parser.Parsers
                 Match m = Regex.Match(videoData, "<a[^>]*href=\"\\/video_redirect\\/\\?src=(?<videoLink>[^\"&]*\\.mp4[^\"&]*)[\"&]");
                 if (m.Success)
                 {
-                    String action = HttpUtility.UrlDecode(m.Groups["videoLink"].Value);
-                    list.Add(new VideoLink(action, new FormatInfo("mp4", 480, 128, false, false)));
+                    String videoLink = HttpUtility.UrlDecode(m.Groups["videoLink"].Value);
+                    list.Add(new VideoLink(videoLink, new FormatInfo("mp4", 480, 128, false, false)));
                 }
             }
 
