@@ -577,7 +577,7 @@ namespace Parser.Parsers
             if (!Online)
                 list = GetHighResVideoLinks(videoData);
 
-            if (ContainsVLessThan600(list))
+            if (HasNoKnownHeight(list))
             {
                 String baseurl = FindVideoLinkSetting(videoData, "");
                 if (baseurl == "null")
@@ -613,7 +613,7 @@ namespace Parser.Parsers
             return list;
         }
 
-        private bool ContainsVLessThan600(List<VideoLink> links)
+        private bool HasNoKnownHeight(List<VideoLink> links)
         {
             foreach (VideoLink v in links)
             {
