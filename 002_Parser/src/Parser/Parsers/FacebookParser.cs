@@ -639,7 +639,7 @@ namespace Parser.Parsers
 
                     foreach (XmlNode node in doc.GetElementsByTagName("Representation"))
                     {
-                        String mimeType = (node as XmlElement).Attributes["mimeType"].InnerText;
+                        String mimeType = node.Attributes["mimeType"].InnerText;
                         XmlNode urlNode = node["BaseURL"];
                         List<String> urls = new List<string>();
                         if (urlNode != null)
@@ -663,7 +663,7 @@ namespace Parser.Parsers
                             int qualityLabel = 128;
                             try
                             {
-                                qualityLabel = int.Parse(Utils.RemoveAllButNumbers((node as XmlElement).Attributes["FBQualityLabel"].InnerText));
+                                qualityLabel = int.Parse(Utils.RemoveAllButNumbers(node.Attributes["FBQualityLabel"].InnerText));
                             }
                             catch
                             {
