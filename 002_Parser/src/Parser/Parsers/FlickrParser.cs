@@ -74,7 +74,7 @@ namespace Parser.Parsers
                 key = flickrKeyMatcher.Groups["key"].Value;
             }
 
-            string streamInfoXml = DoRequest("https://api.flickr.com/services/rest?photo_id="+videoID+"&secret="+secret+"&viewerNSID=&method=flickr.video.getStreamInfo&csrf=&api_key="+key+"&format=json&hermes=1&hermesClient=1&reqId="+reqId+"&nojsoncallback=1");
+            string streamInfo = DoRequest("https://api.flickr.com/services/rest?photo_id="+videoID+"&secret="+secret+"&viewerNSID=&method=flickr.video.getStreamInfo&csrf=&api_key="+key+"&format=json&hermes=1&hermesClient=1&reqId="+reqId+"&nojsoncallback=1");
 
             string thumbnail = "";
             Match thumbnailMatcher = Regex.Match(parseConfig.PageContent, "<meta[^>]*property=\"og:image\"[^>]*content=\"(?<image>[^\"]*)\"");
@@ -83,7 +83,7 @@ namespace Parser.Parsers
                 thumbnail = HttpUtility.HtmlDecode(thumbnailMatcher.Groups["image"].Value);
             }
 
-            return new VideoParseResult(null, GetVideoLinks(streamInfoXml), null, GetSource(), GetTitle(parseConfig.PageContent), 0, thumbnail, "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
+            return new VideoParseResult(null, GetVideoLinks(streamInfo), null, GetSource(), GetTitle(parseConfig.PageContent), 0, thumbnail, "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
         }
 
         private string GetThumbnail(string xml)
@@ -96,15 +96,15 @@ namespace Parser.Parsers
             return Utils.ParseInt(FindStringBetween(xml,"<DURATION>","</DURATION>"));
         }
 
-        private string GetTitle(string xml)
+        private string GetTitle(string pageContent)
         {            
-            Match m = Regex.Match(xml, "<meta\\s+property=\"og:title\"\\s+content=\"(?<songName>[^\"]*)\"\\s+");
+            Match m = Regex.Match(pageContent, "<meta\\s+property=\"og:title\"\\s+content=\"(?<songName>[^\"]*)\"\\s+");
             if (m.Success)
             {
                 return HttpUtility.HtmlDecode(m.Groups["songName"].Value);
             }
             else
-                return HttpUtility.HtmlDecode(FindStringBetween(xml, "<title>", "</title>")).Split('|')[0].Trim();
+                return HttpUtility.HtmlDecode(FindStringBetween(pageContent, "<title>", "</title>")).Split('|')[0].Trim();
         }
 
         private List<VideoLink> GetVideoLinks(string streamInfo)
