@@ -200,7 +200,7 @@ namespace Parser.Parsers
                 i++;
             }
             
-            string others2 = "";
+            string othersImage = "";
             if (matchCollection.Count == 0)
             {
                 Match jsonAdditionalDataMatch = Regex.Match(parseConfig.PageContent, @"window\.__additionalDataLoaded\([^\{]*(?<json>\{.*?\})\);");
@@ -211,21 +211,21 @@ namespace Parser.Parsers
                     {
                         foreach (JObject item in jsonAdditionalData["items"])
                         {
-                            string other = "";
-                            AddMediaItem(playlist, docTitle, ref others, ref i, item, out other);
-                            if (others2 == "" && other != "")
+                            string itemImage = "";
+                            AddMediaItem(playlist, docTitle, ref others, ref i, item, out itemImage);
+                            if (othersImage == "" && itemImage != "")
                             {
-                                others2 = other;
+                                othersImage = itemImage;
                             }
                             JArray array = item["carousel_media"] as JArray;
                             if (array != null)
                             {
                                 foreach (JObject carouselItem in array)
                                 {
-                                    AddMediaItem(playlist, docTitle, ref others, ref i, carouselItem, out other);
-                                    if (others2 == "" && other != "")
+                                    AddMediaItem(playlist, docTitle, ref others, ref i, carouselItem, out itemImage);
+                                    if (othersImage == "" && itemImage != "")
                                     {
-                                        others2 = other;
+                                        othersImage = itemImage;
                                     }
                                 }
                             }
@@ -238,7 +238,7 @@ namespace Parser.Parsers
             {
                 string otherTitle = "Photos of " + docTitle;
                 others = otherTitle + others;
-                playlist.Insert(0, new PlaylistVideo(otherTitle,  others, "", others2, ""));
+                playlist.Insert(0, new PlaylistVideo(otherTitle,  others, "", othersImage, ""));
             }
 
             if (parseConfig.Url.Contains("?firstimage=true") && playlist.Count > 0 && playlist[0].VideoUrl != null)
@@ -253,16 +253,16 @@ namespace Parser.Parsers
                 return new VideoParseResult(null, mediaLinks, null, GetSource(), docTitle, 0, GetThumbnail(parseConfig.PageContent), "", AuthenticationNeededReason.None, parseConfig.Url, "", "");
             }
 
-            string img2 = GetThumbnail(parseConfig.PageContent);
-            if (string.IsNullOrEmpty(img2))
+            string thumbnail = GetThumbnail(parseConfig.PageContent);
+            if (string.IsNullOrEmpty(thumbnail))
             {
                 if (playlist.Count > 0)
                 {
-                    img2 = playlist[0].Image;
+                    thumbnail = playlist[0].Image;
                 }
                 else
                 {
-                    img2 = "";
+                    thumbnail = "";
                 }
             }
             AuthenticationNeededReason reason = AuthenticationNeededReason.None;
@@ -270,20 +270,20 @@ namespace Parser.Parsers
             {
                 reason = AuthenticationNeededReason.LoginNeeded;
             }
-            return new PlaylistParserResult(playlist, docTitle, GetSource(), img2, reason, parseConfig.Url, _adult: true);
+            return new PlaylistParserResult(playlist, docTitle, GetSource(), thumbnail, reason, parseConfig.Url, _adult: true);
         }
 
-        private void AddMediaItem(List<PlaylistVideo> playlist, string docTitle, ref string others, ref int i, JObject jsonItem, out string others2)
+        private void AddMediaItem(List<PlaylistVideo> playlist, string docTitle, ref string others, ref int i, JObject jsonItem, out string smallestImage)
         {
             if (jsonItem["video_versions"] == null && jsonItem["image_versions2"] == null)
             {
-                others2 = "";
+                smallestImage = "";
                 return;
             }
 
             string videoUrl = GetBestVideoUrl(jsonItem["video_versions"] as JArray);
             string imageUrl = GetBestVideoUrl(jsonItem["image_versions2"]["candidates"] as JArray);
-            others2 = GetSmallestImage(jsonItem["image_versions2"]["candidates"] as JArray);
+            smallestImage = GetSmallestImage(jsonItem["image_versions2"]["candidates"] as JArray);
             if (videoUrl == null && !Online)
             {
                 others += "|(@@)|" + imageUrl;
@@ -311,7 +311,7 @@ namespace Parser.Parsers
                     toParse += "?dl=1";
                 }
             }
-            playlist.Add(new PlaylistVideo(MediaType.Video, title, toParse + "|(*)|" + title, "", others2, ""));
+            playlist.Add(new PlaylistVideo(MediaType.Video, title, toParse + "|(*)|" + title, "", smallestImage, ""));
             i++;
         }
 
