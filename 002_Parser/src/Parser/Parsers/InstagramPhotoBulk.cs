@@ -43,11 +43,11 @@ namespace Parser.Parsers
             List<string> names = new List<string>();
             for (int i = 1; i < splitted.Length; i++)
             {
-                string[] split2 = splitted[i].Split(new string[] { "|(@*@)|" }, System.StringSplitOptions.None);
-                urls.Add(split2[0]);
-                if (split2.Count() > 1)
+                string[] parts = splitted[i].Split(new string[] { "|(@*@)|" }, System.StringSplitOptions.None);
+                urls.Add(parts[0]);
+                if (parts.Count() > 1)
                 {
-                    names.Add(split2[1]);
+                    names.Add(parts[1]);
                 }
                 else
                 {
