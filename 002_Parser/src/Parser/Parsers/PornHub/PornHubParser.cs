@@ -62,8 +62,8 @@ namespace Parser.Parsers.PornHub
         {
             if (varName.StartsWith("\""))
                 return varName.Trim('\"');
-            string prefix = "\\s*=\\s*(?<value>[^;]*);";
-            Match m = Regex.Match(videoData, "\\b" + varName + prefix);
+            string suffix = "\\s*=\\s*(?<value>[^;]*);";
+            Match m = Regex.Match(videoData, "\\b" + varName + suffix);
             if (m.Success)
             {
                 return HttpUtility.HtmlDecode(m.Groups["value"].Value.Replace("\"", "").Replace("+", "").Replace(" ", ""));
@@ -143,13 +143,13 @@ namespace Parser.Parsers.PornHub
 
         private string GetVideo(string path)
         {
-            string t = path.Split('"')[0];
+            string link = path.Split('"')[0];
 
-            string t2 = t.Replace("\\/", "/");
-            if (t == t2 && t.Contains("%"))
-                return HttpUtility.UrlDecode(t);
+            string unescapedLink = link.Replace("\\/", "/");
+            if (link == unescapedLink && link.Contains("%"))
+                return HttpUtility.UrlDecode(link);
             else
-                return t2;
+                return unescapedLink;
         }
 
         public override long GetBytesPerRequest(long fileSize, long length)
