@@ -154,10 +154,10 @@ namespace Parser.Parsers.PornHub
 
         public override long GetBytesPerRequest(long fileSize, long length)
         {
-            const long l540p = +708_576;
-            if (length == 0) return l540p;
-            var an = (double)fileSize / (double)length * 30;
-            return (long)Math.Max(an, l540p);
+            const long minBytes = 708_576;
+            if (length == 0) return minBytes;
+            var bytes = (double)fileSize / length * 30;
+            return (long)Math.Max(bytes, minBytes);
         }
 
         protected override void AddSourceSpecificHeaders(HttpWebRequest req)

@@ -139,10 +139,10 @@ namespace Parser.Parsers.PornHub
 
         public override long GetBytesPerRequest(long fileSize, long length)
         {
-            const long l540p = +508_576;
-            if (length == 0) return l540p;
-            var an = (double)fileSize / (double)length * 10;
-            return (long)Math.Max(an, l540p);
+            const long minBytes = 508_576;
+            if (length == 0) return minBytes;
+            var bytes = (double)fileSize / length * 10;
+            return (long)Math.Max(bytes, minBytes);
         }
 
         protected override void AddSourceSpecificHeaders(HttpWebRequest req)
