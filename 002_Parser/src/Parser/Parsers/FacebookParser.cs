@@ -324,10 +324,10 @@ namespace Parser.Parsers
                     {
                         wres = (HttpWebResponse)req.GetResponse();
                     }
-                    catch (Exception e2)
+                    catch (Exception e)
                     {
                         req.Abort();
-                        throw e2;
+                        throw e;
                     }
 
                     Stream s = wres.GetResponseStream();
@@ -425,9 +425,9 @@ namespace Parser.Parsers
                 MatchCollection mc = Regex.Matches(pageContent, @"""?video_ids""?:\[\[?(?<ids>[^\[\]]*)\]");
                 List<String> video_ids = new List<String>();
                 foreach (Match m in mc)
-                    foreach (String id2 in m.Groups["ids"].Value.Split(new char[] { ',' }))
+                    foreach (String quotedId in m.Groups["ids"].Value.Split(new char[] { ',' }))
                     {
-                        String id = id2.Trim(new char[] { '"' });
+                        String id = quotedId.Trim(new char[] { '"' });
                         if (!video_ids.Contains(id))
                             video_ids.Add(id);
                     }
@@ -542,20 +542,20 @@ namespace Parser.Parsers
                 MatchCollection mc = Regex.Matches(videoData, "\"videoData\"\\s*:\\s*\\[");
                 foreach (Match m in mc)
                 {
-                    int index1 = videoData.IndexOf('[', m.Index);
-                    int index2 = index1;
+                    int start = videoData.IndexOf('[', m.Index);
+                    int end = start;
                     int depth = 1;
 
                     while (depth > 0)
                     {
-                        index2++;
-                        if (videoData[index2] == '[')
+                        end++;
+                        if (videoData[end] == '[')
                             depth++;
-                        else if (videoData[index2] == ']')
+                        else if (videoData[end] == ']')
                             depth--;
                     }
 
-                    String videoDataPart = videoData.Substring(index1, index2 - index1);
+                    String videoDataPart = videoData.Substring(start, end - start);
                     if (videoDataPart.Contains(videoId))
                     {
                         videoData = videoDataPart;
@@ -577,7 +577,7 @@ namespace Parser.Parsers
             if (!Online)
                 list = GetHighResVideoLinks(videoData);
 
-            if (ContainsVLessThan600(list))
+            if (HasNoKnownHeight(list))
             {
                 String baseurl = FindVideoLinkSetting(videoData, "");
                 if (baseurl == "null")
@@ -605,15 +605,15 @@ namespace Parser.Parsers
                 Match m = Regex.Match(videoData, "<a[^>]*href=\"\\/video_redirect\\/\\?src=(?<videoLink>[^\"&]*\\.mp4[^\"&]*)[\"&]");
                 if (m.Success)
                 {
-                    String action = HttpUtility.UrlDecode(m.Groups["videoLink"].Value);
-                    list.Add(new VideoLink(action, new FormatInfo("mp4", 480, 128, false, false)));
+                    String videoLink = HttpUtility.UrlDecode(m.Groups["videoLink"].Value);
+                    list.Add(new VideoLink(videoLink, new FormatInfo("mp4", 480, 128, false, false)));
                 }
             }
 
             return list;
         }
 
-        private bool ContainsVLessThan600(List<VideoLink> links)
+        private bool HasNoKnownHeight(List<VideoLink> links)
         {
             foreach (VideoLink v in links)
             {
@@ -639,7 +639,7 @@ namespace Parser.Parsers
 
                     foreach (XmlNode node in doc.GetElementsByTagName("Representation"))
                     {
-                        String mimeType = (node as XmlElement).Attributes["mimeType"].InnerText;
+                        String mimeType = node.Attributes["mimeType"].InnerText;
                         XmlNode urlNode = node["BaseURL"];
                         List<String> urls = new List<string>();
                         if (urlNode != null)
@@ -663,7 +663,7 @@ namespace Parser.Parsers
                             int qualityLabel = 128;
                             try
                             {
-                                qualityLabel = int.Parse(Utils.RemoveAllButNumbers((node as XmlElement).Attributes["FBQualityLabel"].InnerText));
+                                qualityLabel = int.Parse(Utils.RemoveAllButNumbers(node.Attributes["FBQualityLabel"].InnerText));
                             }
                             catch
                             {
