@@ -95,10 +95,10 @@ namespace GUI.Messages
             this.DownloadTime.Header = this.FindResource("Download_Date").ToString();
             this.Artist.Header = this.FindResource("Artist").ToString();
             ContextMenu cm = new ContextMenu();
-            MenuItem mint = MainWindow.CreateMenuItem(this.FindResource("Open_url").ToString());
-            mint.Click += new RoutedEventHandler(this.URL_Click);
-            MainWindow.SetMeunImage(mint, "/GUI;component/Images/ContextMenu/url.png");
-            cm.Items.Add(mint);
+            MenuItem menuItem = MainWindow.CreateMenuItem(this.FindResource("Open_url").ToString());
+            menuItem.Click += new RoutedEventHandler(this.URL_Click);
+            MainWindow.SetMeunImage(menuItem, "/GUI;component/Images/ContextMenu/url.png");
+            cm.Items.Add(menuItem);
             base.ContextMenu = cm;
         }
 
@@ -109,10 +109,10 @@ namespace GUI.Messages
 
         public void OpenUrl()
         {
-            GuiHistoryItem mint = this.ItemList.CurrentItem as GuiHistoryItem;
-            if (mint != null)
+            GuiHistoryItem historyItem = this.ItemList.CurrentItem as GuiHistoryItem;
+            if (historyItem != null)
             {
-                GuiUtils.SafeStart(mint.Url, null);
+                GuiUtils.SafeStart(historyItem.Url, null);
             }
         }
 
@@ -142,10 +142,10 @@ namespace GUI.Messages
         {
             if (!this.isBulkUpdating && e.PropertyName == "IsSelected")
             {
-                GuiHistoryItem mint = sender as GuiHistoryItem;
-                if (mint != null)
+                GuiHistoryItem historyItem = sender as GuiHistoryItem;
+                if (historyItem != null)
                 {
-                    if (mint.IsSelected)
+                    if (historyItem.IsSelected)
                     {
                         this.Selected++;
                     }
@@ -161,11 +161,9 @@ namespace GUI.Messages
 
         private void AllParticepent_Checked(object sender, RoutedEventArgs e)
         {
-            bool? IsChecked = AllParticepent.IsChecked;  
-
             if (this.historyItems != null)
             {
-                bool bCheck = IsChecked == true;
+                bool bCheck = AllParticepent.IsChecked == true;
                 this.isBulkUpdating = true;
                 foreach (GuiHistoryItem historyItem in this.historyItems)
                 {
@@ -212,48 +210,48 @@ namespace GUI.Messages
             {
                 return true;
             }
-            GuiHistoryItem mint = item as GuiHistoryItem;
-            if (mint == null)
+            GuiHistoryItem historyItem = item as GuiHistoryItem;
+            if (historyItem == null)
             {
                 return false;
             }
-            string[] array = this.filter.Split(new char[]
+            string[] words = this.filter.Split(new char[]
             {
                 ' '
             });
-            bool flag = true;
-            int num = 0;
-            while (flag)
+            bool matches = true;
+            int i = 0;
+            while (matches)
             {
-                if (num >= array.Length)
+                if (i >= words.Length)
                 {
                     break;
                 }
-                if (mint.Title.IndexOf(array[num], StringComparison.OrdinalIgnoreCase) < 0 && mint.Artist.IndexOf(array[num], StringComparison.OrdinalIgnoreCase) < 0)
+                if (historyItem.Title.IndexOf(words[i], StringComparison.OrdinalIgnoreCase) < 0 && historyItem.Artist.IndexOf(words[i], StringComparison.OrdinalIgnoreCase) < 0)
                 {
-                    flag = false;
+                    matches = false;
                 }
-                num++;
+                i++;
             }
-            return flag;
+            return matches;
         }
 
         public void DeleteSelected()
         {
-            int num = 0;
+            int deleted = 0;
             for (int i = this.HistoryItems.Count - 1; i >= 0; i--)
             {
                 if (this.HistoryItems[i].IsSelected)
                 {
-                    num++;
+                    deleted++;
                     History.History.Instance.RemoveFromHistory(this.HistoryItems[i].Url);
                     this.HistoryItems.RemoveAt(i);
                 }
             }
-            if (num > 0)
+            if (deleted > 0)
             {
                 this.DataGridItems.Refresh();
-                this.Selected -= num;
+                this.Selected -= deleted;
                 this.OnTotalChanged();
             }
         }
