@@ -90,7 +90,7 @@ namespace GUI.Messages
         {
             this.InitializeComponent();
             LanguageManager.Instance.SetLanguage(this.Resources);
-            this.Time.Header = this.FindResource("Title").ToString();
+            this.Title.Header = this.FindResource("Title").ToString();
             this.TimeLength.Header = this.FindResource("Length").ToString();
             this.DownloadTime.Header = this.FindResource("Download_Date").ToString();
             this.Artist.Header = this.FindResource("Artist").ToString();
