@@ -16,9 +16,9 @@ namespace GUI.Messages
     /// </summary>
     public partial class BrowsingAskUser : Window
     {
-        private ChooseFormat mOwnWay;
+        private ChooseFormat mChooseFormat;
 
-        private bool b_DownloadPushed;
+        private bool b_CloseCalled;
         private bool b_CloseByButton = false;
         private bool b_NeverShowAgain = false;
         private bool b_MouseEnter = false;
@@ -140,11 +140,11 @@ namespace GUI.Messages
         {
             get
             {
-                return this.mOwnWay;
+                return this.mChooseFormat;
             }
             set
             {
-                mOwnWay = value;
+                mChooseFormat = value;
             }
         }
 
@@ -171,18 +171,18 @@ namespace GUI.Messages
             {
                 this.Closing -= this.Window_Closing;
                 e.Cancel = true;
-                b_DownloadPushed = false;
+                b_CloseCalled = false;
                 DoubleAnimation opacityAnimation = new DoubleAnimation(0.0, TimeSpan.FromSeconds(1.0));
                 opacityAnimation.Completed += new EventHandler((o, args) =>
                 {
-                    this.b_CloseByLeave_Completed();
+                    this.FadeOut_Completed();
                 });
                 this.BeginAnimation(Window.OpacityProperty, opacityAnimation);
             }
 
         }
 
-        private void b_CloseByLeave_Completed()
+        private void FadeOut_Completed()
         {
             if (b_Closed && b_MouseEnter)
             {
@@ -223,7 +223,7 @@ namespace GUI.Messages
         private void DownloadMP3Button_Click(object sender, RoutedEventArgs e)
         {
             this.b_CloseByButton = false;
-            this.mOwnWay = ChooseFormat.Music;
+            this.mChooseFormat = ChooseFormat.Music;
             this.mParser = this.parserSingle;
             Close_Window();
         }
@@ -231,7 +231,7 @@ namespace GUI.Messages
         private void DownloadVideoButton_Click(object sender, RoutedEventArgs e)
         {
             this.b_CloseByButton = false;
-            this.mOwnWay = ChooseFormat.Video;
+            this.mChooseFormat = ChooseFormat.Video;
             this.mParser = this.parserSingle;
             Close_Window();
         }
@@ -239,9 +239,9 @@ namespace GUI.Messages
 
         private void Close_Window()
         {
-            if (!b_DownloadPushed)
+            if (!b_CloseCalled)
             {
-                b_DownloadPushed = true;
+                b_CloseCalled = true;
                 this.Close();
             }
         }
@@ -255,7 +255,7 @@ namespace GUI.Messages
         private void DownloadPlaylistButton_Click(object sender, RoutedEventArgs e)
         {
             this.b_CloseByButton = false;
-            this.mOwnWay = ChooseFormat.PlayList;
+            this.mChooseFormat = ChooseFormat.PlayList;
             this.mParser = this.parserPlaylist;
             Close_Window();
         }
