@@ -168,11 +168,10 @@ namespace GUI.Messages
 
 
         /// <summary>
-        /// MOnitoring ccklip option if always do
+        /// Monitoring clipboard option if always do
         /// </summary>
         private void checkBox1_Checked(object sender, RoutedEventArgs e)
         {
-            bool c_Checked = true;
             if (Configuration.GlobalConfiguration.Instance.Limited)
             {
                 this.checkBox1.IsChecked = false;
@@ -182,7 +181,7 @@ namespace GUI.Messages
                 this.Visibility = Visibility.Visible;
                 return;
             }
-            this.remmber = (this.checkBox1.IsChecked == c_Checked);
+            this.remmber = (this.checkBox1.IsChecked == true);
         }
 
         private void DownloadButton_Click(object sender, RoutedEventArgs e)
