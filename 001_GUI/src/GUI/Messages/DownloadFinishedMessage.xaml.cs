@@ -19,7 +19,7 @@ namespace GUI.Messages
         private bool m_MouseEnter = false;
         private string filePath;
         private string dirPath;
-        private bool m_ShowingSomething = false;
+        private bool m_FadingOut = false;
 
         #endregion
 
@@ -72,7 +72,7 @@ namespace GUI.Messages
         {
             if (!m_MouseEnter)
             {
-                m_ShowingSomething = true;
+                m_FadingOut = true;
                 if (m_CanDisappear)
                 {
                     DoubleAnimation da = new DoubleAnimation(0.0, TimeSpan.FromSeconds(1));
@@ -141,7 +141,7 @@ namespace GUI.Messages
         private void Grid_MouseEnter(object sender, MouseEventArgs e)
         {
             m_MouseEnter = true;
-            if (m_ShowingSomething)
+            if (m_FadingOut)
             {
                 // Stop the fade-out animation
                 this.BeginAnimation(UIElement.OpacityProperty, null);
