@@ -42,7 +42,7 @@ namespace GUI.Messages
             return ((lastIndex > 0 && lastDot > lastIndex + 1 && email.Length > lastDot + 1 && email.Length > 8));
         }
 
-        private void DisableWindow(bool enable)
+        private void EnableWindow(bool enable)
         {
             IsEnabled = enable;
             if (enable)
@@ -60,7 +60,7 @@ namespace GUI.Messages
         public delegate void UploadFinishedDelegate(bool ret);
         private void UploadFinished(bool ret)
         {
-            DisableWindow(true);
+            EnableWindow(true);
             if (ret)
             {
                 textBox.Visibility = Visibility.Hidden;
@@ -97,7 +97,7 @@ namespace GUI.Messages
             if (IsValidEmail(textBox.Text))
             {
                 currentEmail = textBox.Text;
-                DisableWindow(false);
+                EnableWindow(false);
                 Thread thread = new Thread(new ThreadStart(Compress));
                 thread.Start();
             }
