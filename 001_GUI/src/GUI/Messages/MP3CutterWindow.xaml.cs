@@ -624,12 +624,11 @@ namespace GUI.Messages
 		
 		private void CutButton_Click(object sender, RoutedEventArgs e)
 		{
-			bool hasOutputFile = true;
 			bool canceled = false;
 			
 			finalFile = FileUtils.GetAvailableFileName(System.IO.Path.GetFileNameWithoutExtension(m_source) + " (cut)", m_format);
 			
-			if (chkSaveAs.IsChecked == hasOutputFile)
+			if (chkSaveAs.IsChecked == true)
 			{
 				SaveFileDialog sfd = new SaveFileDialog();
 				sfd.InitialDirectory = ConfigurationManager.Instance.ChoosenFolder;
@@ -638,7 +637,7 @@ namespace GUI.Messages
 				sfd.Filter = "(.mp3)|*.mp3";
 				sfd.InitialDirectory = m_dir;
 				
-				if (sfd.ShowDialog() == hasOutputFile)
+				if (sfd.ShowDialog() == true)
 				{
 					finalFile = sfd.FileName;
 				}
@@ -670,12 +669,10 @@ namespace GUI.Messages
 				}
 				
 				double xMin = CutPositionLine.X1 / WaveGraph.ActualWidth;
-				TimeSpan timeMin = m_MediaPlayer.NaturalDuration.TimeSpan;
-				int min = (int) (xMin * timeMin.TotalSeconds);
+				int min = (int) (xMin * m_MediaPlayer.NaturalDuration.TimeSpan.TotalSeconds);
 				
 				double xMax = RightPositionLine.X1 / WaveGraph.ActualWidth;
-				TimeSpan timeMax = m_MediaPlayer.NaturalDuration.TimeSpan;
-				int max = (int) (xMax * timeMax.TotalSeconds);
+				int max = (int) (xMax * m_MediaPlayer.NaturalDuration.TimeSpan.TotalSeconds);
 				
 				leftFile = FileUtils.GetAvailableFileName(m_dir + "\\" + rand.Next(1000000000, 2000000000), m_format);
 				rightFile = FileUtils.GetAvailableFileName(m_dir + "\\" + rand.Next(1000000000, 2000000000), m_format);
@@ -725,7 +722,6 @@ namespace GUI.Messages
 		
 		private void Finish()
 		{
-			bool state = true;
 			bool failed = process.ExitCode != 0;
 			process.Close();
 			try
@@ -735,7 +731,7 @@ namespace GUI.Messages
 					System.IO.File.Move(leftFile, m_source);
 					System.IO.File.Delete(rightFile);
 				}
-				else if (chkSaveAs.IsChecked == state)
+				else if (chkSaveAs.IsChecked == true)
 				{
 					System.IO.File.Move(leftFile, m_source);
 					System.IO.File.Delete(finalFile);
