@@ -533,8 +533,8 @@ namespace GUI.Messages
 			{
 				Point mousePos = e.GetPosition(this);
 				//canvas
-				Point x = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
-				double mousePosX = mousePos.X - x.X;
+				Point origin = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
+				double mousePosX = mousePos.X - origin.X;
 				
 				ChangeLeftTime(mousePosX);
 			}
@@ -546,8 +546,8 @@ namespace GUI.Messages
 			{
 				Point mousePos = e.GetPosition(this);
 				//canvas
-				Point x = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
-				double mousePosX = mousePos.X - x.X;
+				Point origin = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
+				double mousePosX = mousePos.X - origin.X;
 				
 				mousePosX = Math.Max(mousePosX, 0);
 				mousePosX = Math.Min(mousePosX, CutButton1.Margin.Left - 1);
@@ -586,8 +586,8 @@ namespace GUI.Messages
 			{
 				Point mousePos = e.GetPosition(this);
 				//canvas
-				Point x = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
-				double mousePosX = mousePos.X - x.X;
+				Point origin = WaveGraph.TransformToAncestor(this).Transform(new Point(0, 0));
+				double mousePosX = mousePos.X - origin.X;
 				
 				mousePosX = Math.Min(mousePosX, WaveGraph.ActualWidth);
 				mousePosX = Math.Max(mousePosX, CutButton.Margin.Left + CutButton.ActualWidth + 1);
