@@ -17,7 +17,7 @@ namespace GUI.Messages
         private Task m_task;
         private AuthenticatorBase m_auth;
         private Button MainButton;
-        private Button SecullaryButton;
+        private Button SecondaryButton;
         private string source;
         private TasksManager tasksManager;
         private Action AfterCloseAction;
@@ -54,13 +54,13 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/youtube.png", UriKind.Relative));
                 MainButton = buttonYouTube2;
-                SecullaryButton = buttonTryAgainYouTube;
+                SecondaryButton = buttonTryAgainYouTube;
             }
             else if (source == "Facebook")
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/facebook.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
                 var bc = new BrushConverter();
                 LogIn.Foreground = (Brush)bc.ConvertFrom("#FF3B5997");
@@ -69,7 +69,7 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/niconico.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -79,7 +79,7 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/vimeo.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -88,7 +88,7 @@ namespace GUI.Messages
             else if(source == "Instagram"){
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/instagram.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -98,7 +98,7 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/vk.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -108,7 +108,7 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/tiktok.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -117,7 +117,7 @@ namespace GUI.Messages
             {
                 YouTubeIcon.Source = new BitmapImage(new Uri("/GUI;component/Images/Screens/Credential/facebook.png", UriKind.Relative));
                 MainButton = buttonFacebook;
-                SecullaryButton = buttonTryAgainFacebook;
+                SecondaryButton = buttonTryAgainFacebook;
                 buttonFacebook.Visibility = Visibility.Visible;
 
                 var bc = new BrushConverter();
@@ -222,9 +222,9 @@ namespace GUI.Messages
                 MainButton.Tag = buttonFacebook.Tag;
                 MainButton.SetValue(Grid.ColumnProperty,3);
                 MainButton.SetValue(Grid.ColumnSpanProperty,3);
-                SecullaryButton.SetValue(Grid.ColumnProperty, 3);
-                SecullaryButton.SetValue(Grid.ColumnSpanProperty, 3);
-                SecullaryButton.Width = 150;
+                SecondaryButton.SetValue(Grid.ColumnProperty, 3);
+                SecondaryButton.SetValue(Grid.ColumnSpanProperty, 3);
+                SecondaryButton.Width = 150;
 
             }
 
@@ -364,7 +364,7 @@ namespace GUI.Messages
             PasswordTextBox.Visibility = Visibility.Hidden;
             MainButton.Visibility = Visibility.Hidden;
             ReadMe.Visibility = Visibility.Hidden;
-            SecullaryButton.Visibility = Visibility.Visible;
+            SecondaryButton.Visibility = Visibility.Visible;
             if (isYoutube)
             {
                 TryAgainMessage.Text = this.FindResource("Cant_read_chorome").ToString() + Environment.NewLine +
@@ -434,7 +434,7 @@ namespace GUI.Messages
 
 
             MainButton.Visibility = Visibility.Visible;
-            SecullaryButton.Visibility = Visibility.Hidden;
+            SecondaryButton.Visibility = Visibility.Hidden;
             TryAgainMessage.Visibility = Visibility.Hidden;
         }
 
