@@ -11,7 +11,7 @@ namespace GUI.Messages
         private string mUrl;
         private Parser.Parsers.SubtitleParseResult ParsingResult;
         private string fileName;
-        private string gUrl;
+        private string subtitleUrl;
 
         public string FileName
         {
@@ -36,9 +36,9 @@ namespace GUI.Messages
                 mUrl = value;
                 Parser.Parsers.SubtitleParser parser = new Parser.Parsers.SubtitleParser(null);
                 string link = "";
-                if (gUrl != "")
+                if (subtitleUrl != "")
                 {
-                    link = gUrl;
+                    link = subtitleUrl;
                 }
                 else
                 {
@@ -66,7 +66,7 @@ namespace GUI.Messages
             InitializeComponent();
             LanguageManager.Instance.SetLanguage(Resources);
             gtitleBar.SetTitle(this.FindResource("Download_subtitle").ToString());
-            gUrl = SubtitleUrl;
+            subtitleUrl = SubtitleUrl;
 
             this.OriginalURL = originalURL;
             this.FileName = fileName;
