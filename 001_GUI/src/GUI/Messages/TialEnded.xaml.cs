@@ -24,7 +24,7 @@ namespace GUI.Messages
         private string sMessage;
         private bool CloseByButton = false;
         private bool PremiumPress = false;
-        private bool someoOherPressed = false;
+        private bool someOtherPressed = false;
 
         public TialEnded()
         {
@@ -36,7 +36,7 @@ namespace GUI.Messages
 
         void TialEnded_Closed(object sender, EventArgs e)
         {
-            CoreManager.Instance.AddPremium(sMessage, CloseByButton, PremiumPress, someoOherPressed);
+            CoreManager.Instance.AddPremium(sMessage, CloseByButton, PremiumPress, someOtherPressed);
         }
 
         private void label1_MouseMove(object sender, MouseEventArgs e)
@@ -102,7 +102,7 @@ namespace GUI.Messages
         private void DirLabel_Click(object sender, RoutedEventArgs e)
         {
             GUI.GuiUtils.SafeStart("https://www.vendor.example/How-to-activate-premium.php");
-            this.someoOherPressed = true;
+            this.someOtherPressed = true;
             this.Close();
         }
     }
