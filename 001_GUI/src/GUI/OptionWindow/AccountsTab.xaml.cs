@@ -14,16 +14,16 @@ namespace GUI.OptionWindow
 			InitializeComponent();
 		}
 
-        internal void SetAuthenticators(AuthenticationManager.AuthenticatorBase m0, AuthenticationManager.AuthenticatorBase m1, 
-            AuthenticationManager.AuthenticatorBase m2, AuthenticationManager.AuthenticatorBase m3, 
-            AuthenticationManager.AuthenticatorBase m4, AuthenticationManager.AuthenticatorBase m5)
+        internal void SetAuthenticators(AuthenticationManager.AuthenticatorBase facebookAuthenticator, AuthenticationManager.AuthenticatorBase youTubeAuthenticator, 
+            AuthenticationManager.AuthenticatorBase instagramAuthenticator, AuthenticationManager.AuthenticatorBase niconicoAuthenticator, 
+            AuthenticationManager.AuthenticatorBase vkAuthenticator, AuthenticationManager.AuthenticatorBase tiktokAuthenticator)
         {
-            mAccountTabSourceFacebookTwitter.SetSource("Facebook", m0);
-            mAccountTabSourceTwitter.SetSource("YouTube", m1);
-            mAccountTabSourceNiconico.SetSource("Instagram", m2);
-            mAccountTabSourceTumblr.SetSource("Niconico", m3);
-            mAccountTabSourceTwitter2.SetSource("VK", m4);
-            mAccountTabSourceVk.SetSource("TikTok", m5);
+            mAccountTabSourceFacebook.SetSource("Facebook", facebookAuthenticator);
+            mAccountTabSourceYouTube.SetSource("YouTube", youTubeAuthenticator);
+            mAccountTabSourceInstagram.SetSource("Instagram", instagramAuthenticator);
+            mAccountTabSourceNiconico.SetSource("Niconico", niconicoAuthenticator);
+            mAccountTabSourceVk.SetSource("VK", vkAuthenticator);
+            mAccountTabSourceTikTok.SetSource("TikTok", tiktokAuthenticator);
         }
 
         #region OptionScreenTab メンバ
