@@ -19,10 +19,10 @@ namespace GUI.OptionWindow
             InitializeComponent();
             LanguageManager.Instance.SetLanguage(Resources);
 
-            string Append = FindResource("Minimize_button_minimizes_YouTube_by_Click_to_tray").ToString();
-            Append = Append.Replace("YouTube By Click", MainWindow.appName);
+            string trayText = FindResource("Minimize_button_minimizes_YouTube_by_Click_to_tray").ToString();
+            trayText = trayText.Replace("YouTube By Click", MainWindow.appName);
 
-            mintraytext.Text = Append;
+            mintraytext.Text = trayText;
 
             downloadStartedCheckBox.IsChecked = ConfigurationManager.Instance.DownloadStartedBalloon;
             downloadCompletedCheckBox.IsChecked = ConfigurationManager.Instance.DownloadFinishedBalloon;
