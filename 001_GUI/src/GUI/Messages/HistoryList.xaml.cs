@@ -260,27 +260,11 @@ namespace GUI.Messages
         {
             add
             {
-                EventHandler eventHandler = this.selectedCountChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.selectedCountChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.selectedCountChanged += value;
             }
             remove
             {
-                EventHandler eventHandler = this.selectedCountChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.selectedCountChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.selectedCountChanged -= value;
             }
         }
 
@@ -296,27 +280,11 @@ namespace GUI.Messages
         {
             add
             {
-                EventHandler eventHandler = this.totalChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.totalChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.totalChanged += value;
             }
             remove
             {
-                EventHandler eventHandler = this.totalChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.totalChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.totalChanged -= value;
             }
         }
 
@@ -332,27 +300,11 @@ namespace GUI.Messages
         {
             add
             {
-                EventHandler eventHandler = this.selectedChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.selectedChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.selectedChanged += value;
             }
             remove
             {
-                EventHandler eventHandler = this.selectedChanged;
-                EventHandler eventHandler2;
-                do
-                {
-                    eventHandler2 = eventHandler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.selectedChanged, value2, eventHandler2);
-                }
-                while (eventHandler != eventHandler2);
+                this.selectedChanged -= value;
             }
         }
 
